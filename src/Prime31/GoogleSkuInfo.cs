@@ -1,4 +1,3 @@
-using DalviVo.Purchasing;
 using UnityEngine;
 
 

@@ -1,10 +1,7 @@
 using System.Runtime.CompilerServices;
-using DalviVo.Purchasing;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using ICSharpCode.SharpZipLib.Zip;
-using ServerSS;
-using ServerSS.HTTP;
 
 namespace Prime31
 {

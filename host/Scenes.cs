@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Lannodex.Host
+{
+    /// <summary>
+    /// The scene table, in place of the engine's scene files: each scene's root objects with their scripts.
+    /// </summary>
+    internal static class Scenes
+    {
+        public const string Boot = "Boot";
+
+        public static void Fill(IDictionary<string, SceneObject[]> table)
+        {
+            table[Boot] = new SceneObject[0];
+            table["Title"] = new[]
+            {
+                new SceneObject("TitleScreen", "QuameVio.Lannodex.TitleScreenController")
+            };
+        }
+    }
+}

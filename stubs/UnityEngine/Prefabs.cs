@@ -1,0 +1,226 @@
+// Stand-in for the Unity engine: blank prefabs in place of the missing prefab and scene files.
+// Null serialized references are filled: a GameObject or Component field gets a child named after
+// the field (a game type already in the same root is reused), art a blank placeholder, a
+// ScriptableObject the database loaded from Resources by its type name.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+    internal static class Prefabs
+    {
+        private const int MaxDepth = 6;
+
+        internal static bool IsSerialized(FieldInfo f)
+        {
+            return !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && !f.Name.Contains("k__BackingField") &&
+                   (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
+        }
+
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (Type t = type; t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Player.Flags | BindingFlags.DeclaredOnly).Where(IsSerialized))
+                {
+                    yield return f;
+                }
+            }
+        }
+
+        internal static bool IsArt(Type type)
+        {
+            return typeof(Art).IsAssignableFrom(type);
+        }
+
+        /// <summary>Values from Resources/name.json, keyed by component type name, or plain for a one-script prefab.</summary>
+        internal static void Populate(GameObject go, string resourceName)
+        {
+            string json = Resources.ReadText(resourceName, ".json");
+            if (json == null)
+            {
+                return;
+            }
+            JObject data = JObject.Parse(json);
+            var scripts = go.m_components.OfType<MonoBehaviour>().ToList();
+            foreach (MonoBehaviour script in scripts)
+            {
+                JToken values = data[script.GetType().Name] ?? (scripts.Count == 1 ? data : null);
+                if (values != null)
+                {
+                    JsonUtility.FromJsonOverwrite(values.ToString(), script);
+                }
+            }
+        }
+
+        /// <summary>A database asset's null references: art placeholders and other databases.</summary>
+        internal static void FillAsset(ScriptableObject asset)
+        {
+            FillObject(null, asset, asset.GetType(), MaxDepth);
+        }
+
+        internal static void Fill(GameObject root)
+        {
+            Fill(root, root, 0);
+        }
+
+        private static void Fill(GameObject root, GameObject go, int depth)
+        {
+            foreach (Component c in go.m_components.ToArray())
+            {
+                if (!(c is Transform) && IsGameType(c.GetType()))
+                {
+                    FillObject(root, c, c.GetType(), depth);
+                }
+            }
+        }
+
+        private static bool IsGameType(Type type)
+        {
+            return type.Assembly != typeof(Object).Assembly && !type.Assembly.GetName().Name.StartsWith("System");
+        }
+
+        private static void FillObject(GameObject root, object target, Type type, int depth)
+        {
+            foreach (FieldInfo f in SerializedFields(type))
+            {
+                object value = f.GetValue(target);
+                if (value is Object o ? !ReferenceEquals(o, null) : value != null)
+                {
+                    if (value != null && depth < MaxDepth && IsPlainSerializable(f.FieldType))
+                    {
+                        FillObject(root, value, value.GetType(), depth + 1);
+                    }
+                    continue;
+                }
+                object filled = Make(root, f.FieldType, Child(f.Name), depth);
+                if (filled != null)
+                {
+                    f.SetValue(target, filled);
+                }
+            }
+        }
+
+        private static string Child(string fieldName)
+        {
+            if (fieldName.StartsWith("m_"))
+            {
+                fieldName = fieldName.Substring(2);
+            }
+            return fieldName.TrimStart('_');
+        }
+
+        private static bool IsPlainSerializable(Type type)
+        {
+            return type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false) &&
+                   IsGameType(type) && type.GetConstructor(Type.EmptyTypes) != null;
+        }
+
+        private static object Make(GameObject root, Type type, string name, int depth)
+        {
+            if (type == typeof(string))
+            {
+                return string.Empty;
+            }
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return Activator.CreateInstance(type);
+            }
+            if (IsArt(type))
+            {
+                return Art.Blank(type, name);
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                return type.IsAbstract ? null : Resources.Load(type.Name, type);
+            }
+            if (depth >= MaxDepth)
+            {
+                return null;
+            }
+            if (type == typeof(GameObject))
+            {
+                return NewChild(root, name).gameObject;
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (IsGameType(type))
+                {
+                    Component existing = root.GetComponentsInChildren<Component>(true).FirstOrDefault(type.IsInstanceOfType);
+                    if (existing != null)
+                    {
+                        return existing;
+                    }
+                }
+                if (type.IsAbstract || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour))
+                {
+                    return null;
+                }
+                Transform child = NewChild(root, name);
+                Component made = typeof(Transform).IsAssignableFrom(type) ? child : child.gameObject.AddComponent(type);
+                Fill(root, child.gameObject, depth + 1);
+                return made;
+            }
+            if (depth < MaxDepth && IsPlainSerializable(type))
+            {
+                object instance = Activator.CreateInstance(type);
+                FillObject(root, instance, type, depth + 1);
+                return instance;
+            }
+            return null;
+        }
+
+        private static Transform NewChild(GameObject root, string name)
+        {
+            var child = new GameObject(name);
+            child.m_isAsset = root.m_isAsset;
+            child.transform.SetParent(root.transform, false);
+            return child.transform;
+        }
+
+        /// <summary>Copies the serialized fields of a clone's source, remapping references inside the cloned tree.</summary>
+        internal static void CopyFields(object source, object target, Dictionary<Object, Object> map)
+        {
+            foreach (FieldInfo f in SerializedFields(source.GetType()))
+            {
+                f.SetValue(target, Remap(f.GetValue(source), map));
+            }
+        }
+
+        private static object Remap(object value, Dictionary<Object, Object> map)
+        {
+            if (value is Object o)
+            {
+                return map.TryGetValue(o, out Object mapped) ? mapped : o;
+            }
+            if (value is Array array)
+            {
+                Array copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
+                for (int i = 0; i < array.Length; i++)
+                {
+                    copy.SetValue(Remap(array.GetValue(i), map), i);
+                }
+                return copy;
+            }
+            if (value is IList list && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var copy = (IList)Activator.CreateInstance(value.GetType());
+                foreach (object item in list)
+                {
+                    copy.Add(Remap(item, map));
+                }
+                return copy;
+            }
+            return value;
+        }
+    }
+}

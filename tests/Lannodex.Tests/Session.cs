@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Lannodex.Tests
+{
+    /// <summary>
+    /// One run of the host's start in a fresh load context, so each test gets the game's statics new,
+    /// with its own LANNODEX_HOME in a temporary folder.
+    /// </summary>
+    public sealed class Session : IDisposable
+    {
+        private readonly Context m_context = new Context();
+        private readonly object m_game;
+        private readonly MethodInfo m_run;
+        private readonly PropertyInfo m_hasQuit;
+
+        public Session(Action<string> prepareHome = null)
+        {
+            Home = Path.Combine(Path.GetTempPath(), "lannodex-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Home);
+            prepareHome?.Invoke(Home);
+            Type game = m_context.LoadFromAssemblyName(new AssemblyName("Lannodex.Host")).GetType("Lannodex.Host.Game");
+            m_run = game.GetMethod("Run");
+            m_hasQuit = game.GetProperty("HasQuit");
+            m_game = Call(game.GetMethod("Start"), null, Home);
+        }
+
+        public string Home { get; }
+
+        public bool HasQuit
+        {
+            get { return (bool)m_hasQuit.GetValue(m_game); }
+        }
+
+        public string Run(string command)
+        {
+            return (string)Call(m_run, m_game, command);
+        }
+
+        private static object Call(MethodInfo method, object target, params object[] args)
+        {
+            try
+            {
+                return method.Invoke(target, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+
+        public void Dispose()
+        {
+            m_context.Unload();
+            try
+            {
+                Directory.Delete(Home, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private sealed class Context : AssemblyLoadContext
+        {
+            public Context() : base(isCollectible: true)
+            {
+            }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                string file = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                bool own = name.Name == "Lannodex" || name.Name == "Lannodex.Host" || name.Name == "Stubs";
+                return own ? LoadFromAssemblyPath(file) : null;
+            }
+        }
+    }
+}
