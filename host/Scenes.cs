@@ -12,7 +12,10 @@ namespace Lannodex.Host
 
         public static void Fill(IDictionary<string, SceneObject[]> table)
         {
-            table[Boot] = new SceneObject[0];
+            table[Boot] = new[]
+            {
+                new SceneObject("LannodexDynamoDB", "QuameVio.Lannodex.LannodexDynamoDB")
+            };
             table["Title"] = new[]
             {
                 new SceneObject("TitleScreen", "QuameVio.Lannodex.TitleScreenController")

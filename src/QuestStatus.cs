@@ -1,17 +1,12 @@
-using UnityEngine;
+using System;
 
 /// <summary>
-/// Start and Update are empty, so this component adds nothing per frame.
+/// The saved state of one active quest: its id, its progress and whether the player has seen it.
 /// </summary>
-public class QuestStatus : MonoBehaviour
+[Serializable]
+public class QuestStatus
 {
-    void Start()
-    {
-        
-    }
-    
-    void Update()
-    {
-        
-    }
+    public string id;
+    public int progress;
+    public bool seen;
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Mathf, Random, vectors, Quaternion, Color, Rect, KeyCode.
 using System;
+using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -90,6 +91,7 @@ namespace UnityEngine
         }
     }
 
+    [JsonObject(MemberSerialization.Fields)]
     public struct Vector2 : IEquatable<Vector2>
     {
         public float x;
@@ -140,6 +142,7 @@ namespace UnityEngine
         public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
     }
 
+    [JsonObject(MemberSerialization.Fields)]
     public struct Vector3 : IEquatable<Vector3>
     {
         public float x;
@@ -197,6 +200,7 @@ namespace UnityEngine
     }
 
     /// <summary>Rotation kept as Euler angles; nothing is drawn, so no composition is needed.</summary>
+    [JsonObject(MemberSerialization.Fields)]
     public struct Quaternion
     {
         private Vector3 m_euler;
@@ -214,6 +218,7 @@ namespace UnityEngine
         public static Quaternion AngleAxis(float angle, Vector3 axis) { return Euler(axis.normalized * angle); }
     }
 
+    [JsonObject(MemberSerialization.Fields)]
     public struct Color : IEquatable<Color>
     {
         public float r;
@@ -252,6 +257,7 @@ namespace UnityEngine
         public override int GetHashCode() { return r.GetHashCode() ^ g.GetHashCode() << 2 ^ b.GetHashCode() >> 2 ^ a.GetHashCode() >> 1; }
     }
 
+    [JsonObject(MemberSerialization.Fields)]
     public struct Rect
     {
         public float x;

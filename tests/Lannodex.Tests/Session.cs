@@ -37,6 +37,13 @@ namespace Lannodex.Tests
             get { return (bool)m_hasQuit.GetValue(m_game); }
         }
 
+        /// <summary>A static property of a game type, as the running game holds it (use it as dynamic).</summary>
+        public object Static(string typeName, string property)
+        {
+            Assembly game = m_context.LoadFromAssemblyName(new AssemblyName("Lannodex"));
+            return game.GetType(typeName, true).GetProperty(property).GetValue(null);
+        }
+
         public string Run(string command)
         {
             return (string)Call(m_run, m_game, command);

@@ -340,7 +340,7 @@ namespace QuameVio.Lannodex {
 
             // The win progress is saved here, as the win sequence starts, rather than when the
             // popup appears later.
-            SaveService.Save(killFileWriteThread: true);
+            SaveService.Save(shouldSync: true);
         }
 
         void WinSequenceSkipped()
@@ -948,7 +948,7 @@ namespace QuameVio.Lannodex {
                 }
             }
 
-            SaveService.Save(killFileWriteThread: true);
+            SaveService.Save(shouldSync: true);
 
             bubbleShooter.SecondChance();
 
@@ -962,7 +962,7 @@ namespace QuameVio.Lannodex {
             CloseSecondChancePopup();
 
             SaveService.playerData.usedFreebeeSecondChance = true;
-            SaveService.Save(killFileWriteThread: true);
+            SaveService.Save(shouldSync: true);
 
             bubbleShooter.SecondChance();
 
@@ -1642,7 +1642,7 @@ namespace QuameVio.Lannodex {
 
             if (saveNeeded)
             {
-                SaveService.Save(killFileWriteThread: true);
+                SaveService.Save(shouldSync: true);
             }
         }
 
@@ -1663,7 +1663,7 @@ namespace QuameVio.Lannodex {
 
             if (saveNeeded)
             {
-                SaveService.Save(killFileWriteThread: true);
+                SaveService.Save(shouldSync: true);
             }
         }
 

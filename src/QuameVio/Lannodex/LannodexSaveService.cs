@@ -353,7 +353,7 @@ namespace QuameVio.Lannodex
 
             merged.coinTransactions = coinTransactions;
             
-            merged.smurfetteFtueLevelPlayed = localData.smurfetteFtueLevelPlayed || remoteData.smurfetteFtueLevelPlayed;
+            merged.characterFtueLevelPlayed = localData.characterFtueLevelPlayed || remoteData.characterFtueLevelPlayed;
             merged.boosterInventoryUpdatedOn = Mathf.Max(localData.boosterInventoryUpdatedOn, remoteData.boosterInventoryUpdatedOn);
             // The inventory follows its update stamp, and local wins a tie, matching line 308.
             merged.boosterInventory = remoteData.boosterInventoryUpdatedOn <= localData.boosterInventoryUpdatedOn ? localData.boosterInventory : remoteData.boosterInventory;

@@ -98,7 +98,7 @@ namespace QuameVio.Lannodex
             LannodexSaveService.Instance.playerData.currentStreakEventId = string.Empty;
             LannodexSaveService.Instance.playerData.userViewedStreakProgress = 0;
             LannodexSaveService.Instance.playerData.currentStreakProgress = 0;
-            LannodexSaveService.Instance.Save(force: false);
+            LannodexSaveService.Instance.Save(shouldSync: false);
         }
 
         //Static because this should be called after instance is instantiated

@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Lannodex.Tests
+{
+    public class SaveTests
+    {
+        private const string DeviceId = "test-device";
+
+        private static string HashedDeviceId
+        {
+            get { return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(DeviceId))).ToLowerInvariant(); }
+        }
+
+        /// <summary>A device with a fixed id, a local save and cloud records, written before the start.</summary>
+        private static Action<string> Device(string localSave, params (string id, string record)[] cloud)
+        {
+            return home =>
+            {
+                Directory.CreateDirectory(Path.Combine(home, "device"));
+                File.WriteAllText(Path.Combine(home, "device", "device-id"), DeviceId);
+                if (localSave != null)
+                {
+                    File.WriteAllText(Path.Combine(home, "device", "LannodexPlayerData.json"), localSave);
+                }
+                Directory.CreateDirectory(Path.Combine(home, "cloud", "players"));
+                foreach (var (id, record) in cloud)
+                {
+                    File.WriteAllText(Path.Combine(home, "cloud", "players", id + ".json"), record);
+                }
+            };
+        }
+
+        private static dynamic Sync(Session session)
+        {
+            session.Run("wait 1");
+            dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
+            bool? result = null;
+            saveService.SyncPlayerData(new Action<bool>(ok => result = ok));
+            session.Run("wait 1");
+            Assert.True(result);
+            return saveService;
+        }
+
+        private static JObject CloudRecord(Session session, string id)
+        {
+            string path = Path.Combine(session.Home, "cloud", "players", id + ".json");
+            return File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : null;
+        }
+
+        [Fact]
+        public void ASaveIsThereInTheNextRunAndASyncMergesLocalAndCloud()
+        {
+            string home;
+            using (var session = new Session(Device(null, (HashedDeviceId, "{\"highestLevelCompletedIndex\": 7, \"earnedFacebookIncent\": true}"))))
+            {
+                home = session.Home;
+                dynamic saveService = Sync(session);
+                Assert.Equal(7, (int)saveService.playerData.highestLevelCompletedIndex);
+                Assert.True((bool)saveService.playerData.earnedFacebookIncent);
+                JObject cloud = CloudRecord(session, HashedDeviceId);
+                Assert.Equal(7, (int)cloud["highestLevelCompletedIndex"]);
+                Assert.Equal(HashedDeviceId, (string)cloud["playerId"]);
+
+                saveService.playerData.hearts = 3;
+                saveService.Save(false);
+                Directory.Move(home, home + ".kept");
+            }
+            Directory.Move(home + ".kept", home);
+            using (var next = new Session(h => CopyFolder(home, h)))
+            {
+                dynamic saveService = next.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
+                Assert.Equal(3, (int)saveService.playerData.hearts);
+                Assert.Equal(7, (int)saveService.playerData.highestLevelCompletedIndex);
+            }
+            Directory.Delete(home, true);
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+
+        [Fact]
+        public void TheMergeOrsFlagsMaxesCountersUnionsListsAndFollowsTheLaterHeartTimer()
+        {
+            const string local = @"{
+                ""playerId"": ""HASH"", ""shopFTUEPopupShown"": true, ""highestLevelCompletedIndex"": 4, ""challengeCrownsAcquired"": 9,
+                ""unlockedNPCs"": [""PapaMivilin"", ""Brainy""], ""completedFtues"": [""a""],
+                ""UnlockedCollectionLocations"": [""villageLocation""],
+                ""hearts"": 2, ""heartReplenishStartTime"": ""2026-01-01T10:00:00"",
+                ""placematPositions"": { ""npcs"": [
+                    { ""uniqueNpcId"": ""PapaMivilin"", ""npcId"": ""PapaMivilin"", ""location"": ""villageLocation"", ""tilePosition"": { ""x"": 1, ""y"": 1 } } ] } }";
+            const string remote = @"{
+                ""playerId"": ""HASH"", ""isTester"": true, ""highestLevelCompletedIndex"": 6, ""challengeCrownsAcquired"": 3,
+                ""unlockedNPCs"": [""Brainy"", ""Hefty""], ""completedFtues"": [""b""],
+                ""UnlockedCollectionLocations"": [""villageLocation"", ""winterLocation""],
+                ""hearts"": 5, ""heartReplenishStartTime"": ""2026-01-01T12:00:00"",
+                ""placematPositions"": { ""npcs"": [
+                    { ""uniqueNpcId"": ""PapaMivilin"", ""npcId"": ""PapaMivilin"", ""location"": ""villageLocation"", ""tilePosition"": { ""x"": 2, ""y"": 2 } },
+                    { ""uniqueNpcId"": ""Hefty"", ""npcId"": ""Hefty"", ""location"": ""winterLocation"", ""tilePosition"": { ""x"": 3, ""y"": 3 } } ] } }";
+            using (var session = new Session(Device(local.Replace("HASH", HashedDeviceId), (HashedDeviceId, remote.Replace("HASH", HashedDeviceId)))))
+            {
+                dynamic data = Sync(session).playerData;
+                Assert.True((bool)data.shopFTUEPopupShown);
+                Assert.True((bool)data.isTester);
+                Assert.Equal(6, (int)data.highestLevelCompletedIndex);
+                Assert.Equal(9, (int)data.challengeCrownsAcquired);
+                Assert.Equal(new[] { "PapaMivilin", "Brainy", "Hefty" }, ((System.Collections.Generic.IEnumerable<string>)data.unlockedNPCs).ToArray());
+                Assert.Equal(new[] { "a", "b" }, ((System.Collections.Generic.IEnumerable<string>)data.completedFtues).ToArray());
+                Assert.Equal(5, (int)data.hearts);
+
+                // Remote holds more placements, so its entries win by id; each keeps its own tile.
+                JArray npcs = (JArray)CloudRecord(session, HashedDeviceId)["placematPositions"]["npcs"];
+                Assert.Equal(2, npcs.Count);
+                Assert.Equal(2, (int)npcs.Single(n => (string)n["uniqueNpcId"] == "PapaMivilin")["tilePosition"]["x"]);
+                JToken hefty = npcs.Single(n => (string)n["uniqueNpcId"] == "Hefty");
+                Assert.Equal("winterLocation", (string)hefty["location"]);
+                Assert.Equal(3, (int)hefty["tilePosition"]["y"]);
+            }
+        }
+
+        [Fact]
+        public void ASyncThatMovesTheRecordToANewIdDeletesTheOldRecord()
+        {
+            using (var session = new Session(Device("{\"playerId\": \"old-id\", \"hearts\": 4}", ("old-id", "{\"playerId\": \"old-id\", \"hearts\": 1}"))))
+            {
+                Sync(session);
+                Assert.Null(CloudRecord(session, "old-id"));
+                Assert.Equal(HashedDeviceId, (string)CloudRecord(session, HashedDeviceId)["playerId"]);
+            }
+        }
+    }
+}
