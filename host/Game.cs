@@ -203,6 +203,10 @@ namespace Lannodex.Host
                         break;
                     case Image image:
                         text.Append(" image=").Append(image.sprite != null ? image.sprite.name : "none");
+                        if (image.fillAmount < 1f)
+                        {
+                            text.Append(" fill=").Append(image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+                        }
                         break;
                     case RawImage raw:
                         text.Append(" image=").Append(raw.texture != null ? raw.texture.name : "none");

@@ -18,7 +18,8 @@ namespace Lannodex.Host
             };
             table["Title"] = new[]
             {
-                new SceneObject("TitleScreen", "QuameVio.Lannodex.TitleScreenController")
+                new SceneObject("TitleScreen", "QuameVio.Lannodex.TitleScreenController"),
+                new SceneObject("MivilinInventory", "QuameVio.Lannodex.MivilinInventory")
             };
         }
     }

@@ -1,3 +1,4 @@
+using QuameVio.ServerService;
 using UnityEngine;
 
 /// <summary>

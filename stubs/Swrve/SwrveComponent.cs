@@ -1,6 +1,8 @@
 // Stand-in for the Swrve SDK (analytics, marketing messages and user ids): it keeps a user id on
 // the device and logs what it is sent.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class SwrveComponent
@@ -30,5 +32,22 @@ public class SwrveSDK
             }
             return PlayerPrefs.GetString(UserIdKey);
         }
+    }
+
+    /// <summary>An analytics event, logged.</summary>
+    public void NamedEvent(string name, Dictionary<string, string> payload = null)
+    {
+        Debug.Log("Swrve event " + name + Describe(payload));
+    }
+
+    /// <summary>User properties, logged.</summary>
+    public void UserUpdate(Dictionary<string, string> attributes)
+    {
+        Debug.Log("Swrve user update" + Describe(attributes));
+    }
+
+    private static string Describe(Dictionary<string, string> values)
+    {
+        return values == null || values.Count == 0 ? string.Empty : " " + string.Join(", ", values.Select(p => p.Key + "=" + p.Value));
     }
 }

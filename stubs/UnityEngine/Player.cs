@@ -200,8 +200,7 @@ namespace UnityEngine
             }
             foreach (GameObject go in roots)
             {
-                Prefabs.Populate(go, go.name);
-                Prefabs.Fill(go);
+                Prefabs.Build(go, go.name);
             }
             foreach (GameObject go in roots)
             {

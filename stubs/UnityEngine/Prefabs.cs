@@ -38,23 +38,28 @@ namespace UnityEngine
             return typeof(Art).IsAssignableFrom(type);
         }
 
-        /// <summary>Values from Resources/name.json, keyed by component type name, or plain for a one-script prefab.</summary>
-        internal static void Populate(GameObject go, string resourceName)
+        /// <summary>
+        /// Builds a blank prefab or scene object: values from Resources/name.json (keyed by script
+        /// type name, or plain for a one-script prefab), null references filled, and the children
+        /// listed under "inactive" turned off.
+        /// </summary>
+        internal static void Build(GameObject go, string resourceName)
         {
             string json = Resources.ReadText(resourceName, ".json");
-            if (json == null)
-            {
-                return;
-            }
-            JObject data = JObject.Parse(json);
+            JObject data = json == null ? null : JObject.Parse(json);
             var scripts = go.m_components.OfType<MonoBehaviour>().ToList();
-            foreach (MonoBehaviour script in scripts)
+            foreach (MonoBehaviour script in data == null ? new List<MonoBehaviour>() : scripts)
             {
                 JToken values = data[script.GetType().Name] ?? (scripts.Count == 1 ? data : null);
                 if (values != null)
                 {
                     JsonUtility.FromJsonOverwrite(values.ToString(), script);
                 }
+            }
+            Fill(go);
+            foreach (JToken child in (JArray)data?["inactive"] ?? new JArray())
+            {
+                go.transform.Find((string)child)?.gameObject.SetActive(false);
             }
         }
 

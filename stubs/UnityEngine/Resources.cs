@@ -75,8 +75,7 @@ namespace UnityEngine
                 {
                     var go = new GameObject(shortName);
                     Component component = go.AddComponent(type);
-                    Prefabs.Populate(go, path);
-                    Prefabs.Fill(go);
+                    Prefabs.Build(go, path);
                     return component;
                 }
                 finally

@@ -32,6 +32,41 @@ namespace Lannodex.Tests
 
         public string Home { get; }
 
+        /// <summary>Errors the game and the engine logged so far.</summary>
+        public System.Collections.Generic.List<string> Errors
+        {
+            get
+            {
+                Assembly engine = m_context.LoadFromAssemblyName(new AssemblyName("Stubs"));
+                return (System.Collections.Generic.List<string>)engine.GetType("UnityEngine.Player").GetField("Errors").GetValue(null);
+            }
+        }
+
+        /// <summary>The active object whose line in `screen` starts with the name, or null.</summary>
+        public string Active(string name)
+        {
+            foreach (string line in Run("screen").Split('\n'))
+            {
+                if (line.Trim().StartsWith(name))
+                {
+                    return line.Trim();
+                }
+            }
+            return null;
+        }
+
+        /// <summary>A returning player: a save past the tutorial, and an age already given.</summary>
+        public static Action<string> ReturningPlayer(int highestLevelCompletedIndex)
+        {
+            return home =>
+            {
+                Directory.CreateDirectory(Path.Combine(home, "device"));
+                File.WriteAllText(Path.Combine(home, "device", "LannodexPlayerData.json"),
+                    "{\"highestLevelCompletedIndex\": " + highestLevelCompletedIndex + ", \"lastLevelCompleted\": " + highestLevelCompletedIndex + "}");
+                File.WriteAllText(Path.Combine(home, "device", "PlayerPrefs.json"), "{\"CoppaCompliance.age\": 30}");
+            };
+        }
+
         public bool HasQuit
         {
             get { return (bool)m_hasQuit.GetValue(m_game); }

@@ -22,7 +22,7 @@ namespace QuameVio.Lannodex
 
         // Levels and missions
         public int highestLevelCompletedIndex;
-        public int lastLevelCompleted;
+        public int lastLevelCompleted = -1;
         public int currentLevelAttempts;
         public string currentMissionId;
         public int missionProgress;

@@ -2,7 +2,6 @@ using System.Collections;
 using QuameVio.BubbleShooter;
 using QuameVio.ServerService;
 using QuameVio.Popups;
-using QuameVio.Scripting;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -154,6 +153,7 @@ namespace QuameVio.Lannodex
             m_facebookButton.gameObject.SetActive(false);
             m_playButton.gameObject.SetActive(false);
 
+            m_facebookLoginFlowController.FinishEvent -= OnFacebookLoginFlowEnd;
             m_facebookLoginFlowController.FinishEvent += OnFacebookLoginFlowEnd;
             m_facebookLoginFlowController.StartFlow();
         }

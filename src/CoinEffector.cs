@@ -1,0 +1,26 @@
+/// <summary>
+/// Why the player's coins changed, for analytics.
+/// </summary>
+public enum CoinEffector
+{
+    OTHER,
+    NEWPLAYER,
+    BUYCOINS,
+    BELOW_1000,
+    SIMULATED_MPA,
+    VIDEO_AD,
+    DAILYGIFT,
+    GIFTFBCONNECT,
+    GIFTPAPA,
+    GIFTSEASONAL,
+    HEFTYCHALLENGE,
+    BUYHEARTS,
+    BUYSECONDCHANCE,
+    BUYCOLORCLEAR,
+    BUYHORIZONTALZAP,
+    BUYVERTICALZAP,
+    BUYRAINBOWBUBBLE,
+    BUYSUPERFILLINLEVEL,
+    BUYPAPACOMPLETION,
+    BUYPAPAEXTENTION
+}

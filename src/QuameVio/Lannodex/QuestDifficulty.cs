@@ -1,0 +1,9 @@
+namespace QuameVio.Lannodex
+{
+    public enum QuestDifficulty
+    {
+        easy,
+        medium,
+        hard
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuameVio.Lannodex
+{
+    public enum QuestGroup
+    {
+        gameplay,
+        social,
+        decoration
+    }
+}

@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using System.Linq;
+using QuameVio.BubbleShooter;
+using UnityEngine;
+
+namespace QuameVio.Popups
+{
+    /// <summary>
+    /// Builds each popup once from its prefab in Resources/Popups, under one object kept across
+    /// scenes. Open popups stack: the last opened is in front and is the active popup.
+    /// </summary>
+    public class NewPopupService : MonoBehaviour, IPopupService
+    {
+        private static NewPopupService s_instance;
+
+        private readonly Dictionary<string, AnimatorPopup> m_popups = new Dictionary<string, AnimatorPopup>();
+        private readonly List<AnimatorPopup> m_openPopups = new List<AnimatorPopup>();
+
+        public static NewPopupService Instance
+        {
+            get
+            {
+                if (s_instance == null)
+                {
+                    var go = new GameObject("PopupService");
+                    DontDestroyOnLoad(go);
+                    s_instance = go.AddComponent<NewPopupService>();
+                }
+                return s_instance;
+            }
+        }
+
+        public AnimatorPopup activePopup
+        {
+            get { return m_openPopups.LastOrDefault(); }
+        }
+
+        public bool isTransitioning
+        {
+            get { return m_popups.Values.Any(p => p.isTransitioningIn || p.isTransitioningOut); }
+        }
+
+        public Transform attachPoint
+        {
+            get { return transform; }
+        }
+
+        public T GetPopup<T>(string popupName) where T : AnimatorPopup
+        {
+            AnimatorPopup popup;
+            if (!m_popups.TryGetValue(popupName, out popup))
+            {
+                T prefab = Resources.Load<T>("Popups/" + popupName);
+                if (prefab == null)
+                {
+                    LogIt.Error(this, "No popup prefab " + popupName);
+                    return null;
+                }
+                prefab.gameObject.SetActive(false);
+                popup = Instantiate(prefab, attachPoint);
+                popup.name = popupName;
+                m_popups[popupName] = popup;
+            }
+            T typed = popup as T;
+            if (typed == null)
+            {
+                LogIt.Error(this, popupName + " is a " + popup.GetType().Name + ", not a " + typeof(T).Name);
+            }
+            return typed;
+        }
+
+        public void OpenAndGoToFrontOfQueue(AnimatorPopup popup)
+        {
+            m_openPopups.Remove(popup);
+            m_openPopups.Add(popup);
+            popup.transform.SetAsLastSibling();
+            popup.gameObject.SetActive(true);
+            popup.isOn = true;
+        }
+
+        public void OpenAndCloseOthers(AnimatorPopup popup)
+        {
+            foreach (AnimatorPopup other in m_openPopups.Where(p => p != popup).ToArray())
+            {
+                ClosePopup(other);
+            }
+            OpenAndGoToFrontOfQueue(popup);
+        }
+
+        public void ClosePopup(AnimatorPopup popup)
+        {
+            if (popup == null)
+            {
+                return;
+            }
+            m_openPopups.Remove(popup);
+            popup.isOn = false;
+        }
+
+        public void CloseAllPopups()
+        {
+            foreach (AnimatorPopup popup in m_openPopups.ToArray())
+            {
+                ClosePopup(popup);
+            }
+        }
+    }
+}

@@ -1,0 +1,111 @@
+// Stand-in for the Facebook SDK (sign-in): the user, with friends, is read from
+// LANNODEX_HOME/facebook.json; without that file a login is cancelled. The session's access
+// token is kept in PlayerPrefs, as the SDK keeps it on the device.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+namespace Facebook.Unity
+{
+    public delegate void InitDelegate();
+
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+
+    public interface IResult
+    {
+        string Error { get; }
+        bool Cancelled { get; }
+        string RawResult { get; }
+    }
+
+    public interface ILoginResult : IResult
+    {
+        AccessToken AccessToken { get; }
+    }
+
+    public class AccessToken
+    {
+        internal AccessToken(string userId, IEnumerable<string> permissions)
+        {
+            UserId = userId;
+            Permissions = permissions;
+        }
+
+        public string UserId { get; }
+        public IEnumerable<string> Permissions { get; }
+
+        public static AccessToken CurrentAccessToken
+        {
+            get
+            {
+                string userId = PlayerPrefs.GetString(FB.TokenKey, null);
+                return string.IsNullOrEmpty(userId) ? null : new AccessToken(userId, new string[0]);
+            }
+        }
+    }
+
+    public static class FB
+    {
+        internal const string TokenKey = "FB.accessToken";
+
+        private sealed class LoginResult : ILoginResult
+        {
+            public string Error { get; set; }
+            public bool Cancelled { get; set; }
+            public string RawResult { get; set; }
+            public AccessToken AccessToken { get; set; }
+        }
+
+        public static bool IsInitialized { get; private set; }
+
+        public static bool IsLoggedIn
+        {
+            get { return AccessToken.CurrentAccessToken != null; }
+        }
+
+        /// <summary>The signed-in user of LANNODEX_HOME/facebook.json, or null when there is none.</summary>
+        internal static JObject User
+        {
+            get
+            {
+                string file = Path.Combine(Player.Home, "facebook.json");
+                return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : null;
+            }
+        }
+
+        public static void Init(InitDelegate onInitComplete = null)
+        {
+            IsInitialized = true;
+            onInitComplete?.Invoke();
+        }
+
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+        {
+            JObject user = User;
+            var result = new LoginResult();
+            if (Application.internetReachability == NetworkReachability.NotReachable)
+            {
+                result.Error = "No internet connection";
+            }
+            else if (user == null || string.IsNullOrEmpty((string)user["id"]))
+            {
+                result.Cancelled = true;
+            }
+            else
+            {
+                PlayerPrefs.SetString(TokenKey, (string)user["id"]);
+                result.AccessToken = new AccessToken((string)user["id"], permissions);
+                result.RawResult = user.ToString();
+            }
+            Debug.Log("Facebook login: " + (result.Cancelled ? "cancelled" : result.Error ?? "signed in as " + result.AccessToken.UserId));
+            callback?.Invoke(result);
+        }
+
+        public static void LogOut()
+        {
+            PlayerPrefs.DeleteKey(TokenKey);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Lannodex.Tests
+{
+    public class FacebookTests
+    {
+        private static void SignedInUser(string home)
+        {
+            Session.ReturningPlayer(5)(home);
+            File.WriteAllText(Path.Combine(home, "facebook.json"), "{\"id\": \"1001\", \"name\": \"Ada Tester\", \"friends\": []}");
+        }
+
+        private static int Coins(Session session)
+        {
+            dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
+            return (int)saveService.playerData.GetCoins();
+        }
+
+        [Fact]
+        public void ALoginGrantsTheRewardOnceMovesTheSaveToTheFacebookIdAndGoesOn()
+        {
+            using (var session = new Session(SignedInUser))
+            {
+                session.Run("tap facebookButton");
+                session.Run("wait 1");
+                Assert.Contains("x250", session.Active("FacebookLoginRewardPopup/coinQuantityText") ?? session.Run("screen"));
+                session.Run("tap closeButton");
+                session.Run("wait 1");
+                Assert.Equal(250, Coins(session));
+                Assert.Contains("asked for Collection", session.Run("screen"));
+                JObject cloud = JObject.Parse(File.ReadAllText(Path.Combine(session.Home, "cloud", "players", "1001.json")));
+                Assert.True((bool)cloud["earnedFacebookIncent"]);
+
+                // Signed out again, a second login syncs the same record and grants nothing more.
+                JObject prefs = JObject.Parse(File.ReadAllText(Path.Combine(session.Home, "device", "PlayerPrefs.json")));
+                prefs.Remove("FB.accessToken");
+                string home = session.Home;
+                using (var next = new Session(h =>
+                {
+                    foreach (string file in Directory.GetFiles(home, "*", SearchOption.AllDirectories))
+                    {
+                        string target = Path.Combine(h, Path.GetRelativePath(home, file));
+                        Directory.CreateDirectory(Path.GetDirectoryName(target));
+                        File.Copy(file, target, true);
+                    }
+                    File.WriteAllText(Path.Combine(h, "device", "PlayerPrefs.json"), prefs.ToString());
+                }))
+                {
+                    next.Run("tap facebookButton");
+                    next.Run("wait 1");
+                    Assert.Null(next.Active("FacebookLoginRewardPopup"));
+                    Assert.Equal(250, Coins(next));
+                    Assert.Contains("asked for Collection", next.Run("screen"));
+                }
+            }
+        }
+
+        [Fact]
+        public void WithoutAFacebookUserTheLoginIsCancelledAndTheTitleIsBack()
+        {
+            using (var session = new Session(Session.ReturningPlayer(5)))
+            {
+                session.Run("tap facebookButton");
+                session.Run("wait 1");
+                Assert.NotNull(session.Active("playButton"));
+                Assert.NotNull(session.Active("facebookButton"));
+                Assert.DoesNotContain("asked for", session.Run("screen"));
+            }
+        }
+
+        [Fact]
+        public void ALoginAfterACancelledOneGoesOnOnlyOnce()
+        {
+            using (var session = new Session(Session.ReturningPlayer(5)))
+            {
+                session.Run("tap facebookButton");
+                session.Run("wait 1");
+                File.WriteAllText(Path.Combine(session.Home, "facebook.json"), "{\"id\": \"1001\"}");
+                session.Run("tap facebookButton");
+                session.Run("wait 1");
+                session.Run("tap closeButton");
+                session.Run("wait 1");
+                Assert.Single(session.Errors, e => e.Contains("'Collection' couldn't be loaded"));
+            }
+        }
+    }
+}
