@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.Popups;
-using QuameVio.Popups.Lannodex;
-using QuameVio.Events;
 
 namespace QuameVio.Lannodex
 {
