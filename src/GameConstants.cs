@@ -76,4 +76,10 @@ public static class GameConstants
         }
         return value;
     }
+
+    /// <summary>The highest level number the server lets players reach.</summary>
+    public static int GetMaxLevel()
+    {
+        return GetInt("MAX_LEVEL");
+    }
 }

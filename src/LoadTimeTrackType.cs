@@ -3,5 +3,8 @@
 /// </summary>
 public enum LoadTimeTrackType
 {
-    TITLE_COLLECTION
+    TITLE_COLLECTION,
+    GAME_COLLECTION,
+    GAME_MINIMAP,
+    GAME_GAME
 }

@@ -123,7 +123,7 @@ namespace UnityEngine
     {
         public static Camera main
         {
-            get { return FindObjectOfType<Camera>(); }
+            get { return System.Array.Find(FindObjectsOfType<Camera>(), c => c.CompareTag("MainCamera")); }
         }
 
         public float orthographicSize { get; set; } = 5f;

@@ -140,5 +140,21 @@ namespace Lannodex.Tests
                 Assert.Equal(HashedDeviceId, (string)CloudRecord(session, HashedDeviceId)["playerId"]);
             }
         }
+    
+        [Fact]
+        public void ACorruptedCloudRecordFailsTheSyncAndKeepsBothSides()
+        {
+            using (var session = new Session(Device("{\"playerId\": \"HASH\", \"hearts\": 4}".Replace("HASH", HashedDeviceId), (HashedDeviceId, "{ not json"))))
+            {
+                session.Run("wait 1");
+                dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
+                bool? result = null;
+                saveService.SyncPlayerData(new Action<bool>(ok => result = ok));
+                session.Run("wait 1");
+                Assert.False(result);
+                Assert.Equal(4, (int)saveService.playerData.hearts);
+                Assert.Equal("{ not json", File.ReadAllText(Path.Combine(session.Home, "cloud", "players", HashedDeviceId + ".json")));
+            }
+        }
     }
 }

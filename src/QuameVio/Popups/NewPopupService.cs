@@ -15,6 +15,7 @@ namespace QuameVio.Popups
 
         private readonly Dictionary<string, AnimatorPopup> m_popups = new Dictionary<string, AnimatorPopup>();
         private readonly List<AnimatorPopup> m_openPopups = new List<AnimatorPopup>();
+        private GameObject m_loadingIndicator;
 
         public static NewPopupService Instance
         {
@@ -28,6 +29,26 @@ namespace QuameVio.Popups
                 }
                 return s_instance;
             }
+        }
+
+        /// <summary>The camera the popups are drawn with.</summary>
+        public Camera PopupupCamera { get; private set; }
+
+        /// <summary>Shows a loading indicator over the popups while something outside the game answers.</summary>
+        public bool LoadingIndicatorVisible
+        {
+            get { return m_loadingIndicator.activeSelf; }
+            set { m_loadingIndicator.SetActive(value); }
+        }
+
+        private void Awake()
+        {
+            var popupCamera = new GameObject("PopupCamera");
+            popupCamera.transform.SetParent(transform, false);
+            PopupupCamera = popupCamera.AddComponent<Camera>();
+            m_loadingIndicator = new GameObject("LoadingIndicator");
+            m_loadingIndicator.transform.SetParent(transform, false);
+            m_loadingIndicator.SetActive(false);
         }
 
         public AnimatorPopup activePopup

@@ -14,10 +14,16 @@ namespace QuameVio.ServerService
             get { return s_instance ?? (s_instance = new DownloadManager()); }
         }
 
+        /// <summary>Where a downloaded file is kept, downloaded or not.</summary>
+        public string GenerateLocalPath(string fileName)
+        {
+            return PriorityDownloadManager.Instance.GenerateLocalPath(fileName);
+        }
+
         /// <summary>The local path of a downloaded file, or null when it has not been downloaded.</summary>
         public string GetLocalPath(string fileName)
         {
-            string path = PriorityDownloadManager.Instance.GenerateLocalPath(fileName);
+            string path = GenerateLocalPath(fileName);
             return File.Exists(path) ? path : null;
         }
     }
