@@ -87,25 +87,78 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
 
-        public void SetTrigger(string name) { Parameters[name] = true; }
-        public void ResetTrigger(string name) { Parameters.Remove(name); }
-        public void SetBool(string name, bool value) { Parameters[name] = value; }
-        public bool GetBool(string name) { return Parameters.TryGetValue(name, out object v) && v is bool b && b; }
-        public void SetInteger(string name, int value) { Parameters[name] = value; }
-        public void SetFloat(string name, float value) { Parameters[name] = value; }
-        public void Play(string stateName) { Parameters["state"] = stateName; }
-        public void Play(string stateName, int layer) { Play(stateName); }
-        public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
+        public void SetTrigger(string name)
+        {
+            Parameters[name] = true;
+        }
+
+        public void ResetTrigger(string name)
+        {
+            Parameters.Remove(name);
+        }
+
+        public void SetBool(string name, bool value)
+        {
+            Parameters[name] = value;
+        }
+
+        public bool GetBool(string name)
+        {
+            return Parameters.TryGetValue(name, out object v) && v is bool b && b;
+        }
+
+        public void SetInteger(string name, int value)
+        {
+            Parameters[name] = value;
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            Parameters[name] = value;
+        }
+
+        public void Play(string stateName)
+        {
+            Parameters["state"] = stateName;
+        }
+
+        public void Play(string stateName, int layer)
+        {
+            Play(stateName);
+        }
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            Play(stateName);
+        }
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Play(bool withChildren) { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
-        public void Stop(bool withChildren) { isPlaying = false; }
-        public void Clear() { }
+        public void Play()
+        {
+            isPlaying = true;
+        }
+
+        public void Play(bool withChildren)
+        {
+            isPlaying = true;
+        }
+
+        public void Stop()
+        {
+            isPlaying = false;
+        }
+
+        public void Stop(bool withChildren)
+        {
+            isPlaying = false;
+        }
+
+        public void Clear()
+        {
+        }
     }
 
     public class AudioSource : Behaviour
@@ -114,9 +167,20 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip audioClip) { clip = audioClip; }
+        public void Play()
+        {
+            isPlaying = true;
+        }
+
+        public void Stop()
+        {
+            isPlaying = false;
+        }
+
+        public void PlayOneShot(AudioClip audioClip)
+        {
+            clip = audioClip;
+        }
     }
 
     public class Camera : Behaviour
@@ -128,8 +192,15 @@ namespace UnityEngine
 
         public float orthographicSize { get; set; } = 5f;
 
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
-        public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            return position;
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            return position;
+        }
     }
 
     public class SpriteRenderer : Behaviour

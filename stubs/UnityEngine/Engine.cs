@@ -103,6 +103,7 @@ namespace UnityEngine
                 {
                     File.WriteAllText(file, Guid.NewGuid().ToString("N"));
                 }
+
                 return File.ReadAllText(file).Trim();
             }
         }
@@ -210,6 +211,7 @@ namespace UnityEngine
                 s_pointerDown = false;
                 s_releasedThisFrame = false;
             }
+
             s_lastPosition = mousePosition;
         }
 
@@ -254,6 +256,7 @@ namespace UnityEngine
             {
                 throw new ArgumentException("Index out of bounds.");
             }
+
             TouchPhase phase = s_pressedThisFrame ? TouchPhase.Began : s_releasedThisFrame ? TouchPhase.Ended :
                 (Vector2)mousePosition != s_lastPosition ? TouchPhase.Moved : TouchPhase.Stationary;
             return new Touch { position = mousePosition, deltaPosition = (Vector2)mousePosition - s_lastPosition, phase = phase, tapCount = 1 };
@@ -350,6 +353,7 @@ namespace UnityEngine
                         ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath))
                         : new Dictionary<string, object>();
                 }
+
                 return s_values;
             }
         }

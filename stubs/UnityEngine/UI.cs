@@ -17,10 +17,25 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> m_listeners = new List<UnityAction>();
 
-        public void AddListener(UnityAction call) { m_listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { m_listeners.Remove(call); }
-        public void RemoveAllListeners() { m_listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
+        public void AddListener(UnityAction call)
+        {
+            m_listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            m_listeners.Remove(call);
+        }
+
+        public void RemoveAllListeners()
+        {
+            m_listeners.Clear();
+        }
+
+        public int GetPersistentEventCount()
+        {
+            return 0;
+        }
 
         public void Invoke()
         {
@@ -35,9 +50,20 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
 
-        public void AddListener(UnityAction<T0> call) { m_listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_listeners.Remove(call); }
-        public void RemoveAllListeners() { m_listeners.Clear(); }
+        public void AddListener(UnityAction<T0> call)
+        {
+            m_listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            m_listeners.Remove(call);
+        }
+
+        public void RemoveAllListeners()
+        {
+            m_listeners.Clear();
+        }
 
         public void Invoke(T0 arg0)
         {
@@ -115,9 +141,15 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            currentSelectedGameObject = selected;
+        }
 
-        public bool IsPointerOverGameObject() { return false; }
+        public bool IsPointerOverGameObject()
+        {
+            return false;
+        }
     }
 
     public class BaseInputModule : UIBehaviour
@@ -142,8 +174,14 @@ namespace UnityEngine.UI
             get { return (RectTransform)transform; }
         }
 
-        public void SetAllDirty() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color = new Color(color.r, color.g, color.b, alpha); }
+        public void SetAllDirty()
+        {
+        }
+
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        {
+            color = new Color(color.r, color.g, color.b, alpha);
+        }
     }
 
     public class MaskableGraphic : Graphic
@@ -182,7 +220,9 @@ namespace UnityEngine.UI
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; }
         public bool preserveAspect { get; set; }
-        public void SetNativeSize() { }
+        public void SetNativeSize()
+        {
+        }
     }
 
     public class RawImage : MaskableGraphic
@@ -202,7 +242,9 @@ namespace UnityEngine.UI
             set { targetGraphic = value; }
         }
 
-        public void Select() { }
+        public void Select()
+        {
+        }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -252,7 +294,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value) { m_isOn = value; }
+        public void SetIsOnWithoutNotify(bool value)
+        {
+            m_isOn = value;
+        }
 
         public void OnPointerClick(PointerEventData eventData)
         {
@@ -289,7 +334,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public void StopMovement() { velocity = Vector2.zero; }
+        public void StopMovement()
+        {
+            velocity = Vector2.zero;
+        }
     }
 
     public class InputField : Selectable
@@ -357,7 +405,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public void ClearOptions() { options.Clear(); }
+        public void ClearOptions()
+        {
+            options.Clear();
+        }
 
         public void AddOptions(List<string> items)
         {
@@ -416,7 +467,9 @@ namespace UnityEngine.UI
 
     public static class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+        }
     }
 }
 
