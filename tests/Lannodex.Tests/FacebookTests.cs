@@ -39,12 +39,7 @@ namespace Lannodex.Tests
                 string home = session.Home;
                 using (var next = new Session(h =>
                 {
-                    foreach (string file in Directory.GetFiles(home, "*", SearchOption.AllDirectories))
-                    {
-                        string target = Path.Combine(h, Path.GetRelativePath(home, file));
-                        Directory.CreateDirectory(Path.GetDirectoryName(target));
-                        File.Copy(file, target, true);
-                    }
+                    Session.CopyOf(home)(h);
                     File.WriteAllText(Path.Combine(h, "device", "PlayerPrefs.json"), prefs.ToString());
                 }))
                 {

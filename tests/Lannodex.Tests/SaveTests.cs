@@ -36,14 +36,15 @@ namespace Lannodex.Tests
             };
         }
 
-        private static dynamic Sync(Session session)
+        /// <summary>Syncs once the title's own sync is done, and checks the sync's answer.</summary>
+        private static dynamic Sync(Session session, bool expected = true)
         {
             session.Run("wait 1");
             dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
             bool? result = null;
             saveService.SyncPlayerData(new Action<bool>(ok => result = ok));
             session.Run("wait 1");
-            Assert.True(result);
+            Assert.Equal(expected, result);
             return saveService;
         }
 
@@ -72,23 +73,13 @@ namespace Lannodex.Tests
                 Directory.Move(home, home + ".kept");
             }
             Directory.Move(home + ".kept", home);
-            using (var next = new Session(h => CopyFolder(home, h)))
+            using (var next = new Session(Session.CopyOf(home)))
             {
                 dynamic saveService = next.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
                 Assert.Equal(3, (int)saveService.playerData.hearts);
                 Assert.Equal(7, (int)saveService.playerData.highestLevelCompletedIndex);
             }
             Directory.Delete(home, true);
-        }
-
-        private static void CopyFolder(string from, string to)
-        {
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
         }
 
         [Fact]
@@ -146,12 +137,7 @@ namespace Lannodex.Tests
         {
             using (var session = new Session(Device("{\"playerId\": \"HASH\", \"hearts\": 4}".Replace("HASH", HashedDeviceId), (HashedDeviceId, "{ not json"))))
             {
-                session.Run("wait 1");
-                dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-                bool? result = null;
-                saveService.SyncPlayerData(new Action<bool>(ok => result = ok));
-                session.Run("wait 1");
-                Assert.False(result);
+                dynamic saveService = Sync(session, false);
                 Assert.Equal(4, (int)saveService.playerData.hearts);
                 Assert.Equal("{ not json", File.ReadAllText(Path.Combine(session.Home, "cloud", "players", HashedDeviceId + ".json")));
             }

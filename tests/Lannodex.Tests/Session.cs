@@ -55,6 +55,20 @@ namespace Lannodex.Tests
             return null;
         }
 
+        /// <summary>A home that starts as a copy of another session's home.</summary>
+        public static Action<string> CopyOf(string home)
+        {
+            return to =>
+            {
+                foreach (string file in Directory.GetFiles(home, "*", SearchOption.AllDirectories))
+                {
+                    string target = Path.Combine(to, Path.GetRelativePath(home, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target, true);
+                }
+            };
+        }
+
         /// <summary>A returning player: a save past the tutorial, and an age already given.</summary>
         public static Action<string> ReturningPlayer(int highestLevelCompletedIndex)
         {

@@ -17,9 +17,7 @@ namespace QuameVio.Lannodex
             {
                 if (s_instance == null)
                 {
-                    var go = new GameObject("AudioManager");
-                    DontDestroyOnLoad(go);
-                    s_instance = go.AddComponent<AudioManager>();
+                    s_instance = PersistentObject.Create<AudioManager>("AudioManager");
                 }
                 return s_instance;
             }

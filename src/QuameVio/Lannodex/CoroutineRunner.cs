@@ -15,9 +15,7 @@ namespace QuameVio.Lannodex
             {
                 if (s_instance == null)
                 {
-                    var go = new GameObject("CoroutineRunner");
-                    DontDestroyOnLoad(go);
-                    s_instance = go.AddComponent<CoroutineRunner>();
+                    s_instance = PersistentObject.Create<CoroutineRunner>("CoroutineRunner");
                 }
                 return s_instance;
             }

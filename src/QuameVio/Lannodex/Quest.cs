@@ -49,7 +49,7 @@ namespace QuameVio.Lannodex
         private void OnEventPublished(QuestEventBus.EventType type, int amount, object data)
         {
             QuestStatus status = Status;
-            if (type != questData.questEvent || status == null || isCompleted)
+            if (type != questData.questEvent || status == null || status.progress >= questData.goalAmount)
             {
                 return;
             }

@@ -23,9 +23,7 @@ namespace QuameVio.Popups
             {
                 if (s_instance == null)
                 {
-                    var go = new GameObject("PopupService");
-                    DontDestroyOnLoad(go);
-                    s_instance = go.AddComponent<NewPopupService>();
+                    s_instance = PersistentObject.Create<NewPopupService>("PopupService");
                 }
                 return s_instance;
             }

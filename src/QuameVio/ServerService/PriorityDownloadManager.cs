@@ -29,9 +29,7 @@ namespace QuameVio.ServerService
             {
                 if (s_instance == null)
                 {
-                    var go = new GameObject("PriorityDownloadManager");
-                    DontDestroyOnLoad(go);
-                    s_instance = go.AddComponent<PriorityDownloadManager>();
+                    s_instance = PersistentObject.Create<PriorityDownloadManager>("PriorityDownloadManager");
                 }
                 return s_instance;
             }
