@@ -21,6 +21,12 @@ namespace Lannodex.Host
                 new SceneObject("TitleScreen", "QuameVio.Lannodex.TitleScreenController"),
                 new SceneObject("MivilinInventory", "QuameVio.Lannodex.MivilinInventory")
             };
+            table["LannodexGameplay"] = new[]
+            {
+                new SceneObject("Game", "QuameVio.Lannodex.MivilinGameInitializer", "QuameVio.Lannodex.LannodexActualGame",
+                    "QuameVio.Lannodex.WinCelebrationBackground"),
+                new SceneObject("RewardedVideoAttachment", "RewardedVideoAttachment")
+            };
         }
     }
 }

@@ -82,4 +82,10 @@ public static class GameConstants
     {
         return GetInt("MAX_LEVEL");
     }
+
+    /// <summary>The coins a coin pack gives, by its store id ("COINS_" + the id).</summary>
+    public static int GetCoinQuantityForIap(string iapId)
+    {
+        return GetInt("COINS_" + iapId);
+    }
 }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using QuameVio.IAPService;
 using QuameVio.Lannodex;
 
 namespace Sony
@@ -54,6 +56,51 @@ namespace Sony
             {
                 { "amount", amount.ToString() },
                 { "details", details ?? string.Empty }
+            });
+        }
+    
+        public static void Custom_Event(string eventName, Dictionary<string, object> payload)
+        {
+            Send(eventName, payload.ToDictionary(p => p.Key, p => System.Convert.ToString(p.Value, System.Globalization.CultureInfo.InvariantCulture)));
+        }
+
+        public static void SetUserLevel(int levelNumber)
+        {
+            SwrveComponent.Instance.SDK.UserUpdate(new Dictionary<string, string> { { "level", levelNumber.ToString() } });
+        }
+
+        /// <summary>Something bought with coins: what, for how much, and the balance after (-1: not given).</summary>
+        public static void VirtualPurchase_Event(string item, int cost, int balance = -1)
+        {
+            Send("virtual_purchase", new Dictionary<string, string>
+            {
+                { "item", item },
+                { "cost", cost.ToString() },
+                { "balance", balance.ToString() }
+            });
+        }
+
+        public static void Lives_Event(LifeEffector effector)
+        {
+            Send("lives." + effector.ToString().ToLowerInvariant());
+        }
+
+        public static void Streak_Event(StreakEffector effector, string eventId, List<BoosterType> boosters, int progress = 0)
+        {
+            Send("streak." + effector.ToString().ToLowerInvariant(), new Dictionary<string, string>
+            {
+                { "event_id", eventId },
+                { "boosters", boosters == null ? string.Empty : string.Join(",", boosters) },
+                { "progress", progress.ToString() }
+            });
+        }
+
+        public static void Store_Event(StoreEffectorEnum effector, string iapId = null, int coins = 0)
+        {
+            Send("store." + effector.ToString().ToLowerInvariant(), new Dictionary<string, string>
+            {
+                { "iap_id", iapId ?? string.Empty },
+                { "coins", coins.ToString() }
             });
         }
     }

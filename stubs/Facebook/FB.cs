@@ -25,6 +25,15 @@ namespace Facebook.Unity
         AccessToken AccessToken { get; }
     }
 
+    public interface IShareResult : IResult
+    {
+    }
+
+    public interface IAppRequestResult : IResult
+    {
+        IEnumerable<string> To { get; }
+    }
+
     public class AccessToken
     {
         internal AccessToken(string userId, IEnumerable<string> permissions)
@@ -49,6 +58,14 @@ namespace Facebook.Unity
     public static class FB
     {
         internal const string TokenKey = "FB.accessToken";
+
+        private sealed class AppRequestResult : IAppRequestResult
+        {
+            public string Error { get; set; }
+            public bool Cancelled { get; set; }
+            public string RawResult { get; set; }
+            public IEnumerable<string> To { get; set; }
+        }
 
         private sealed class LoginResult : ILoginResult
         {
@@ -106,6 +123,38 @@ namespace Facebook.Unity
         public static void LogOut()
         {
             PlayerPrefs.DeleteKey(TokenKey);
+        }
+
+        /// <summary>
+        /// A request to friends (to none named: the friend picker, where every friend of
+        /// facebook.json is chosen); it is logged as sent.
+        /// </summary>
+        public static void AppRequest(string message, IEnumerable<string> to, string data, string title, FacebookDelegate<IAppRequestResult> callback)
+        {
+            var result = new AppRequestResult();
+            JObject user = User;
+            if (!IsLoggedIn || user == null)
+            {
+                result.Error = "Not signed in";
+            }
+            else
+            {
+                var friends = new List<string>();
+                foreach (JToken friend in (JArray)user["friends"] ?? new JArray())
+                {
+                    friends.Add(friend.Type == JTokenType.Object ? (string)friend["id"] : (string)friend);
+                }
+                result.To = to ?? friends;
+                result.RawResult = string.Join(",", result.To);
+                Debug.Log("Facebook request \"" + title + "\" (" + data + ") sent to " + result.RawResult + ": " + message);
+            }
+            callback?.Invoke(result);
+        }
+
+        /// <summary>An app event for Facebook's analytics; it is only logged.</summary>
+        public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
+        {
+            Debug.Log("Facebook app event: " + logEvent);
         }
     }
 }

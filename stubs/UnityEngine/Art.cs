@@ -122,6 +122,18 @@ namespace UnityEngine
             Parameters["state"] = stateName;
         }
 
+        /// <summary>Nothing animates, so no transition is ever running.</summary>
+        public bool IsInTransition(int layerIndex)
+        {
+            return false;
+        }
+
+        /// <summary>The state last played, already at its end.</summary>
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo(Parameters.TryGetValue("state", out object state) ? (string)state : string.Empty);
+        }
+
         public void Play(string stateName, int layer)
         {
             Play(stateName);
@@ -130,6 +142,26 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime)
         {
             Play(stateName);
+        }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        private readonly string m_name;
+
+        internal AnimatorStateInfo(string name)
+        {
+            m_name = name;
+        }
+
+        public float normalizedTime
+        {
+            get { return 1f; }
+        }
+
+        public bool IsName(string name)
+        {
+            return m_name == name;
         }
     }
 

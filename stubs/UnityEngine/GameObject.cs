@@ -174,8 +174,19 @@ namespace UnityEngine
             return default(T);
         }
 
+        /// <summary>An active object by name, or by its path from a root ("/Root/Child").</summary>
         public static GameObject Find(string name)
         {
+            if (name.StartsWith("/"))
+            {
+                string[] path = name.Substring(1).Split('/');
+                Transform found = Player.Roots().FirstOrDefault(r => r.name == path[0])?.transform;
+                for (int i = 1; i < path.Length && found != null; i++)
+                {
+                    found = found.Find(path[i]);
+                }
+                return found != null && found.gameObject.activeInHierarchy ? found.gameObject : null;
+            }
             return Player.AllObjects().FirstOrDefault(go => go.activeInHierarchy && go.name == name);
         }
 

@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: blank prefabs in place of the missing prefab and scene files.
-// Null serialized references are filled: a GameObject or Component field gets a child named after
-// the field (a game type already in the same root is reused), art a blank placeholder, a
-// ScriptableObject the database loaded from Resources by its type name.
+// Null serialized references are filled: a GameObject or Component field gets a child of the object
+// whose script holds it, named after the field (a game script already in the same root, not made for
+// another field, is reused), art a blank placeholder, a ScriptableObject the database loaded from
+// Resources by its type name. A field named ...Prefab gets a blank prefab asset instead: a game
+// script's from Resources by its type name, any other one named after the field.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +17,9 @@ namespace UnityEngine
     internal static class Prefabs
     {
         private const int MaxDepth = 6;
+
+        /// <summary>Scripts made to fill a field: another field of their type gets its own.</summary>
+        private static readonly HashSet<Component> s_made = new HashSet<Component>();
 
         internal static bool IsSerialized(FieldInfo f)
         {
@@ -39,14 +44,22 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Builds a blank prefab or scene object: values from Resources/name.json (keyed by script
-        /// type name, or plain for a one-script prefab), null references filled, and the children
-        /// listed under "inactive" turned off.
+        /// Builds a blank prefab or scene object: the components listed under "components" added,
+        /// values from Resources/name.json (keyed by script type name, or plain for a one-script
+        /// prefab), null references filled, and the children listed under "inactive" turned off.
         /// </summary>
         internal static void Build(GameObject go, string resourceName)
         {
             string json = Resources.ReadText(resourceName, ".json");
             JObject data = json == null ? null : JObject.Parse(json);
+            foreach (JToken typeName in (JArray)data?["components"] ?? new JArray())
+            {
+                Type type = Player.GameAssembly?.GetType((string)typeName) ?? Type.GetType((string)typeName);
+                if (type != null && go.GetComponent(type) == null)
+                {
+                    go.AddComponent(type);
+                }
+            }
             var scripts = go.m_components.OfType<MonoBehaviour>().ToList();
             foreach (MonoBehaviour script in data == null ? new List<MonoBehaviour>() : scripts)
             {
@@ -66,7 +79,7 @@ namespace UnityEngine
         /// <summary>A database asset's null references: art placeholders and other databases.</summary>
         internal static void FillAsset(ScriptableObject asset)
         {
-            FillObject(null, asset, asset.GetType(), MaxDepth);
+            FillObject(null, null, asset, asset.GetType(), MaxDepth);
         }
 
         internal static void Fill(GameObject root)
@@ -80,7 +93,7 @@ namespace UnityEngine
             {
                 if (!(c is Transform) && IsGameType(c.GetType()))
                 {
-                    FillObject(root, c, c.GetType(), depth);
+                    FillObject(root, go, c, c.GetType(), depth);
                 }
             }
         }
@@ -90,7 +103,7 @@ namespace UnityEngine
             return type.Assembly != typeof(Object).Assembly && !type.Assembly.GetName().Name.StartsWith("System");
         }
 
-        private static void FillObject(GameObject root, object target, Type type, int depth)
+        private static void FillObject(GameObject root, GameObject owner, object target, Type type, int depth)
         {
             foreach (FieldInfo f in SerializedFields(type))
             {
@@ -99,11 +112,11 @@ namespace UnityEngine
                 {
                     if (value != null && depth < MaxDepth && IsPlainSerializable(f.FieldType))
                     {
-                        FillObject(root, value, value.GetType(), depth + 1);
+                        FillObject(root, owner, value, value.GetType(), depth + 1);
                     }
                     continue;
                 }
-                object filled = Make(root, f.FieldType, Child(f.Name), depth);
+                object filled = Make(root, owner, f.FieldType, Child(f.Name), depth);
                 if (filled != null)
                 {
                     f.SetValue(target, filled);
@@ -126,7 +139,7 @@ namespace UnityEngine
                    IsGameType(type) && type.GetConstructor(Type.EmptyTypes) != null;
         }
 
-        private static object Make(GameObject root, Type type, string name, int depth)
+        private static object Make(GameObject root, GameObject owner, Type type, string name, int depth)
         {
             if (type == typeof(string))
             {
@@ -148,19 +161,23 @@ namespace UnityEngine
             {
                 return type.IsAbstract ? null : Resources.Load(type.Name, type);
             }
+            if (name.EndsWith("Prefab") && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                return type.IsAbstract ? null : Resources.Load(IsGameType(type) ? type.Name : name, type);
+            }
             if (depth >= MaxDepth)
             {
                 return null;
             }
             if (type == typeof(GameObject))
             {
-                return NewChild(root, name).gameObject;
+                return NewChild(owner, name).gameObject;
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (IsGameType(type))
                 {
-                    Component existing = root.GetComponentsInChildren<Component>(true).FirstOrDefault(type.IsInstanceOfType);
+                    Component existing = root.GetComponentsInChildren<Component>(true).FirstOrDefault(c => type.IsInstanceOfType(c) && !s_made.Contains(c));
                     if (existing != null)
                     {
                         return existing;
@@ -170,25 +187,26 @@ namespace UnityEngine
                 {
                     return null;
                 }
-                Transform child = NewChild(root, name);
+                Transform child = NewChild(owner, name);
                 Component made = typeof(Transform).IsAssignableFrom(type) ? child : child.gameObject.AddComponent(type);
+                s_made.Add(made);
                 Fill(root, child.gameObject, depth + 1);
                 return made;
             }
             if (depth < MaxDepth && IsPlainSerializable(type))
             {
                 object instance = Activator.CreateInstance(type);
-                FillObject(root, instance, type, depth + 1);
+                FillObject(root, owner, instance, type, depth + 1);
                 return instance;
             }
             return null;
         }
 
-        private static Transform NewChild(GameObject root, string name)
+        private static Transform NewChild(GameObject owner, string name)
         {
             var child = new GameObject(name);
-            child.m_isAsset = root.m_isAsset;
-            child.transform.SetParent(root.transform, false);
+            child.m_isAsset = owner.m_isAsset;
+            child.transform.SetParent(owner.transform, false);
             return child.transform;
         }
 

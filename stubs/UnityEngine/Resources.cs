@@ -68,13 +68,13 @@ namespace UnityEngine
                 Player.Send(instance, "OnEnable");
                 return instance;
             }
-            if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            if ((typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) && !type.IsAbstract)
             {
                 Player.BuildingAsset = true;
                 try
                 {
                     var go = new GameObject(shortName);
-                    Component component = go.AddComponent(type);
+                    Object component = type == typeof(GameObject) ? go : (Object)go.AddComponent(type);
                     Prefabs.Build(go, path);
                     return component;
                 }

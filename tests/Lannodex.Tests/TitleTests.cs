@@ -21,7 +21,7 @@ namespace Lannodex.Tests
                 Assert.NotNull(session.Active("facebookButton"));
 
                 session.Run("tap playButton");
-                Assert.Contains("asked for LannodexGameplay", session.Run("screen"));
+                Assert.Contains("scene: LannodexGameplay", session.Run("screen"));
             }
         }
 

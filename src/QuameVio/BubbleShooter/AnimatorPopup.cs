@@ -24,7 +24,7 @@ namespace QuameVio.BubbleShooter
             get { return m_canvasGroup; }
         }
 
-        public bool interactable { get; protected set; }
+        public bool interactable { get; set; }
 
         protected virtual void OnEnable()
         {

@@ -1,5 +1,6 @@
 using System;
 using Facebook.Unity;
+using QuameVio.Frameworks.Localization;
 
 namespace QuameVio.Lannodex
 {
@@ -71,6 +72,12 @@ namespace QuameVio.Lannodex
         public void LogOut()
         {
             FB.LogOut();
+        }
+
+        /// <summary>Asks the player's friends for hearts, through a request to the friends they pick.</summary>
+        public void AskFriendsForHearts()
+        {
+            FB.AppRequest(Localization.GetText("Ask_Hearts_Message"), null, "askHeart", Localization.GetText("Ask_Hearts_Title"), null);
         }
     }
 }

@@ -146,6 +146,25 @@ namespace QuameVio.Lannodex
             return coinTransactions.Values.Sum();
         }
 
+        public int GetTotalBoosters()
+        {
+            return boosterInventory.quantities.Values.Sum();
+        }
+
+        /// <summary>
+        /// The day (1 to 7) of the daily gift waiting today, or null when today's was collected.
+        /// Missing a day starts the streak again from day 1.
+        /// </summary>
+        public int? GetDailyGiftDay()
+        {
+            DateTime today = DateTime.UtcNow.Date;
+            if (dailyGiftLastTimeAwarded.Date == today)
+            {
+                return null;
+            }
+            return dailyGiftLastTimeAwarded.Date == today.AddDays(-1) ? dailyGiftStreak % 7 + 1 : 1;
+        }
+
         /// <summary>Records a coin change under its transaction id; a negative amount spends.</summary>
         public void AddCoinTransaction(string id, int amount)
         {

@@ -24,6 +24,11 @@ namespace QuameVio.Lannodex
             }
         }
 
+        public bool HasDecorationData(string itemId)
+        {
+            return m_decorationIds.Contains(itemId);
+        }
+
         public NpcType GetNpcType(string npcId)
         {
             return m_decorationIds.Contains(npcId) ? NpcType.DECORATION : NpcType.MIVILIN;

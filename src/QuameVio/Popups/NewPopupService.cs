@@ -6,8 +6,9 @@ using UnityEngine;
 namespace QuameVio.Popups
 {
     /// <summary>
-    /// Builds each popup once from its prefab in Resources/Popups, under one object kept across
-    /// scenes. Open popups stack: the last opened is in front and is the active popup.
+    /// Builds each popup once from its prefab in Resources/Popups, on the popup camera's canvas,
+    /// which is kept across scenes. Open popups stack: the last opened is in front and is the
+    /// active popup.
     /// </summary>
     public class NewPopupService : MonoBehaviour, IPopupService
     {
@@ -16,6 +17,7 @@ namespace QuameVio.Popups
         private readonly Dictionary<string, AnimatorPopup> m_popups = new Dictionary<string, AnimatorPopup>();
         private readonly List<AnimatorPopup> m_openPopups = new List<AnimatorPopup>();
         private GameObject m_loadingIndicator;
+        private Transform m_canvas;
 
         public static NewPopupService Instance
         {
@@ -42,10 +44,12 @@ namespace QuameVio.Popups
         private void Awake()
         {
             var popupCamera = new GameObject("PopupCamera");
-            popupCamera.transform.SetParent(transform, false);
+            DontDestroyOnLoad(popupCamera);
             PopupupCamera = popupCamera.AddComponent<Camera>();
+            m_canvas = new GameObject("Canvas", typeof(Canvas)).transform;
+            m_canvas.SetParent(popupCamera.transform, false);
             m_loadingIndicator = new GameObject("LoadingIndicator");
-            m_loadingIndicator.transform.SetParent(transform, false);
+            m_loadingIndicator.transform.SetParent(m_canvas, false);
             m_loadingIndicator.SetActive(false);
         }
 
@@ -61,7 +65,7 @@ namespace QuameVio.Popups
 
         public Transform attachPoint
         {
-            get { return transform; }
+            get { return m_canvas; }
         }
 
         public T GetPopup<T>(string popupName) where T : AnimatorPopup

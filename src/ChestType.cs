@@ -1,0 +1,13 @@
+/// <summary>The chests a reward comes in.</summary>
+public enum ChestType
+{
+    None,
+    Wood,
+    Silver,
+    Gold,
+    Jeweled,
+    Rainbow,
+    Hefty1,
+    Hefty2,
+    Hefty3
+}

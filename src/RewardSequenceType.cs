@@ -1,0 +1,11 @@
+/// <summary>What a reward was given for.</summary>
+public enum RewardSequenceType
+{
+    SECONDCHANCE,
+    HEFTYSCHALLENGE,
+    SEASONAL,
+    DAILY_GIFT,
+    PAPAQUEST,
+    IAP,
+    VIDEO_AD
+}

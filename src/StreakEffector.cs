@@ -1,0 +1,6 @@
+/// <summary>What moved the player's win streak, for analytics.</summary>
+public enum StreakEffector
+{
+    LEVELWON,
+    LEVELFAILED
+}
