@@ -75,6 +75,14 @@ namespace UnityEngine
             {
                 return;
             }
+            for (Transform ancestor = newParent; ancestor != null; ancestor = ancestor.m_parent)
+            {
+                if (ancestor == this)
+                {
+                    Debug.LogWarning("'" + name + "' cannot become a child of its own child '" + newParent.name + "'.");
+                    return;
+                }
+            }
             Vector3 world = position;
             bool was = gameObject.activeInHierarchy;
             m_parent?.m_children.Remove(this);

@@ -93,6 +93,13 @@ namespace Lannodex.Tests
             return game.GetType(typeName, true).GetProperty(property).GetValue(null);
         }
 
+        /// <summary>Calls a static method of a game type, as the running game would.</summary>
+        public object Call(string typeName, string method, params object[] args)
+        {
+            Assembly game = m_context.LoadFromAssemblyName(new AssemblyName("Lannodex"));
+            return Call(game.GetType(typeName, true).GetMethod(method), null, args);
+        }
+
         public string Run(string command)
         {
             return (string)Call(m_run, m_game, command);

@@ -194,7 +194,7 @@ namespace QuameVio.BubbleShooter
 
         private void Rename()
         {
-            string description = GetType().Name + " " + bubbleColorMask.ToString().Replace(", ", "+");
+            string description = GetType().Name + " " + m_bubbleColorMask.ToString().Replace(", ", "+");
             if (board != null)
             {
                 Vector3 position = ((Board)board).GetPosition(Position);

@@ -1,0 +1,158 @@
+using System.Globalization;
+using System.IO;
+using Xunit;
+
+namespace Lannodex.Tests
+{
+    public class LevelTests
+    {
+        /// <summary>
+        /// A returning player in level 100, a test's own: levels from 100 on are CDN files, here
+        /// cdn/Levels100.json. It starts as any scene starts a level, through the level configuration.
+        /// </summary>
+        private static Session Level(string level)
+        {
+            var session = new Session(home =>
+            {
+                Session.ReturningPlayer(5)(home);
+                Directory.CreateDirectory(Path.Combine(home, "cdn"));
+                File.WriteAllText(Path.Combine(home, "cdn", "Levels100.json"), "{\"100\": " + level + "}");
+            });
+            session.Call("QuameVio.BubbleShooter.BaseGameInitializer", "SetLevelConfiguration", "levelIndex", 99);
+            session.Call("QuameVio.BubbleShooter.BaseGameInitializer", "PlayLevel", "LannodexGameplay");
+            session.Run("wait 1");
+            Assert.NotNull(session.Active("LevelInfoPopup"));
+            session.Run("tap playButton");
+            return session;
+        }
+
+        private static void Shoot(Session session, float x, float y)
+        {
+            string at = x.ToString(CultureInfo.InvariantCulture) + " " + y.ToString(CultureInfo.InvariantCulture);
+            session.Run("press " + at);
+            session.Run("release " + at);
+            session.Run("wait 2");
+        }
+
+        [Fact]
+        public void ANewPlayerWinsTheFirstLevelAndNextOpensTheNextLevelsGoals()
+        {
+            using (var session = new Session())
+            {
+                session.Run("type ageInput 30");
+                session.Run("tap confirmButton");
+                session.Run("tap playButton");
+                session.Run("wait 1");
+                Assert.Null(session.Active("LevelInfoPopup"));
+                Assert.Contains("text=\"10\"", session.Active("bubblesLeftText"));
+
+                Shoot(session, 5, 8);
+                Assert.Null(session.Active("ColoredBubble"));
+                session.Run("wait 5");
+                Assert.NotNull(session.Active("MissionTallyPopup"));
+                dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
+                Assert.Equal(-1, (int)saveService.playerData.highestLevelCompletedIndex);
+
+                session.Run("tap playButton");
+                session.Run("wait 2");
+                Assert.Contains("Level 1", session.Active("levelHeaderText"));
+                Assert.Contains("x2", session.Active("missionItemProgress1"));
+                session.Run("tap playButton");
+                Assert.Null(session.Active("LevelInfoPopup"));
+                Assert.Contains("0 / 2", session.Active("objectiveText"));
+            }
+        }
+
+        [Fact]
+        public void AMatchPopsTheGroupTheLooseBubblesDropAndTheLastBubbleLosesTheLevel()
+        {
+            using (Session session = Level("{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 2, \"rows\": [[\"red\", \"red\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"red\"]], " +
+                                           "\"bubbles\": [{\"col\": 0, \"row\": 1, \"kind\": \"Glass\"}]}"))
+            {
+                Shoot(session, 2.5f, 13.2f);
+                Assert.Null(session.Active("ColoredBubble red cell 0,0"));
+                Assert.Null(session.Active("ColoredBubble red cell 2,0"));
+                Assert.Null(session.Active("LannodexGlassBubble"));
+                Assert.NotNull(session.Active("ColoredBubble red cell 9,0"));
+                Assert.Contains("text=\"1\"", session.Active("bubblesLeftText"));
+
+                Shoot(session, 5, 8);
+                Assert.NotNull(session.Active("ColoredBubble red cell 4,0"));
+                Assert.NotNull(session.Active("SecondChancePopup"));
+            }
+        }
+
+        [Fact]
+        public void AShotBouncesOffTheSideWallAndEscapePausesAfterIt()
+        {
+            using (Session session = Level("{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 5, \"rows\": [[\"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"red\"]]}"))
+            {
+                session.Run("key Escape");
+                Assert.Null(session.Active("PausePopup"));
+
+                Shoot(session, 0.5f, 6.62f);
+                Assert.NotNull(session.Active("ColoredBubble red cell 4,0"));
+
+                session.Run("key Escape");
+                Assert.NotNull(session.Active("PausePopup"));
+            }
+        }
+
+        [Fact]
+        public void ARainbowRockTouchedByItsColourPopsTheColourGroupsAroundIt()
+        {
+            using (Session session = Level("{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 5, " +
+                                           "\"rows\": [[\"red\", \"red\", \"\", \"\", \"\", \"red\", \"red\", \"red\", \"\", \"\"]], " +
+                                           "\"bubbles\": [{\"col\": 4, \"row\": 0, \"kind\": \"RainbowRock\", \"color\": \"red\", \"isMorphVariant\": false}]}"))
+            {
+                Shoot(session, 3.5f, 13.2f);
+                Assert.Null(session.Active("RainbowRockBubble"));
+                Assert.Null(session.Active("ColoredBubble red cell 3,0"));
+                Assert.Null(session.Active("ColoredBubble red cell 7,0"));
+                Assert.NotNull(session.Active("ColoredBubble red cell 0,0"));
+            }
+        }
+
+        [Fact]
+        public void AMorphRockTakesAnotherColourOnTheBoardEachTurn()
+        {
+            using (Session session = Level("{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 5, " +
+                                           "\"rows\": [[\"red\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"blue\"]], " +
+                                           "\"bubbles\": [{\"col\": 4, \"row\": 0, \"kind\": \"RainbowRock\", \"color\": \"colorless\", \"isMorphVariant\": true}]}"))
+            {
+                string before = session.Active("RainbowRockBubble");
+                Assert.True(before.StartsWith("RainbowRockBubble red") || before.StartsWith("RainbowRockBubble blue"), before);
+                Shoot(session, 2.5f, 13.2f);
+                string after = session.Active("RainbowRockBubble");
+                Assert.NotEqual(before, after);
+            }
+        }
+
+        [Fact]
+        public void TouchedGlassShattersWithAllTheGlassJoinedToIt()
+        {
+            using (Session session = Level("{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 5, \"rows\": [[\"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"red\"]], " +
+                                           "\"bubbles\": [{\"col\": 1, \"row\": 0, \"kind\": \"Glass\"}, {\"col\": 2, \"row\": 0, \"kind\": \"Glass\"}, " +
+                                           "{\"col\": 3, \"row\": 0, \"kind\": \"Glass\"}, {\"col\": 7, \"row\": 0, \"kind\": \"Glass\"}]}"))
+            {
+                Shoot(session, 4.5f, 13.2f);
+                Assert.Null(session.Active("LannodexGlassBubble colorless cell 1,0"));
+                Assert.NotNull(session.Active("LannodexGlassBubble colorless cell 7,0"));
+                Assert.NotNull(session.Active("ColoredBubble red cell 4,0"));
+            }
+        }
+
+        [Fact]
+        public void ADuplicatorTakesTheColourOfTheShotThatLandsOnIt()
+        {
+            using (Session session = Level("{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 5, \"rows\": [[\"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"red\"]], " +
+                                           "\"bubbles\": [{\"col\": 4, \"row\": 0, \"kind\": \"Duplicator\", \"layer\": 0}]}"))
+            {
+                Assert.NotNull(session.Active("LannodexDuplicatorBubble colorless cell 4,0"));
+                Shoot(session, 4.5f, 13.2f);
+                Assert.NotNull(session.Active("LannodexDuplicatorBubble red cell 4,0"));
+                Assert.Null(session.Active("ColoredBubble red cell 4,0"));
+            }
+        }
+    }
+}
