@@ -37,6 +37,7 @@ namespace Sony
 
         public void ShowGdprConsentDialog(Action onFailed, Action<bool> onCompleted)
         {
+            Debug.Log("GDPR consent dialog: no consent given");
             onCompleted(false);
         }
     }

@@ -46,7 +46,8 @@ namespace UnityEngine
         /// <summary>
         /// Builds a blank prefab or scene object: the components listed under "components" added,
         /// values from Resources/name.json (keyed by script type name, or plain for a one-script
-        /// prefab), null references filled, and the children listed under "inactive" turned off.
+        /// prefab), the references under "links" (field name: path from a root) set, null
+        /// references filled, and the children listed under "inactive" turned off.
         /// </summary>
         internal static void Build(GameObject go, string resourceName)
         {
@@ -69,10 +70,34 @@ namespace UnityEngine
                     JsonUtility.FromJsonOverwrite(values.ToString(), script);
                 }
             }
+            foreach (JProperty link in (data?["links"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                Link(scripts, link.Name, (string)link.Value);
+            }
             Fill(go);
             foreach (JToken child in (JArray)data?["inactive"] ?? new JArray())
             {
                 go.transform.Find((string)child)?.gameObject.SetActive(false);
+            }
+        }
+
+        /// <summary>Sets a reference field to the object at a path from a root of the game ("Root/Child").</summary>
+        private static void Link(List<MonoBehaviour> scripts, string fieldName, string path)
+        {
+            string[] names = path.Split('/');
+            Transform target = Player.AllObjects().FirstOrDefault(o => o.transform.parent == null && o.name == names[0])?.transform;
+            for (int i = 1; i < names.Length && target != null; i++)
+            {
+                target = target.Find(names[i]);
+            }
+            foreach (MonoBehaviour script in scripts)
+            {
+                FieldInfo f = SerializedFields(script.GetType()).FirstOrDefault(x => x.Name == fieldName);
+                if (f != null && target != null)
+                {
+                    f.SetValue(script, f.FieldType == typeof(GameObject) ? target.gameObject
+                        : typeof(Transform).IsAssignableFrom(f.FieldType) ? target : (object)target.GetComponent(f.FieldType));
+                }
             }
         }
 

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.IO;
 using Xunit;
 
@@ -6,32 +5,12 @@ namespace Lannodex.Tests
 {
     public class LevelTests
     {
-        /// <summary>
-        /// A returning player in level 100, a test's own: levels from 100 on are CDN files, here
-        /// cdn/Levels100.json. It starts as any scene starts a level, through the level configuration.
-        /// </summary>
         private static Session Level(string level)
         {
-            var session = new Session(home =>
-            {
-                Session.ReturningPlayer(5)(home);
-                Directory.CreateDirectory(Path.Combine(home, "cdn"));
-                File.WriteAllText(Path.Combine(home, "cdn", "Levels100.json"), "{\"100\": " + level + "}");
-            });
-            session.Call("QuameVio.BubbleShooter.BaseGameInitializer", "SetLevelConfiguration", "levelIndex", 99);
-            session.Call("QuameVio.BubbleShooter.BaseGameInitializer", "PlayLevel", "LannodexGameplay");
-            session.Run("wait 1");
+            Session session = Session.BeforeLevel(level);
             Assert.NotNull(session.Active("LevelInfoPopup"));
             session.Run("tap playButton");
             return session;
-        }
-
-        private static void Shoot(Session session, float x, float y)
-        {
-            string at = x.ToString(CultureInfo.InvariantCulture) + " " + y.ToString(CultureInfo.InvariantCulture);
-            session.Run("press " + at);
-            session.Run("release " + at);
-            session.Run("wait 2");
         }
 
         [Fact]
@@ -46,7 +25,7 @@ namespace Lannodex.Tests
                 Assert.Null(session.Active("LevelInfoPopup"));
                 Assert.Contains("text=\"10\"", session.Active("bubblesLeftText"));
 
-                Shoot(session, 5, 8);
+                session.Shoot(5, 8);
                 Assert.Null(session.Active("ColoredBubble"));
                 session.Run("wait 5");
                 Assert.NotNull(session.Active("MissionTallyPopup"));
@@ -69,14 +48,14 @@ namespace Lannodex.Tests
             using (Session session = Level("{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 2, \"rows\": [[\"red\", \"red\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"red\"]], " +
                                            "\"bubbles\": [{\"col\": 0, \"row\": 1, \"kind\": \"Glass\"}]}"))
             {
-                Shoot(session, 2.5f, 13.2f);
+                session.Shoot(2.5f, 13.2f);
                 Assert.Null(session.Active("ColoredBubble red cell 0,0"));
                 Assert.Null(session.Active("ColoredBubble red cell 2,0"));
                 Assert.Null(session.Active("LannodexGlassBubble"));
                 Assert.NotNull(session.Active("ColoredBubble red cell 9,0"));
                 Assert.Contains("text=\"1\"", session.Active("bubblesLeftText"));
 
-                Shoot(session, 5, 8);
+                session.Shoot(5, 8);
                 Assert.NotNull(session.Active("ColoredBubble red cell 4,0"));
                 Assert.NotNull(session.Active("SecondChancePopup"));
             }
@@ -90,7 +69,7 @@ namespace Lannodex.Tests
                 session.Run("key Escape");
                 Assert.Null(session.Active("PausePopup"));
 
-                Shoot(session, 0.5f, 6.62f);
+                session.Shoot(0.5f, 6.62f);
                 Assert.NotNull(session.Active("ColoredBubble red cell 4,0"));
 
                 session.Run("key Escape");
@@ -105,7 +84,7 @@ namespace Lannodex.Tests
                                            "\"rows\": [[\"red\", \"red\", \"\", \"\", \"\", \"red\", \"red\", \"red\", \"\", \"\"]], " +
                                            "\"bubbles\": [{\"col\": 4, \"row\": 0, \"kind\": \"RainbowRock\", \"color\": \"red\", \"isMorphVariant\": false}]}"))
             {
-                Shoot(session, 3.5f, 13.2f);
+                session.Shoot(3.5f, 13.2f);
                 Assert.Null(session.Active("RainbowRockBubble"));
                 Assert.Null(session.Active("ColoredBubble red cell 3,0"));
                 Assert.Null(session.Active("ColoredBubble red cell 7,0"));
@@ -122,7 +101,7 @@ namespace Lannodex.Tests
             {
                 string before = session.Active("RainbowRockBubble");
                 Assert.True(before.StartsWith("RainbowRockBubble red") || before.StartsWith("RainbowRockBubble blue"), before);
-                Shoot(session, 2.5f, 13.2f);
+                session.Shoot(2.5f, 13.2f);
                 string after = session.Active("RainbowRockBubble");
                 Assert.NotEqual(before, after);
             }
@@ -135,7 +114,7 @@ namespace Lannodex.Tests
                                            "\"bubbles\": [{\"col\": 1, \"row\": 0, \"kind\": \"Glass\"}, {\"col\": 2, \"row\": 0, \"kind\": \"Glass\"}, " +
                                            "{\"col\": 3, \"row\": 0, \"kind\": \"Glass\"}, {\"col\": 7, \"row\": 0, \"kind\": \"Glass\"}]}"))
             {
-                Shoot(session, 4.5f, 13.2f);
+                session.Shoot(4.5f, 13.2f);
                 Assert.Null(session.Active("LannodexGlassBubble colorless cell 1,0"));
                 Assert.NotNull(session.Active("LannodexGlassBubble colorless cell 7,0"));
                 Assert.NotNull(session.Active("ColoredBubble red cell 4,0"));
@@ -149,7 +128,7 @@ namespace Lannodex.Tests
                                            "\"bubbles\": [{\"col\": 4, \"row\": 0, \"kind\": \"Duplicator\", \"layer\": 0}]}"))
             {
                 Assert.NotNull(session.Active("LannodexDuplicatorBubble colorless cell 4,0"));
-                Shoot(session, 4.5f, 13.2f);
+                session.Shoot(4.5f, 13.2f);
                 Assert.NotNull(session.Active("LannodexDuplicatorBubble red cell 4,0"));
                 Assert.Null(session.Active("ColoredBubble red cell 4,0"));
             }

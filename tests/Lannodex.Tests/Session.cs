@@ -69,16 +69,45 @@ namespace Lannodex.Tests
             };
         }
 
-        /// <summary>A returning player: a save past the tutorial, and an age already given.</summary>
-        public static Action<string> ReturningPlayer(int highestLevelCompletedIndex)
+        /// <summary>A returning player: a save past the tutorial, with more fields if given, and an age already given.</summary>
+        public static Action<string> ReturningPlayer(int highestLevelCompletedIndex, string moreSave = null)
         {
             return home =>
             {
                 Directory.CreateDirectory(Path.Combine(home, "device"));
                 File.WriteAllText(Path.Combine(home, "device", "LannodexPlayerData.json"),
-                    "{\"highestLevelCompletedIndex\": " + highestLevelCompletedIndex + ", \"lastLevelCompleted\": " + highestLevelCompletedIndex + "}");
+                    "{\"highestLevelCompletedIndex\": " + highestLevelCompletedIndex + ", \"lastLevelCompleted\": " + highestLevelCompletedIndex +
+                    (moreSave == null ? string.Empty : ", " + moreSave) + "}");
                 File.WriteAllText(Path.Combine(home, "device", "PlayerPrefs.json"), "{\"CoppaCompliance.age\": 30}");
             };
+        }
+
+        /// <summary>
+        /// A returning player on the popup before level 100, a test's own: levels from 100 on are
+        /// CDN files, here cdn/Levels100.json. It starts as any scene starts a level, through the
+        /// level configuration.
+        /// </summary>
+        public static Session BeforeLevel(string level, int highestLevelCompletedIndex = 5, string moreSave = null)
+        {
+            var session = new Session(home =>
+            {
+                ReturningPlayer(highestLevelCompletedIndex, moreSave)(home);
+                Directory.CreateDirectory(Path.Combine(home, "cdn"));
+                File.WriteAllText(Path.Combine(home, "cdn", "Levels100.json"), "{\"100\": " + level + "}");
+            });
+            session.Call("QuameVio.BubbleShooter.BaseGameInitializer", "SetLevelConfiguration", "levelIndex", 99);
+            session.Call("QuameVio.BubbleShooter.BaseGameInitializer", "PlayLevel", "LannodexGameplay");
+            session.Run("wait 1");
+            return session;
+        }
+
+        /// <summary>Aims at the point, shoots, and lets the turn play out.</summary>
+        public void Shoot(float x, float y)
+        {
+            string at = x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + y.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            Run("press " + at);
+            Run("release " + at);
+            Run("wait 2");
         }
 
         public bool HasQuit

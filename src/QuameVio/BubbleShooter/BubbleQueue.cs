@@ -19,6 +19,7 @@ namespace QuameVio.BubbleShooter
         private BubbleShooter m_shooter;
         private ColoredBubble m_activeBubble;
         private ColoredBubble m_nextBubble;
+        private ColoredBubble m_loadedBubble;
 
         /// <summary>Bubbles left to shoot, the one in the launcher included.</summary>
         public int bubbleCount { get; private set; }
@@ -27,9 +28,10 @@ namespace QuameVio.BubbleShooter
 
         public bool isAnimating { get; private set; }
 
+        /// <summary>The bubble the launcher shoots next: one loaded in it, or the queue's first.</summary>
         public IBubble activeBubble
         {
-            get { return m_activeBubble; }
+            get { return m_loadedBubble != null ? m_loadedBubble : m_activeBubble; }
         }
 
         public IBubble nextBubble
@@ -51,9 +53,15 @@ namespace QuameVio.BubbleShooter
             Refresh();
         }
 
-        /// <summary>The launcher takes the active bubble; the next one moves up.</summary>
+        /// <summary>The launcher takes the loaded bubble, which costs none of the count, or the active one; the next one moves up.</summary>
         public ColoredBubble Take()
         {
+            if (m_loadedBubble != null)
+            {
+                ColoredBubble loaded = m_loadedBubble;
+                m_loadedBubble = null;
+                return loaded;
+            }
             ColoredBubble taken = m_activeBubble;
             m_activeBubble = m_nextBubble;
             m_nextBubble = null;
@@ -62,21 +70,27 @@ namespace QuameVio.BubbleShooter
             return taken;
         }
 
-        /// <summary>Puts a bubble in the launcher in place of the active one, which becomes the next.</summary>
-        public void Load(ColoredBubble bubble)
+        /// <summary>Puts a bubble in the launcher ahead of the queue, in place of any loaded before.</summary>
+        public void Load(ColoredBubble bubble, string description)
         {
-            if (m_nextBubble != null)
+            Unload();
+            m_loadedBubble = bubble;
+            m_loadedBubble.transform.SetParent(transform, false);
+            m_loadedBubble.name = "loadedBubble " + description;
+        }
+
+        public void Unload()
+        {
+            if (m_loadedBubble != null)
             {
-                Destroy(m_nextBubble.gameObject);
+                Destroy(m_loadedBubble.gameObject);
+                m_loadedBubble = null;
             }
-            m_nextBubble = m_activeBubble;
-            m_activeBubble = bubble;
-            Show();
         }
 
         public void Swap()
         {
-            if (m_nextBubble == null || isAnimating)
+            if (m_nextBubble == null || m_loadedBubble != null || isAnimating)
             {
                 return;
             }
@@ -118,6 +132,7 @@ namespace QuameVio.BubbleShooter
 
         public void Clear()
         {
+            Unload();
             foreach (ColoredBubble bubble in new[] { m_activeBubble, m_nextBubble })
             {
                 if (bubble != null)

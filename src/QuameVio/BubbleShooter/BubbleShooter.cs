@@ -169,7 +169,7 @@ namespace QuameVio.BubbleShooter
         }
 
         /// <summary>The first turn starts.</summary>
-        public void Begin()
+        public virtual void Begin()
         {
             StartTurn();
         }
@@ -205,20 +205,14 @@ namespace QuameVio.BubbleShooter
                 }
                 if (!shot.isPopped && !shot.isScheduledToPop)
                 {
-                    shot.Activate();
+                    ActivateShot(shot);
                 }
             }
             else
             {
                 Destroy(shot.gameObject);
             }
-            do
-            {
-                yield return null;
-            }
-            while (Board.bubbles.Exists(b => b.isScheduledToPop));
-            Board.Notify<IHandleBubbleActionAfterPoppingAll>(handler => handler.OnBubbleActionAfterPoppingAll());
-            Board.DropLooseBubbles();
+            yield return StartCoroutine(SettleRoutine());
             Board.Notify<IHandleTurnEnd>(handler => handler.OnTurnEnd());
             m_isResolving = false;
             if (AreGoalsMet())
@@ -236,7 +230,25 @@ namespace QuameVio.BubbleShooter
             }
         }
 
-        private void StartTurn()
+        /// <summary>What a shot does once it has landed: by default it is set off.</summary>
+        protected virtual void ActivateShot(ColoredBubble shot)
+        {
+            shot.Activate();
+        }
+
+        /// <summary>Waits for the pops under way, then the loose bubbles drop.</summary>
+        protected IEnumerator SettleRoutine()
+        {
+            do
+            {
+                yield return null;
+            }
+            while (Board.bubbles.Exists(b => b.isScheduledToPop));
+            Board.Notify<IHandleBubbleActionAfterPoppingAll>(handler => handler.OnBubbleActionAfterPoppingAll());
+            Board.DropLooseBubbles();
+        }
+
+        protected void StartTurn()
         {
             Board.Notify<IHandleTurnStart>(handler => handler.OnTurnStart());
             m_bubbleQueue.Refresh();

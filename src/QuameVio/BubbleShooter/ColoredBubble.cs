@@ -4,7 +4,8 @@ namespace QuameVio.BubbleShooter
 {
     /// <summary>
     /// The plain bubble the launcher shoots. Set off, it pops with its touching bubbles of a shared
-    /// colour when they are three or more, rippling out from it.
+    /// colour when they are three or more, rippling out from it; a bubble of several colours does
+    /// so for each of its colours.
     /// </summary>
     public class ColoredBubble : ColoredBubbleBase
     {
@@ -18,23 +19,30 @@ namespace QuameVio.BubbleShooter
 
         public override void Activate()
         {
-            List<BubbleDistance> matches = GetMatches();
-            if (matches.Count >= MatchCount)
+            var groups = new List<List<BubbleDistance>>();
+            foreach (BubbleColorMask color in bubbleColorMask.GetEnumerable())
             {
-                foreach (BubbleDistance match in matches)
+                groups.Add(GetMatches(color));
+            }
+            foreach (List<BubbleDistance> matches in groups)
+            {
+                if (matches.Count >= MatchCount)
                 {
-                    match.bubble.wasPoppedBy = PopCondition.Match;
-                    match.bubble.SchedulePop(TimePerBubble * match.distance, false);
+                    foreach (BubbleDistance match in matches)
+                    {
+                        match.bubble.wasPoppedBy = PopCondition.Match;
+                        match.bubble.SchedulePop(TimePerBubble * match.distance, false);
+                    }
                 }
             }
             base.Activate();
         }
 
-        /// <summary>This bubble and every poppable one joined to it through bubbles sharing its colour.</summary>
-        protected List<BubbleDistance> GetMatches()
+        /// <summary>This bubble and every poppable one joined to it through bubbles of the colour.</summary>
+        private List<BubbleDistance> GetMatches(BubbleColorMask color)
         {
             var matches = new List<BubbleDistance>();
-            if (board == null || !bubbleColorMask.HasColor())
+            if (board == null)
             {
                 return matches;
             }
@@ -54,7 +62,7 @@ namespace QuameVio.BubbleShooter
                     foreach (IBubble bubble in board.GetCells(neighbor))
                     {
                         if (bubble.isPoppable && !bubble.isPopped && !bubble.isScheduledToPop &&
-                            bubble.bubbleColorMask.IsColor(bubbleColorMask) && reached.Add(bubble))
+                            bubble.bubbleColorMask.IsColor(color) && reached.Add(bubble))
                         {
                             matches.Add(new BubbleDistance(bubble, current.distance + 1));
                         }

@@ -64,6 +64,18 @@ namespace QuameVio.Lannodex
             }
         }
 
+        public AudioClip GetActiveBackgroundMusic()
+        {
+            return m_backgroundMusic.clip;
+        }
+
+        public void PlayBackgroundMusic(AudioClip clip)
+        {
+            m_backgroundMusic.clip = clip;
+            m_backgroundMusic.loop = true;
+            m_backgroundMusic.Play();
+        }
+
         /// <summary>The music stops (nothing fades here, whatever the fade time).</summary>
         public void StopBackgroundMusic(float fadeSeconds)
         {

@@ -8,9 +8,9 @@ namespace QuameVio.Lannodex
     /// A booster's toggle on the popup before a level: how many the player has, whether it is
     /// chosen, its lock until a level is completed, and the "free" banner of a video offer.
     /// </summary>
+    [RequireComponent(typeof(Button))]
     public class BoosterButton : MonoBehaviour
     {
-        [SerializeField] private Button m_button;
         [SerializeField] private Text m_quantityText;
         [SerializeField] private GameObject m_activeIndicator;
         [SerializeField] private GameObject m_lockObject;
@@ -60,10 +60,13 @@ namespace QuameVio.Lannodex
             }
         }
 
+        private Button m_button
+        {
+            get { return GetComponent<Button>(); }
+        }
+
         private void Awake()
         {
-            m_activeIndicator.SetActive(false);
-            m_freeBanner.SetActive(false);
             m_button.onClick.AddListener(HandleClicked);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using QuameVio.Frameworks.Localization;
 using UnityEngine;
 
 namespace QuameVio.Lannodex
@@ -28,6 +29,12 @@ namespace QuameVio.Lannodex
         public int GetRequiredLevelToComplete(BoosterType type)
         {
             return Get(type).requiredLevel;
+        }
+
+        /// <summary>The booster's name in the player's language ("Booster_" and its type in the text table).</summary>
+        public string GetLocalizedName(BoosterType type)
+        {
+            return Localization.GetText("Booster_" + type);
         }
 
         public int GetCoinCost(BoosterType type)

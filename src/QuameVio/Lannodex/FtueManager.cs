@@ -1,11 +1,15 @@
+using System;
 using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Localization;
+using QuameVio.Popups;
 using UnityEngine;
 
 namespace QuameVio.Lannodex
 {
     /// <summary>
     /// The booster and super tutorials of the levels: each plays on the level right after the
-    /// one that unlocks it, until the player has shot with the booster.
+    /// one that unlocks it, which opens with the new booster's popup, until the player has shot
+    /// with the booster.
     /// </summary>
     public class FtueManager
     {
@@ -31,15 +35,21 @@ namespace QuameVio.Lannodex
 
         public bool IsSuperOrBoosterFtueAtLevelNumber(BoosterDatabase boosterDatabase, int levelIndex)
         {
+            return UnlockedAt(boosterDatabase, levelIndex).HasValue;
+        }
+
+        /// <summary>The booster whose tutorial plays at the level, if any.</summary>
+        private static BoosterType? UnlockedAt(BoosterDatabase boosterDatabase, int levelIndex)
+        {
             foreach (BoosterType booster in s_tutorialBoosters)
             {
                 int required = boosterDatabase.GetRequiredLevelToComplete(booster);
                 if (required != -1 && required == levelIndex)
                 {
-                    return true;
+                    return booster;
                 }
             }
-            return false;
+            return null;
         }
 
         public void SetBubbleShooter(QuameVio.BubbleShooter.BubbleShooter bubbleShooter)
@@ -49,13 +59,35 @@ namespace QuameVio.Lannodex
                 m_bubbleShooter.BubbleLauncher.BubbleThrownEvent -= HandleBubbleThrown;
             }
             m_bubbleShooter = bubbleShooter as LannodexBubbleShooter;
-            isBoosterFtue = m_bubbleShooter != null &&
-                            IsSuperOrBoosterFtueAtLevelNumber(Resources.Load<BoosterDatabase>(nameof(BoosterDatabase)), m_bubbleShooter.levelIndex);
+            var boosterDatabase = Resources.Load<BoosterDatabase>(nameof(BoosterDatabase));
+            BoosterType? unlocked = m_bubbleShooter == null ? null : UnlockedAt(boosterDatabase, m_bubbleShooter.levelIndex);
+            isBoosterFtue = unlocked.HasValue;
             hasShotBooster = false;
             if (m_bubbleShooter != null)
             {
                 m_bubbleShooter.BubbleLauncher.BubbleThrownEvent += HandleBubbleThrown;
             }
+            if (unlocked.HasValue)
+            {
+                OpenNewBoosterUnlockedPopup(unlocked.Value, boosterDatabase);
+            }
+        }
+
+        private static void OpenNewBoosterUnlockedPopup(BoosterType booster, BoosterDatabase boosterDatabase)
+        {
+            NewBoosterUnlockedPopup popup = NewPopupService.Instance.GetPopup<NewBoosterUnlockedPopup>("NewBoosterUnlockedPopup");
+            popup.UpdateInfo(booster, boosterDatabase.GetLocalizedName(booster), Localization.GetText("Booster_" + booster + "_Description"),
+                Resources.Load<IconDatabase>(nameof(IconDatabase)).GetIcon(booster));
+            Action close = null;
+            close = () =>
+            {
+                popup.ConfirmEvent -= close;
+                popup.CloseEvent -= close;
+                NewPopupService.Instance.ClosePopup(popup);
+            };
+            popup.ConfirmEvent += close;
+            popup.CloseEvent += close;
+            NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
         }
 
         private void HandleBubbleThrown(IBubble bubble)

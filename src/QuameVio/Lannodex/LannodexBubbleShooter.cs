@@ -9,7 +9,9 @@ namespace QuameVio.Lannodex
 {
     /// <summary>
     /// This game's bubble shooter: its kinds of bubble, the items a level asks for, the super
-    /// meter filled by pops, and the boosters loaded and used in the level.
+    /// meter filled by pops, and the boosters. Those taken in before the level act as it begins
+    /// (more bubbles, a full super meter, a star shower that pops bubbles); one used in the level,
+    /// or the super, is a shot loaded in the launcher that does its work where it lands.
     /// </summary>
     public class LannodexBubbleShooter : QuameVio.BubbleShooter.BubbleShooter, ICollectionBubbleShooter, ISuperBubbleShooter
     {
@@ -20,12 +22,18 @@ namespace QuameVio.Lannodex
         [SerializeField] private Transform m_collectTarget;
         [SerializeField] private float m_superFillPerBubble = 0.05f;
         [SerializeField] private float m_bonusFireworksSeconds = 2f;
+        [SerializeField] private int m_moreBubblesCount = 5;
+        [SerializeField] private int m_starShowerCount = 5;
+        [SerializeField] private float m_superRadius = 2.1f;
 
         private readonly Dictionary<BoosterType, int> m_usedBoosters = new Dictionary<BoosterType, int>();
         private readonly HashSet<IBubble> m_streakBoosters = new HashSet<IBubble>();
         private ItemProgress[] m_objectives;
         private BoosterType? m_activeBooster;
         private bool m_isSuperActive;
+        private ColoredBubble m_loadedShot;
+        private BoosterType? m_thrownBooster;
+        private ColoredBubble m_thrownShot;
         private int m_bubblesPoppedSinceQuest;
 
         public event Action<ItemProgress> CollectionCountUpdated;
@@ -63,6 +71,8 @@ namespace QuameVio.Lannodex
             m_usedBoosters.Clear();
             m_activeBooster = null;
             m_isSuperActive = false;
+            BubbleLauncher.BubbleThrownEvent -= HandleBubbleThrown;
+            BubbleLauncher.BubbleThrownEvent += HandleBubbleThrown;
             super.value = 0f;
             hasRainbowChest = LevelMetaDatabase.IsMissionLevel(levelIndex);
         }
@@ -90,6 +100,42 @@ namespace QuameVio.Lannodex
             {
                 CollectionCountUpdated?.Invoke(objective);
             }
+        }
+
+        /// <summary>The boosters taken in act, then the first turn starts.</summary>
+        public override void Begin()
+        {
+            StartCoroutine(BeginRoutine());
+        }
+
+        private IEnumerator BeginRoutine()
+        {
+            HashSet<BoosterType> boosters = prelevelBoosters ?? new HashSet<BoosterType>();
+            if (boosters.Contains(BoosterType.MoreBubbles))
+            {
+                BubbleQueue.AddBubbles(m_moreBubblesCount);
+            }
+            if (boosters.Contains(BoosterType.SuperFill))
+            {
+                super.Fill();
+                IncreasedSuperFillActivationEvent?.Invoke();
+            }
+            if (boosters.Contains(BoosterType.StarShower))
+            {
+                if (starShowerAnimator != null)
+                {
+                    starShowerAnimator.SetTrigger("StarShower");
+                }
+                List<IBubble> targets = Board.bubbles.Where(b => b is ColoredBubbleBase && b.isPoppable).ToList();
+                for (int i = 0; i < m_starShowerCount && targets.Count > 0; i++)
+                {
+                    IBubble target = targets[UnityEngine.Random.Range(0, targets.Count)];
+                    targets.Remove(target);
+                    target.SchedulePop(0.1f * i, false);
+                }
+                yield return StartCoroutine(SettleRoutine());
+            }
+            base.Begin();
         }
 
         /// <summary>Collect levels are won when every item is in; the others when the board is clear.</summary>
@@ -155,10 +201,6 @@ namespace QuameVio.Lannodex
             int used;
             m_usedBoosters.TryGetValue(type, out used);
             m_usedBoosters[type] = used + 1;
-            if (type == BoosterType.SuperFill && IncreasedSuperFillActivationEvent != null)
-            {
-                IncreasedSuperFillActivationEvent();
-            }
         }
 
         public void DecrementUsedBooster(BoosterType type)
@@ -195,50 +237,143 @@ namespace QuameVio.Lannodex
 
         public void ActivateRainbowBubble()
         {
-            m_activeBooster = BoosterType.RainbowBubble;
+            LoadBooster(BoosterType.RainbowBubble);
         }
 
         public void DeactivateRainbowBubble()
         {
-            m_activeBooster = null;
+            UnloadBooster();
         }
 
         public void ActivateVerticalZap()
         {
-            m_activeBooster = BoosterType.VerticalZap;
+            LoadBooster(BoosterType.VerticalZap);
         }
 
         public void DeactivateVerticalZap()
         {
-            m_activeBooster = null;
+            UnloadBooster();
         }
 
         public void ActivateHorizontalZap()
         {
-            m_activeBooster = BoosterType.HorizontalZap;
+            LoadBooster(BoosterType.HorizontalZap);
         }
 
         public void DeactivateHorizontalZap()
         {
-            m_activeBooster = null;
+            UnloadBooster();
         }
 
         public void ActivateColorClearBoosterBubble()
         {
-            m_activeBooster = BoosterType.ColorClear;
+            LoadBooster(BoosterType.ColorClear);
         }
 
         public void DeactivateColorClearBoosterBubble()
         {
-            m_activeBooster = null;
+            UnloadBooster();
         }
 
+        /// <summary>A full meter loads the super in the launcher.</summary>
         public void ActivateSuper()
         {
             if (super.isFull && !BoosterOrSuperIsActiveInLauncher)
             {
                 m_isSuperActive = true;
+                m_loadedShot = CreateShot(BubbleColorMask.colorless);
+                BubbleQueue.Load(m_loadedShot, "super");
             }
+        }
+
+        private void LoadBooster(BoosterType type)
+        {
+            m_activeBooster = type;
+            m_loadedShot = CreateShot(type == BoosterType.RainbowBubble ? super.superColor : BubbleColorMask.colorless);
+            BubbleQueue.Load(m_loadedShot, type.ToString());
+        }
+
+        private void UnloadBooster()
+        {
+            m_activeBooster = null;
+            m_loadedShot = null;
+            BubbleQueue.Unload();
+        }
+
+        /// <summary>A booster or the super leaves the launcher: it counts as used unless a video gave it.</summary>
+        private void HandleBubbleThrown(IBubble bubble)
+        {
+            m_thrownShot = bubble == m_loadedShot ? m_loadedShot : null;
+            m_thrownBooster = m_thrownShot == null ? null : m_activeBooster;
+            if (m_thrownShot != null && m_isSuperActive)
+            {
+                super.value = 0f;
+            }
+            else if (m_thrownBooster.HasValue && !RewardedBoosterHelper.ShouldBlockIncrement(m_thrownBooster.Value))
+            {
+                LannodexSaveService.Instance.playerData.totalBoostersUsed++;
+            }
+            m_loadedShot = null;
+            m_activeBooster = null;
+            m_isSuperActive = m_isSuperActive && m_thrownShot == null;
+        }
+
+        /// <summary>
+        /// A booster shot does its work: the rainbow bubble matches every colour, a zap pops its
+        /// column or its row, the colour clear pops every bubble of the colour it touches, and the
+        /// super pops all around it.
+        /// </summary>
+        protected override void ActivateShot(ColoredBubble shot)
+        {
+            if (shot != m_thrownShot)
+            {
+                base.ActivateShot(shot);
+                return;
+            }
+            BoosterType? booster = m_thrownBooster;
+            m_thrownShot = null;
+            m_thrownBooster = null;
+            if (booster == BoosterType.RainbowBubble)
+            {
+                base.ActivateShot(shot);
+                return;
+            }
+            Vector3 landed = Board.GetPosition(shot.Position);
+            BubbleColorMask cleared = booster == BoosterType.ColorClear ? TouchedColor(shot) : BubbleColorMask.colorless;
+            List<IBubble> hit = Board.bubbles.Where(b =>
+            {
+                Vector3 position = Board.GetPosition(b.Position);
+                switch (booster)
+                {
+                    case BoosterType.VerticalZap:
+                        return Mathf.Abs(position.x - landed.x) < 0.6f;
+                    case BoosterType.HorizontalZap:
+                        return b.Position.row == shot.row;
+                    case BoosterType.ColorClear:
+                        return b == shot || b.bubbleColorMask.IsColor(cleared);
+                    default:
+                        return Vector3.Distance(position, landed) <= m_superRadius;
+                }
+            }).OrderBy(b => Vector3.Distance(Board.GetPosition(b.Position), landed)).ToList();
+            for (int i = 0; i < hit.Count; i++)
+            {
+                hit[i].SchedulePop(0.03f * i, false);
+            }
+        }
+
+        private BubbleColorMask TouchedColor(ColoredBubble shot)
+        {
+            var neighbors = new VectorHex[6];
+            shot.Position.GetNeighborsNonAlloc(neighbors);
+            foreach (VectorHex neighbor in neighbors)
+            {
+                IBubble touched = Board.IsValidGridPosition(neighbor) ? Board.GetCells(neighbor).FirstOrDefault(b => b.bubbleColorMask.HasColor()) : null;
+                if (touched != null)
+                {
+                    return touched.bubbleColorMask.GetEnumerable().First();
+                }
+            }
+            return BubbleColorMask.colorless;
         }
 
         /// <summary>Tells those who follow the launcher that what it holds has changed.</summary>
