@@ -86,11 +86,16 @@ namespace Lannodex.Host
                     return string.Empty;
                 case "menu":
                     return Menu(argument, words.Length > 2 ? words[2] : null);
+                case "background":
+                case "foreground":
+                    Player.Background(words[0] == "background");
+                    Frames(FrameSeconds);
+                    return string.Empty;
                 case "quit":
                     Application.Quit();
                     return "bye";
                 default:
-                    return "commands: screen, tap NAME, type NAME TEXT, key NAME, press X Y, move X Y, release X Y, wait SECONDS, menu OBJECT METHOD, quit";
+                    return "commands: screen, tap NAME, type NAME TEXT, key NAME, press X Y, move X Y, release X Y, wait SECONDS, menu OBJECT METHOD, background, foreground, quit";
             }
         }
 

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 namespace Sony
 {
     /// <summary>
-    /// In-app marketing messages: a trigger asks the marketing SDK for the message it holds for it.
+    /// In-app marketing messages: a trigger asks the marketing SDK for the message it holds for it,
+    /// and the caller hears whether one was shown. The SDK here holds none.
     /// </summary>
     public static class IAM
     {
@@ -17,6 +18,7 @@ namespace Sony
                 eventPayload["source"] = source;
             }
             SwrveComponent.Instance.SDK.NamedEvent(trigger, eventPayload);
+            shownCallback?.Invoke(false);
         }
     }
 }

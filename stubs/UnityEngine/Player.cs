@@ -134,6 +134,16 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>The app leaves the screen (or comes back): focus and pause reach every script.</summary>
+        public static void Background(bool paused)
+        {
+            foreach (MonoBehaviour b in Behaviours().Where(b => b.m_started && b.isActiveAndEnabled).ToArray())
+            {
+                Send(b, "OnApplicationFocus", !paused);
+                Send(b, "OnApplicationPause", paused);
+            }
+        }
+
         public static void Quit()
         {
             if (HasQuit)
@@ -401,6 +411,10 @@ namespace UnityEngine
                 if (c is Behaviour b)
                 {
                     ((Behaviour)copy).enabled = b.enabled;
+                }
+                if (c is UI.Button button)
+                {
+                    ((UI.Button)copy).m_persistentMethod = button.m_persistentMethod;
                 }
                 go.Attach(copy);
                 map[c] = copy;

@@ -47,7 +47,8 @@ namespace UnityEngine
         /// Builds a blank prefab or scene object: the components listed under "components" added,
         /// values from Resources/name.json (keyed by script type name, or plain for a one-script
         /// prefab), the references under "links" (field name: path from a root) set, null
-        /// references filled, and the children listed under "inactive" turned off.
+        /// references filled, the buttons under "clicks" (child: method) wired to a script's
+        /// method, as the editor wires them, and the children listed under "inactive" turned off.
         /// </summary>
         internal static void Build(GameObject go, string resourceName)
         {
@@ -75,6 +76,14 @@ namespace UnityEngine
                 Link(scripts, link.Name, (string)link.Value);
             }
             Fill(go);
+            foreach (JProperty click in (data?["clicks"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                UI.Button button = go.transform.Find(click.Name)?.GetComponent<UI.Button>();
+                if (button != null)
+                {
+                    button.m_persistentMethod = (string)click.Value;
+                }
+            }
             foreach (JToken child in (JArray)data?["inactive"] ?? new JArray())
             {
                 go.transform.Find((string)child)?.gameObject.SetActive(false);

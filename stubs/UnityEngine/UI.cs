@@ -255,11 +255,23 @@ namespace UnityEngine.UI
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
+        /// <summary>A method the prefab wires the click to, called on the nearest script above that has it.</summary>
+        internal string m_persistentMethod;
+
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (isActiveAndEnabled && interactable)
             {
                 onClick.Invoke();
+                for (Transform t = transform; m_persistentMethod != null && t != null; t = t.parent)
+                {
+                    MonoBehaviour target = System.Array.Find(t.GetComponents<MonoBehaviour>(), script => Player.FindMethod(script.GetType(), m_persistentMethod) != null);
+                    if (target != null)
+                    {
+                        Player.Send(target, m_persistentMethod);
+                        break;
+                    }
+                }
             }
         }
     }

@@ -4,13 +4,20 @@ using QuameVio.Lannodex;
 namespace QuameVio.ExampleProject
 {
     /// <summary>
-    /// Hearts kept in the save: up to five, one more every half hour while below, extra hearts
-    /// over the five, and unlimited hearts until a time.
+    /// Hearts kept in the save: up to MAX_HEARTS, one more every HEART_REFILL_MINUTES (UTC clock)
+    /// while below, extra hearts over the most, and unlimited hearts until a time.
     /// </summary>
     public class HeartService : IHeartService
     {
-        public const int MaxHearts = 5;
-        private static readonly TimeSpan s_refillTime = TimeSpan.FromMinutes(30);
+        private static int MaxHearts
+        {
+            get { return GameConstants.GetInt("MAX_HEARTS"); }
+        }
+
+        private static TimeSpan s_refillTime
+        {
+            get { return TimeSpan.FromMinutes(GameConstants.GetInt("HEART_REFILL_MINUTES")); }
+        }
 
         private static LannodexPlayerData playerData
         {
