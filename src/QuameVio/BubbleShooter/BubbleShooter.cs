@@ -20,7 +20,7 @@ namespace QuameVio.BubbleShooter
         [SerializeField] private int m_columns = 10;
         [SerializeField] private int m_rows = 14;
         [SerializeField] private int m_secondChanceBubbles = 5;
-        [SerializeField] private float m_winSequenceSeconds = 2f;
+        [SerializeField] private float m_winSequenceSeconds = 1f;
 
         private bool m_inputEnabled;
         private bool m_isResolving;
@@ -28,7 +28,9 @@ namespace QuameVio.BubbleShooter
         private bool m_isWon;
         private bool m_isFinished;
         private bool m_inWinSequence;
-        private bool m_skipWinSequence;
+
+        /// <summary>The player pressed to skip the celebration of the win.</summary>
+        protected bool isWinSequenceSkipped { get; private set; }
 
         public event Action WinEventStart;
         public event Action WinSequenceSkippedEvent;
@@ -90,7 +92,8 @@ namespace QuameVio.BubbleShooter
             }
             Board = null;
             TurnCount = 0;
-            m_isResolving = m_isPaused = m_isWon = m_isFinished = m_inWinSequence = m_skipWinSequence = false;
+            m_isResolving = m_isPaused = m_isWon = m_isFinished = m_inWinSequence = false;
+            isWinSequenceSkipped = false;
             InputEnabled = false;
         }
 
@@ -276,12 +279,12 @@ namespace QuameVio.BubbleShooter
             WinEventStart?.Invoke();
             m_inWinSequence = true;
             yield return StartCoroutine(WinBonusRoutine());
-            for (float end = Time.time + m_winSequenceSeconds; Time.time < end && !m_skipWinSequence;)
+            for (float end = Time.time + m_winSequenceSeconds; Time.time < end && !isWinSequenceSkipped;)
             {
                 yield return null;
             }
             m_inWinSequence = false;
-            if (m_skipWinSequence)
+            if (isWinSequenceSkipped)
             {
                 WinSequenceSkippedEvent?.Invoke();
             }
@@ -298,7 +301,7 @@ namespace QuameVio.BubbleShooter
         {
             if (m_inWinSequence && Input.GetMouseButtonDown(0))
             {
-                m_skipWinSequence = true;
+                isWinSequenceSkipped = true;
             }
         }
 

@@ -399,7 +399,7 @@ namespace QuameVio.Lannodex {
                 Sony.Analytics.Funnel_event(FunnelEvents.WIN_FIRST_LEVEL);
             }
 
-            PlayerPrefs.SetInt("currentLevelAttempts", 0);
+            SaveService.playerData.currentLevelAttempts = 0;
             DisplayEndGamePopupDelayed();
         }
 

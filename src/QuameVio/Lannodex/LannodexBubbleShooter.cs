@@ -21,7 +21,7 @@ namespace QuameVio.Lannodex
         [SerializeField] private PopEffectPool m_popEffectPool;
         [SerializeField] private Transform m_collectTarget;
         [SerializeField] private float m_superFillPerBubble = 0.05f;
-        [SerializeField] private float m_bonusFireworksSeconds = 2f;
+        [SerializeField] private float m_bonusSecondsPerBubble = 0.2f;
         [SerializeField] private int m_moreBubblesCount = 5;
         [SerializeField] private int m_starShowerCount = 5;
         [SerializeField] private float m_superRadius = 2.1f;
@@ -177,12 +177,21 @@ namespace QuameVio.Lannodex
             }
         }
 
+        /// <summary>The bubbles left go up as fireworks, one after the other, under the star shower; a press skips them.</summary>
         protected override IEnumerator WinBonusRoutine()
         {
             if (BubbleQueue.bubbleCount > 0)
             {
                 BonusFireworksStartedEvent?.Invoke();
-                yield return new WaitForSeconds(m_bonusFireworksSeconds);
+                if (starShowerAnimator != null)
+                {
+                    starShowerAnimator.SetTrigger("Bonus");
+                }
+            }
+            while (BubbleQueue.bubbleCount > 0 && !isWinSequenceSkipped)
+            {
+                Destroy(BubbleQueue.Take().gameObject);
+                yield return new WaitForSeconds(m_bonusSecondsPerBubble);
             }
         }
 

@@ -48,9 +48,16 @@ namespace QuameVio.Lannodex
             s_playEndTime = DateTime.UtcNow;
         }
 
-        /// <summary>Sends the level's stats with its outcome; a retry counts towards the next one.</summary>
+        /// <summary>
+        /// Sends the level's stats with its outcome; a level lost or quit is one more attempt at it,
+        /// and a retry counts towards the next one.
+        /// </summary>
         public static void FinishTracking(LevelOutcome outcome, bool isRetry = false)
         {
+            if (outcome != LevelOutcome.WON)
+            {
+                LannodexSaveService.Instance.playerData.currentLevelAttempts++;
+            }
             var stats = new Dictionary<string, object>
             {
                 { "outcome", outcome.ToString() },
@@ -58,6 +65,7 @@ namespace QuameVio.Lannodex
                 { "bubblesRemaining", bubblesRemaining },
                 { "secondChancesPurchased", secondChancesPurchased },
                 { "retryAmount", retryAmount },
+                { "attempts", LannodexSaveService.Instance.playerData.currentLevelAttempts },
                 { "extraBubbles", boostersUsed_extraBubbles },
                 { "starShower", boostersUsed_starShower },
                 { "verticalZap", boostersPurchased_verticalZap },
