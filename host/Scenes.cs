@@ -21,6 +21,11 @@ namespace Lannodex.Host
                 new SceneObject("TitleScreen", "QuameVio.Lannodex.TitleScreenController"),
                 new SceneObject("MivilinInventory", "QuameVio.Lannodex.MivilinInventory")
             };
+            table["Collection"] = new[]
+            {
+                new SceneObject("CollectionController", "PlayMakerFSM"),
+                new SceneObject("CollectionHud", "QuameVio.Lannodex.CollectionHudManager", "QuameVio.Lannodex.MivilinInventory")
+            };
             table["LannodexGameplay"] = new[]
             {
                 new SceneObject("Game", "QuameVio.Lannodex.MivilinGameInitializer", "QuameVio.Lannodex.LannodexActualGame",

@@ -80,6 +80,11 @@ namespace Sony
             });
         }
 
+        public static void Tutorial_Event(string tutorial)
+        {
+            Send("tutorial." + tutorial);
+        }
+
         public static void Lives_Event(LifeEffector effector)
         {
             Send("lives." + effector.ToString().ToLowerInvariant());

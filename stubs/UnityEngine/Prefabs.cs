@@ -148,6 +148,16 @@ namespace UnityEngine
                     {
                         FillObject(root, owner, value, value.GetType(), depth + 1);
                     }
+                    else if (value is IList list && depth < MaxDepth)
+                    {
+                        foreach (object element in list)
+                        {
+                            if (element != null && IsPlainSerializable(element.GetType()))
+                            {
+                                FillObject(root, owner, element, element.GetType(), depth + 1);
+                            }
+                        }
+                    }
                     continue;
                 }
                 object filled = Make(root, owner, f.FieldType, Child(f.Name), depth);
@@ -244,7 +254,10 @@ namespace UnityEngine
             return child.transform;
         }
 
-        /// <summary>Copies the serialized fields of a clone's source, remapping references inside the cloned tree.</summary>
+        /// <summary>
+        /// Copies the serialized fields of a clone's source, remapping references inside the cloned
+        /// tree; plain serializable objects are copied by value, as the engine does.
+        /// </summary>
         internal static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {
             foreach (FieldInfo f in SerializedFields(source.GetType()))
@@ -258,6 +271,12 @@ namespace UnityEngine
             if (value is Object o)
             {
                 return map.TryGetValue(o, out Object mapped) ? mapped : o;
+            }
+            if (value != null && IsPlainSerializable(value.GetType()))
+            {
+                object copy = Activator.CreateInstance(value.GetType());
+                CopyFields(value, copy, map);
+                return copy;
             }
             if (value is Array array)
             {

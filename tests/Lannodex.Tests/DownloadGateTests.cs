@@ -28,7 +28,7 @@ namespace Lannodex.Tests
                 session.Run("tap okButton");
                 session.Run("wait 1");
                 Assert.Null(session.Active("LoadingBarPopup"));
-                Assert.Contains("asked for Collection", session.Run("screen"));
+                Assert.StartsWith("scene: Collection", session.Run("screen"));
             }
         }
     }

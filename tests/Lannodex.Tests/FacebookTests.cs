@@ -28,8 +28,8 @@ namespace Lannodex.Tests
                 Assert.Contains("x250", session.Active("FacebookLoginRewardPopup/coinQuantityText") ?? session.Run("screen"));
                 session.Run("tap closeButton");
                 session.Run("wait 1");
-                Assert.Equal(250, Coins(session));
-                Assert.Contains("asked for Collection", session.Run("screen"));
+                Assert.StartsWith("scene: Collection", session.Run("screen"));
+                Assert.Equal(750, Coins(session));
                 JObject cloud = JObject.Parse(File.ReadAllText(Path.Combine(session.Home, "cloud", "players", "1001.json")));
                 Assert.True((bool)cloud["earnedFacebookIncent"]);
 
@@ -46,8 +46,8 @@ namespace Lannodex.Tests
                     next.Run("tap facebookButton");
                     next.Run("wait 1");
                     Assert.Null(next.Active("FacebookLoginRewardPopup"));
-                    Assert.Equal(250, Coins(next));
-                    Assert.Contains("asked for Collection", next.Run("screen"));
+                    Assert.Equal(750, Coins(next));
+                    Assert.StartsWith("scene: Collection", next.Run("screen"));
                 }
             }
         }
@@ -77,7 +77,8 @@ namespace Lannodex.Tests
                 session.Run("wait 1");
                 session.Run("tap closeButton");
                 session.Run("wait 1");
-                Assert.Single(session.Errors, e => e.Contains("'Collection' couldn't be loaded"));
+                Assert.StartsWith("scene: Collection", session.Run("screen"));
+                Assert.Empty(session.Errors);
             }
         }
     }

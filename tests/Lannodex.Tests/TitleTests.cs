@@ -26,18 +26,6 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void AReturningPlayersPlayAsksForTheCollection()
-        {
-            using (var session = new Session(Session.ReturningPlayer(5)))
-            {
-                Assert.Null(session.Active("AgeGatePopup"));
-                Assert.Null(session.Active("spaSplash"));
-                session.Run("tap playButton");
-                Assert.Contains("asked for Collection", session.Run("screen"));
-            }
-        }
-
-        [Fact]
         public void AnEuAdultGetsTheLegalPopupAndAChildGetsNoFacebookButton()
         {
             CultureInfo culture = CultureInfo.CurrentCulture;

@@ -30,7 +30,7 @@ namespace Lannodex.Tests
                     Assert.Equal(100, (int)PlayerData(restarted).lastLevelCompleted);
                 }
                 session.Run("tap homeButton");
-                Assert.Contains("asked for Collection", session.Run("screen"));
+                Assert.StartsWith("scene: Collection", session.Run("screen"));
             }
         }
 

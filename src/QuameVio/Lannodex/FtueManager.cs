@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
 using QuameVio.Popups;
@@ -7,9 +8,10 @@ using UnityEngine;
 namespace QuameVio.Lannodex
 {
     /// <summary>
-    /// The booster and super tutorials of the levels: each plays on the level right after the
-    /// one that unlocks it, which opens with the new booster's popup, until the player has shot
-    /// with the booster.
+    /// The tutorials. In the levels, each booster and the super is taught on the level right after
+    /// the one that unlocks it, which opens with the new booster's popup, until the player has
+    /// shot with it. In the collection, a tutorial (Resources/Ftues/name) opens its popup and
+    /// allows only its inputs until it is tapped away.
     /// </summary>
     public class FtueManager
     {
@@ -87,6 +89,33 @@ namespace QuameVio.Lannodex
             };
             popup.ConfirmEvent += close;
             popup.CloseEvent += close;
+            NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
+        }
+
+        public void OpenCollectionFtue(string ftueName)
+        {
+            Ftue ftue = JsonConvert.DeserializeObject<Ftue>(Resources.Load<TextAsset>("Ftues/" + ftueName).text);
+            if (ftue.allowedInputs.Length > 0)
+            {
+                InputLocker.allowedInputs = InputLocker.Inputs.NONE;
+                foreach (InputLocker.Inputs input in ftue.allowedInputs)
+                {
+                    InputLocker.allowedInputs |= input;
+                }
+            }
+            ClosePopup popup = NewPopupService.Instance.GetPopup<ClosePopup>(ftue.prefabName);
+            popup.GetComponent<FtueInitializer>().Initialize(ftue);
+            Action close = null;
+            close = () =>
+            {
+                popup.CloseEvent -= close;
+                NewPopupService.Instance.ClosePopup(popup);
+                InputLocker.Reset();
+            };
+            if (Array.IndexOf(ftue.closeConditions, Ftue.CloseCondition.TAP) >= 0)
+            {
+                popup.CloseEvent += close;
+            }
             NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
         }
 

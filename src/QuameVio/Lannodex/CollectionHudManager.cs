@@ -1,0 +1,102 @@
+using System;
+using QuameVio.BubbleShooter;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace QuameVio.Lannodex
+{
+    /// <summary>
+    /// The collection's HUD: the coins, Play (the next level), the coin shop, and the placemat,
+    /// whose scrolling it turns on and off.
+    /// </summary>
+    public class CollectionHudManager : MonoBehaviour
+    {
+        private const string GameplaySceneName = "LannodexGameplay";
+
+        [SerializeField] private Text m_coinsText;
+        [SerializeField] private PulsePlayButton m_playButton;
+        [SerializeField] private Button m_coinShopButton;
+        [SerializeField] private ScrollRect m_placematScroll;
+        [SerializeField] private PlacematViewModel m_placematViewModel;
+        [SerializeField] private IconDatabase m_iconDatabase;
+        [SerializeField] private MivilinInventory m_inventory;
+
+        private CoinStoreFlowController m_coinStoreFlowController;
+
+        public event Action GoingToGameplayStarted;
+
+        public PlacematViewModel PlacematViewModel
+        {
+            get { return m_placematViewModel; }
+        }
+
+        private static LannodexSaveService SaveService
+        {
+            get { return LannodexSaveService.Instance; }
+        }
+
+        private void Awake()
+        {
+            m_playButton.GetComponent<Button>().onClick.AddListener(HandleGameplayRequested);
+            m_coinShopButton.onClick.AddListener(HandleCoinShopRequested);
+        }
+
+        private void OnEnable()
+        {
+            m_inventory.CoinCountChanged += HandleCoinCountChanged;
+            HandleCoinCountChanged(SaveService.playerData.GetCoins());
+        }
+
+        private void OnDisable()
+        {
+            m_inventory.CoinCountChanged -= HandleCoinCountChanged;
+        }
+
+        private void HandleCoinCountChanged(int coins)
+        {
+            m_coinsText.text = coins.ToString();
+        }
+
+        /// <summary>Plays the next level, past the essential downloads from level 99; with none left, says so.</summary>
+        public void HandleGameplayRequested()
+        {
+            if (InputLocker.IsLocked(InputLocker.Inputs.PLAY_LEVEL))
+            {
+                return;
+            }
+            int levelIndex = SaveService.playerData.highestLevelCompletedIndex + 1;
+            if (levelIndex >= MaxPlayableLevel.MaxLevelNumber)
+            {
+                GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>().SendEvent("AllLevelsCompleted");
+                return;
+            }
+            if (levelIndex + 1 >= 99 && !EssentialCDNFilesManager.AreAllFilesDownloaded)
+            {
+                new EssentialCDNFilesPopupFlowController().StartFlow(HandleGameplayRequested);
+                return;
+            }
+            GoingToGameplayStarted?.Invoke();
+            BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
+            BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
+            BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
+            BaseGameInitializer.PlayLevel(GameplaySceneName);
+        }
+
+        public void HandleCoinShopRequested()
+        {
+            m_coinStoreFlowController = new CoinStoreFlowController();
+            m_coinStoreFlowController.StartFlow(m_iconDatabase);
+        }
+
+        public void ModifyScrollInput(bool isOn)
+        {
+            m_placematScroll.enabled = isOn;
+        }
+
+        /// <summary>The tutorial that shows the way to Play.</summary>
+        public void OpenFTUEPlayButtonPopup()
+        {
+            FtueManager.Instance.OpenCollectionFtue("PlayButton");
+        }
+    }
+}
