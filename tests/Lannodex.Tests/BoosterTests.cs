@@ -18,18 +18,6 @@ namespace Lannodex.Tests
             return session;
         }
 
-        private static int Coins(Session session)
-        {
-            dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-            return (int)saveService.playerData.GetCoins();
-        }
-
-        private static int BoostersUsed(Session session)
-        {
-            dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-            return (int)saveService.playerData.totalBoostersUsed;
-        }
-
         [Fact]
         public void AHorizontalZapBoughtForCoinsPopsTheRowItLandsIn()
         {
@@ -38,7 +26,7 @@ namespace Lannodex.Tests
                 session.Run("tap horizontalZapButton");
                 Assert.NotNull(session.Active("BuyBoosterPopup"));
                 session.Run("tap confirmButton");
-                Assert.Equal(210, Coins(session));
+                Assert.Equal(210, (int)session.PlayerData.GetCoins());
                 Assert.NotNull(session.Active("loadedBubble HorizontalZap"));
 
                 session.Shoot(5.5f, 11.39f);
@@ -46,7 +34,7 @@ namespace Lannodex.Tests
                 Assert.Null(session.Active("ColoredBubble red cell 9,2"));
                 Assert.NotNull(session.Active("ColoredBubble blue cell 0,1"));
                 Assert.Contains("text=\"5\"", session.Active("bubblesLeftText"));
-                Assert.Equal(1, BoostersUsed(session));
+                Assert.Equal(1, (int)session.PlayerData.totalBoostersUsed);
             }
         }
 
@@ -95,8 +83,7 @@ namespace Lannodex.Tests
                 Assert.DoesNotContain("fill=", session.Active("fillImage"));
                 Assert.Contains("/ 27", session.Active("bubbleCountText"));
                 Assert.DoesNotContain("27 / 27", session.Active("bubbleCountText"));
-                dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-                Assert.Equal(0, (int)saveService.playerData.GetTotalBoosters());
+                Assert.Equal(0, (int)session.PlayerData.GetTotalBoosters());
             }
         }
 
@@ -114,7 +101,7 @@ namespace Lannodex.Tests
                 session.Run("tap confirmButton");
                 Assert.NotNull(session.Active("CoinStorePopup"));
                 Assert.Null(session.Active("loadedBubble"));
-                Assert.Equal(50, Coins(session));
+                Assert.Equal(50, (int)session.PlayerData.GetCoins());
             }
         }
 
@@ -132,7 +119,7 @@ namespace Lannodex.Tests
 
                 session.Run("tap superButton");
                 session.Run("tap confirmButton");
-                Assert.Equal(40, Coins(session));
+                Assert.Equal(40, (int)session.PlayerData.GetCoins());
                 Assert.DoesNotContain("fill=", session.Active("fillImage"));
                 session.Run("tap superButton");
                 Assert.NotNull(session.Active("loadedBubble super"));
@@ -165,7 +152,7 @@ namespace Lannodex.Tests
                     session.Run("tap closeButton");
                     Assert.NotNull(session.Active("loadedBubble RainbowBubble"));
                     session.Shoot(5.5f, 11.39f);
-                    Assert.Equal(0, BoostersUsed(session));
+                    Assert.Equal(0, (int)session.PlayerData.totalBoostersUsed);
                 }
             }
             finally

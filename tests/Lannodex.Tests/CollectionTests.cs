@@ -18,12 +18,6 @@ namespace Lannodex.Tests
             return session;
         }
 
-        private static dynamic PlayerData(Session session)
-        {
-            dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-            return saveService.playerData;
-        }
-
         [Fact]
         public void TheTitleLeadsToTheCollectionWhoseFirstVisitGivesTheStarterCoinsOnce()
         {
@@ -51,14 +45,14 @@ namespace Lannodex.Tests
         {
             using (Session session = Collection(34, PlayTutorialDone))
             {
-                Assert.Contains("winterLocation", (System.Collections.Generic.List<string>)PlayerData(session).UnlockedCollectionLocations);
-                Assert.Contains("INITIAL_LOCATION_FTUE", (System.Collections.Generic.List<string>)PlayerData(session).completedFtues);
+                Assert.Contains("winterLocation", (System.Collections.Generic.List<string>)session.PlayerData.UnlockedCollectionLocations);
+                Assert.Contains("INITIAL_LOCATION_FTUE", (System.Collections.Generic.List<string>)session.PlayerData.completedFtues);
                 Assert.Null(session.Active("FacebookConnectPopup"));
             }
             using (Session session = Collection(4, PlayTutorialDone))
             {
-                Assert.DoesNotContain("winterLocation", (System.Collections.Generic.List<string>)PlayerData(session).UnlockedCollectionLocations);
-                Assert.DoesNotContain("INITIAL_LOCATION_FTUE", (System.Collections.Generic.List<string>)PlayerData(session).completedFtues);
+                Assert.DoesNotContain("winterLocation", (System.Collections.Generic.List<string>)session.PlayerData.UnlockedCollectionLocations);
+                Assert.DoesNotContain("INITIAL_LOCATION_FTUE", (System.Collections.Generic.List<string>)session.PlayerData.completedFtues);
                 Assert.NotNull(session.Active("FacebookConnectPopup"));
                 session.Run("tap cancelButton");
                 Assert.Null(session.Active("FacebookConnectPopup"));

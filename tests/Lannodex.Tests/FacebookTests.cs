@@ -12,12 +12,6 @@ namespace Lannodex.Tests
             File.WriteAllText(Path.Combine(home, "facebook.json"), "{\"id\": \"1001\", \"name\": \"Ada Tester\", \"friends\": []}");
         }
 
-        private static int Coins(Session session)
-        {
-            dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-            return (int)saveService.playerData.GetCoins();
-        }
-
         [Fact]
         public void ALoginGrantsTheRewardOnceMovesTheSaveToTheFacebookIdAndGoesOn()
         {
@@ -29,7 +23,7 @@ namespace Lannodex.Tests
                 session.Run("tap closeButton");
                 session.Run("wait 1");
                 Assert.StartsWith("scene: Collection", session.Run("screen"));
-                Assert.Equal(750, Coins(session));
+                Assert.Equal(750, (int)session.PlayerData.GetCoins());
                 JObject cloud = JObject.Parse(File.ReadAllText(Path.Combine(session.Home, "cloud", "players", "1001.json")));
                 Assert.True((bool)cloud["earnedFacebookIncent"]);
 
@@ -46,7 +40,7 @@ namespace Lannodex.Tests
                     next.Run("tap facebookButton");
                     next.Run("wait 1");
                     Assert.Null(next.Active("FacebookLoginRewardPopup"));
-                    Assert.Equal(750, Coins(next));
+                    Assert.Equal(750, (int)next.PlayerData.GetCoins());
                     Assert.StartsWith("scene: Collection", next.Run("screen"));
                 }
             }

@@ -29,8 +29,7 @@ namespace Lannodex.Tests
                 Assert.Null(session.Active("ColoredBubble"));
                 session.Run("wait 5");
                 Assert.NotNull(session.Active("MissionTallyPopup"));
-                dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-                Assert.Equal(-1, (int)saveService.playerData.highestLevelCompletedIndex);
+                Assert.Equal(-1, (int)session.PlayerData.highestLevelCompletedIndex);
 
                 session.Run("tap playButton");
                 session.Run("wait 2");

@@ -21,12 +21,6 @@ namespace Lannodex.Tests
             return session;
         }
 
-        private static dynamic PlayerData(Session session)
-        {
-            dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-            return saveService.playerData;
-        }
-
         [Fact]
         public void DecliningTheSecondChanceTakesAHeartAndTheLosePopupReplays()
         {
@@ -34,7 +28,7 @@ namespace Lannodex.Tests
             {
                 session.Run("tap cancelButton");
                 Assert.Contains("text=\"4\"", session.Active("heartCountText"));
-                Assert.Equal(4, (int)PlayerData(session).hearts);
+                Assert.Equal(4, (int)session.PlayerData.hearts);
                 session.Run("tap confirmButton");
                 session.Run("wait 1");
                 Assert.Contains("Level 100", session.Active("levelHeaderText"));
@@ -50,7 +44,7 @@ namespace Lannodex.Tests
                 session.Run("tap freebeeButton");
                 Assert.Null(session.Active("SecondChancePopup"));
                 Assert.Contains("text=\"5\"", session.Active("bubblesLeftText"));
-                Assert.True((bool)PlayerData(session).usedFreebeeSecondChance);
+                Assert.True((bool)session.PlayerData.usedFreebeeSecondChance);
                 for (int i = 0; i < 5; i++)
                 {
                     session.Shoot(5, 8);
@@ -59,7 +53,7 @@ namespace Lannodex.Tests
                 Assert.Null(session.Active("freebeeButton"));
                 Assert.Contains("text=\"90\"", session.Active("costText"));
                 session.Run("tap confirmButton");
-                Assert.Equal(210, (int)PlayerData(session).GetCoins());
+                Assert.Equal(210, (int)session.PlayerData.GetCoins());
                 for (int i = 0; i < 5; i++)
                 {
                     session.Shoot(5, 8);
@@ -74,7 +68,7 @@ namespace Lannodex.Tests
             using (Session session = Lost(5, 0, "\"unlimitedHeartsEndTime\": \"" + DateTime.UtcNow.AddHours(1).ToString("o") + "\""))
             {
                 session.Run("tap cancelButton");
-                Assert.Equal(5, (int)PlayerData(session).hearts);
+                Assert.Equal(5, (int)session.PlayerData.hearts);
             }
             using (Session session = Session.BeforeLevel(Level, 5, "\"hearts\": 3, \"heartReplenishStartTime\": \"" + DateTime.UtcNow.AddMinutes(-31).ToString("o") + "\""))
             {
@@ -96,15 +90,15 @@ namespace Lannodex.Tests
                 Assert.Contains("29:5", session.Active("heartTimerText"));
                 session.Run("tap confirmButton");
                 Assert.NotNull(session.Active("CoinStorePopup"));
-                Assert.Equal(0, (int)PlayerData(session).hearts);
+                Assert.Equal(0, (int)session.PlayerData.hearts);
             }
             using (Session session = Lost(1, 150))
             {
                 session.Run("tap cancelButton");
                 session.Run("tap confirmButton");
                 session.Run("tap confirmButton");
-                Assert.Equal(5, (int)PlayerData(session).hearts);
-                Assert.Equal(50, (int)PlayerData(session).GetCoins());
+                Assert.Equal(5, (int)session.PlayerData.hearts);
+                Assert.Equal(50, (int)session.PlayerData.GetCoins());
                 session.Run("wait 1");
                 Assert.NotNull(session.Active("LevelInfoPopup"));
             }
@@ -117,14 +111,14 @@ namespace Lannodex.Tests
             {
                 session.Run("tap moreBubblesButton");
                 session.Run("tap playButton");
-                Assert.Equal(0, (int)PlayerData(session).GetTotalBoosters());
+                Assert.Equal(0, (int)session.PlayerData.GetTotalBoosters());
                 session.Run("background");
                 string save = File.ReadAllText(Path.Combine(session.Home, "device", "LannodexPlayerData.json")).Replace(" ", "");
                 Assert.Contains("\"hearts\":4", save);
-                Assert.Equal(1, (int)PlayerData(session).GetTotalBoosters());
+                Assert.Equal(1, (int)session.PlayerData.GetTotalBoosters());
                 session.Run("foreground");
-                Assert.Equal(5, (int)PlayerData(session).hearts);
-                Assert.Equal(0, (int)PlayerData(session).GetTotalBoosters());
+                Assert.Equal(5, (int)session.PlayerData.hearts);
+                Assert.Equal(0, (int)session.PlayerData.GetTotalBoosters());
             }
         }
 
@@ -143,7 +137,7 @@ namespace Lannodex.Tests
                 Assert.NotNull(session.Active("LoseHeartWarningPopup"));
                 session.Run("tap confirmButton");
                 Assert.NotNull(session.Active("LosePopup"));
-                Assert.Equal(4, (int)PlayerData(session).hearts);
+                Assert.Equal(4, (int)session.PlayerData.hearts);
             }
         }
     }

@@ -115,6 +115,16 @@ namespace Lannodex.Tests
             get { return (bool)m_hasQuit.GetValue(m_game); }
         }
 
+        /// <summary>The running game's save data (use it as dynamic).</summary>
+        public dynamic PlayerData
+        {
+            get
+            {
+                dynamic saveService = Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
+                return saveService.playerData;
+            }
+        }
+
         /// <summary>A static property of a game type, as the running game holds it (use it as dynamic).</summary>
         public object Static(string typeName, string property)
         {

@@ -7,12 +7,6 @@ namespace Lannodex.Tests
         /// <summary>Two reds at the top left: a red shot at the top, beside them, wins.</summary>
         private const string Level = "{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 1, \"rows\": [[\"red\", \"red\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\"]]}";
 
-        private static dynamic PlayerData(Session session)
-        {
-            dynamic saveService = session.Static("QuameVio.Lannodex.LannodexSaveService", "Instance");
-            return saveService.playerData;
-        }
-
         [Fact]
         public void AWinSavesTheProgressResetsTheAttemptsAndHomeGoesToTheCollection()
         {
@@ -22,12 +16,12 @@ namespace Lannodex.Tests
                 session.Shoot(2.5f, 13.2f);
                 session.Run("wait 3");
                 Assert.Contains("Level 100 complete!", session.Active("subHeaderText"));
-                Assert.Equal(0, (int)PlayerData(session).currentLevelAttempts);
+                Assert.Equal(0, (int)session.PlayerData.currentLevelAttempts);
 
                 using (var restarted = new Session(Session.CopyOf(session.Home)))
                 {
-                    Assert.Equal(99, (int)PlayerData(restarted).highestLevelCompletedIndex);
-                    Assert.Equal(100, (int)PlayerData(restarted).lastLevelCompleted);
+                    Assert.Equal(99, (int)restarted.PlayerData.highestLevelCompletedIndex);
+                    Assert.Equal(100, (int)restarted.PlayerData.lastLevelCompleted);
                 }
                 session.Run("tap homeButton");
                 Assert.StartsWith("scene: Collection", session.Run("screen"));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace QuameVio.BubbleShooter
@@ -74,6 +75,7 @@ namespace QuameVio.BubbleShooter
         private void Fly(float distance)
         {
             Board board = m_shooter.Board;
+            List<IBubble> bubbles = board.bubbles;
             Vector3 position = m_flyingBubble.transform.position;
             for (float flown = 0f; flown < distance; flown += Step)
             {
@@ -83,7 +85,7 @@ namespace QuameVio.BubbleShooter
                     position.x = position.x < 0.5f ? 1f - position.x : 2f * board.columns - 1f - position.x;
                     m_direction.x = -m_direction.x;
                 }
-                VectorHex? cell = FindLandingCell(board, position);
+                VectorHex? cell = FindLandingCell(board, bubbles, position);
                 if (cell.HasValue)
                 {
                     ColoredBubble shot = m_flyingBubble;
@@ -99,14 +101,14 @@ namespace QuameVio.BubbleShooter
         /// The free cell the shot sticks to once it touches a bubble or the top: the touched cell
         /// itself when only its upper layer is taken, else the free neighbour nearest the shot.
         /// </summary>
-        private static VectorHex? FindLandingCell(Board board, Vector3 position)
+        private static VectorHex? FindLandingCell(Board board, List<IBubble> bubbles, Vector3 position)
         {
             if (position.y >= board.GetPosition(new VectorHex(0, 0)).y)
             {
                 return Nearest(board, position, col => new VectorHex(col, 0), board.columns);
             }
             var neighbors = new VectorHex[6];
-            foreach (IBubble bubble in board.bubbles)
+            foreach (IBubble bubble in bubbles)
             {
                 if (Vector3.Distance(board.GetPosition(bubble.Position), position) >= ContactDistance)
                 {
