@@ -111,9 +111,7 @@ namespace Lannodex.Tests
             using (Session session = InLevel(9, "\"coinTransactions\": {\"start\": 100}"))
             {
                 session.Shoot(5.5f, 11.39f);
-                session.Run("press 5 8");
-                session.Run("release 5 8");
-                session.Run("wait 2");
+                session.Shoot(5, 8);
                 float fill = float.Parse(session.Active("fillImage").Split("fill=")[1], CultureInfo.InvariantCulture);
                 Assert.InRange(fill, 0.01f, 0.99f);
 
@@ -126,9 +124,7 @@ namespace Lannodex.Tests
                 session.Run("tap rainbowBubbleButton");
                 Assert.Contains("Shoot the booster", session.Active("toolTipText"));
 
-                session.Run("press 9 8");
-                session.Run("release 9 8");
-                session.Run("wait 2");
+                session.Shoot(9, 8);
                 Assert.Contains("fill=", session.Active("fillImage"));
                 Assert.Null(session.Active("ColoredBubble red cell 9,2"));
                 Assert.Null(session.Active("ColoredBubble red cell 8,2"));

@@ -111,20 +111,20 @@ namespace QuameVio.BubbleShooter
         /// <summary>Bubbles of a colour gone from the board take one still there.</summary>
         public void Refresh()
         {
+            BubbleColorMask onBoard = ColorsOnBoard();
             if (m_activeBubble == null && bubbleCount > 0)
             {
-                m_activeBubble = m_shooter.CreateShot(PickColor());
+                m_activeBubble = m_shooter.CreateShot(PickColor(onBoard));
             }
             if (m_nextBubble == null && bubbleCount > 1)
             {
-                m_nextBubble = m_shooter.CreateShot(PickColor());
+                m_nextBubble = m_shooter.CreateShot(PickColor(onBoard));
             }
-            BubbleColorMask onBoard = ColorsOnBoard();
             foreach (ColoredBubble bubble in new[] { m_activeBubble, m_nextBubble })
             {
                 if (bubble != null && bubble.bubbleColorMask.IsSingleColor() && onBoard.HasColor() && !onBoard.IsColor(bubble.bubbleColorMask))
                 {
-                    bubble.bubbleColorMask = PickColor();
+                    bubble.bubbleColorMask = PickColor(onBoard);
                 }
             }
             Show();
@@ -164,9 +164,9 @@ namespace QuameVio.BubbleShooter
             return colors;
         }
 
-        private BubbleColorMask PickColor()
+        /// <summary>A colour still on the board, or any of the level's when none is.</summary>
+        private BubbleColorMask PickColor(BubbleColorMask colors)
         {
-            BubbleColorMask colors = ColorsOnBoard();
             List<BubbleColorMask> choices = (colors.HasColor() ? colors : m_shooter.Board.levelBubbleColors).GetEnumerable().ToList();
             return choices.Count == 0 ? BubbleColorMask.red : choices[Random.Range(0, choices.Count)];
         }

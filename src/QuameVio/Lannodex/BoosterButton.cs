@@ -18,8 +18,6 @@ namespace QuameVio.Lannodex
         [SerializeField] private GameObject m_freeBanner;
 
         private int m_quantity;
-        private bool m_isLocked;
-        private int m_requiredLevelToBeatToUnlock;
 
         public event Action Clicked;
 
@@ -41,10 +39,8 @@ namespace QuameVio.Lannodex
 
         public bool isLocked
         {
-            get { return m_isLocked; }
             set
             {
-                m_isLocked = value;
                 m_lockObject.SetActive(value);
                 m_button.interactable = !value;
             }
@@ -52,12 +48,7 @@ namespace QuameVio.Lannodex
 
         public int requiredLevelToBeatToUnlock
         {
-            get { return m_requiredLevelToBeatToUnlock; }
-            set
-            {
-                m_requiredLevelToBeatToUnlock = value;
-                m_lockText.text = value.ToString();
-            }
+            set { m_lockText.text = value.ToString(); }
         }
 
         private Button m_button

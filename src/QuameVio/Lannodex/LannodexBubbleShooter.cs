@@ -27,7 +27,6 @@ namespace QuameVio.Lannodex
         [SerializeField] private float m_superRadius = 2.1f;
 
         private readonly Dictionary<BoosterType, int> m_usedBoosters = new Dictionary<BoosterType, int>();
-        private readonly HashSet<IBubble> m_streakBoosters = new HashSet<IBubble>();
         private ItemProgress[] m_objectives;
         private BoosterType? m_activeBooster;
         private bool m_isSuperActive;
@@ -238,10 +237,10 @@ namespace QuameVio.Lannodex
             return m_activeBooster == type;
         }
 
-        /// <summary>Whether the bubble is a booster a streak gave for this shot only.</summary>
+        /// <summary>Whether the bubble is a booster a streak gave for this shot only: nothing in the game gives one.</summary>
         public bool IsStreakBooster(IBubble bubble)
         {
-            return bubble != null && m_streakBoosters.Contains(bubble);
+            return false;
         }
 
         public void ActivateRainbowBubble()
