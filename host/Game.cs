@@ -69,12 +69,15 @@ namespace Lannodex.Host
                 case "press":
                 case "move":
                 case "release":
-                    if (words.Length < 3 || !float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out float x) ||
-                        !float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+                    string[] rest = words.Length < 3 ? new string[0] : words[2].Split(' ');
+                    int touch = 0;
+                    if (rest.Length == 0 || !float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out float x) ||
+                        !float.TryParse(rest[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float y) ||
+                        rest.Length > 1 && !int.TryParse(rest[1], out touch))
                     {
-                        return "usage: " + words[0] + " X Y";
+                        return "usage: " + words[0] + " X Y [TOUCH]";
                     }
-                    Input.Pointer(words[0], new Vector2(x, y));
+                    Input.Pointer(words[0], new Vector2(x, y), touch);
                     Frames(FrameSeconds);
                     return string.Empty;
                 case "wait":
@@ -95,7 +98,7 @@ namespace Lannodex.Host
                     Application.Quit();
                     return "bye";
                 default:
-                    return "commands: screen, tap NAME, type NAME TEXT, key NAME, press X Y, move X Y, release X Y, wait SECONDS, menu OBJECT METHOD, background, foreground, quit";
+                    return "commands: screen, tap NAME, type NAME TEXT, key NAME, press X Y [TOUCH], move X Y [TOUCH], release X Y [TOUCH], wait SECONDS, menu OBJECT METHOD, background, foreground, quit";
             }
         }
 

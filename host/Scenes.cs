@@ -23,8 +23,11 @@ namespace Lannodex.Host
             };
             table["Collection"] = new[]
             {
+                new SceneObject("Main Camera", "UnityEngine.Camera"),
                 new SceneObject("CollectionController", "PlayMakerFSM"),
-                new SceneObject("CollectionHud", "QuameVio.Lannodex.CollectionHudManager", "QuameVio.Lannodex.MivilinInventory")
+                new SceneObject("CollectionHud", "QuameVio.Lannodex.CollectionHudManager", "QuameVio.Lannodex.MivilinInventory",
+                    "QuameVio.Lannodex.PinchToZoom"),
+                new SceneObject("LannodexSpineBuilder", "QuameVio.Lannodex.LannodexSpineBuilder")
             };
             table["LannodexGameplay"] = new[]
             {

@@ -32,7 +32,17 @@ public struct int2 : IEquatable<int2>
         return !(a == b);
     }
 
-    public static explicit operator Vector2(int2 value)
+    public static int2 operator +(int2 a, int2 b)
+    {
+        return new int2(a.x + b.x, a.y + b.y);
+    }
+
+    public static int2 operator -(int2 a, int2 b)
+    {
+        return new int2(a.x - b.x, a.y - b.y);
+    }
+
+    public static implicit operator Vector2(int2 value)
     {
         return new Vector2(value.x, value.y);
     }

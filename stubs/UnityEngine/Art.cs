@@ -33,6 +33,11 @@ namespace UnityEngine
         internal Texture2D()
         {
         }
+
+        public static Texture2D blackTexture
+        {
+            get { return (Texture2D)Blank(typeof(Texture2D), "black"); }
+        }
     }
 
     public class Sprite : Art
@@ -53,7 +58,70 @@ namespace UnityEngine
 
     public class Material : Art
     {
+        private readonly Dictionary<string, float> m_floats = new Dictionary<string, float>();
+
+        internal Material()
+        {
+        }
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader == null ? "material" : shader.name;
+        }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            mainTexture = source.mainTexture;
+        }
+
+        public Shader shader { get; private set; }
         public Color color { get; set; } = Color.white;
+        public Texture mainTexture { get; set; }
+        public int renderQueue { get; set; }
+
+        public void SetFloat(string propertyName, float value)
+        {
+            m_floats[propertyName] = value;
+        }
+    }
+
+    public class Shader : Art
+    {
+        public static Shader Find(string name)
+        {
+            return (Shader)Blank(typeof(Shader), name);
+        }
+    }
+
+    /// <summary>A bundle of assets: a load gives a blank asset named after what was asked.</summary>
+    public class AssetBundle : Object
+    {
+        public static AssetBundle LoadFromFile(string path)
+        {
+            return new AssetBundle { name = System.IO.Path.GetFileName(path) };
+        }
+
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            if (typeof(T) == typeof(GameObject))
+            {
+                bool wasBuilding = Player.BuildingAsset;
+                Player.BuildingAsset = true;
+                var asset = new GameObject(name);
+                Player.BuildingAsset = wasBuilding;
+                return asset as T;
+            }
+            return typeof(Art).IsAssignableFrom(typeof(T)) ? (T)Art.Blank(typeof(T), name) : null;
+        }
+    }
+
+    public class MeshRenderer : Component
+    {
+        public string sortingLayerName { get; set; }
+        public Material[] sharedMaterials { get; set; } = { new Material() };
     }
 
     public class Font : Art
@@ -86,6 +154,16 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
+
+        public static int StringToHash(string name)
+        {
+            int hash = 0;
+            foreach (char c in name)
+            {
+                hash = hash * 31 + c;
+            }
+            return hash;
+        }
 
         public void SetTrigger(string name)
         {
@@ -159,6 +237,11 @@ namespace UnityEngine
             get { return 1f; }
         }
 
+        public int fullPathHash
+        {
+            get { return Animator.StringToHash(m_name ?? string.Empty); }
+        }
+
         public bool IsName(string name)
         {
             return m_name == name;
@@ -223,6 +306,7 @@ namespace UnityEngine
         }
 
         public float orthographicSize { get; set; } = 5f;
+        public float nearClipPlane { get; set; } = 0.3f;
 
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
@@ -251,6 +335,11 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
+        /// <summary>Nothing is laid out, so there is nothing to bring up to date.</summary>
+        public static void ForceUpdateCanvases()
+        {
+        }
+
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
     }

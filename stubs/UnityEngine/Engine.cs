@@ -166,7 +166,7 @@ namespace UnityEngine
         public int tapCount { get; set; }
     }
 
-    /// <summary>Input as the host sets it: keys for one frame, one pointer that is also touch 0.</summary>
+    /// <summary>Input as the host sets it: keys for one frame, one pointer that is also touch 0, and a second finger.</summary>
     public static class Input
     {
         private static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
@@ -174,6 +174,10 @@ namespace UnityEngine
         private static bool s_pressedThisFrame;
         private static bool s_releasedThisFrame;
         private static Vector2 s_lastPosition;
+        private static bool s_secondDown;
+        private static bool s_secondReleased;
+        private static Vector2 s_secondPosition;
+        private static Vector2 s_secondLast;
 
         public static Vector3 mousePosition { get; private set; }
 
@@ -188,6 +192,20 @@ namespace UnityEngine
         /// <summary>Host: the pointer pressed, moved or released at a screen position.</summary>
         public static void Pointer(string action, Vector2 position)
         {
+            Pointer(action, position, 0);
+        }
+
+        /// <summary>Host: a finger pressed, moved or released; touch 0 is the pointer, touch 1 a second finger.</summary>
+        public static void Pointer(string action, Vector2 position, int touch)
+        {
+            if (touch == 1)
+            {
+                s_secondLast = action == "press" ? position : s_secondPosition;
+                s_secondPosition = position;
+                s_secondDown |= action == "press";
+                s_secondReleased = action == "release";
+                return;
+            }
             s_lastPosition = mousePosition;
             mousePosition = position;
             if (action == "press")
@@ -213,6 +231,9 @@ namespace UnityEngine
             }
 
             s_lastPosition = mousePosition;
+            s_secondDown &= !s_secondReleased;
+            s_secondReleased = false;
+            s_secondLast = s_secondPosition;
         }
 
         public static bool GetKey(KeyCode key)
@@ -247,11 +268,16 @@ namespace UnityEngine
 
         public static int touchCount
         {
-            get { return s_pointerDown ? 1 : 0; }
+            get { return (s_pointerDown ? 1 : 0) + (s_secondDown ? 1 : 0); }
         }
 
         public static Touch GetTouch(int index)
         {
+            if (index == 1 && s_pointerDown && s_secondDown)
+            {
+                return new Touch { fingerId = 1, position = s_secondPosition, deltaPosition = s_secondPosition - s_secondLast, tapCount = 1,
+                                   phase = s_secondReleased ? TouchPhase.Ended : s_secondPosition != s_secondLast ? TouchPhase.Moved : TouchPhase.Stationary };
+            }
             if (index != 0 || !s_pointerDown)
             {
                 throw new ArgumentException("Index out of bounds.");

@@ -654,6 +654,42 @@ namespace UnityEngine
     }
 
     [JsonObject(MemberSerialization.Fields)]
+    /// <summary>A scale then a translation; nothing here rotates.</summary>
+    public struct Matrix4x4
+    {
+        private readonly Vector3 m_scale;
+        private readonly Vector3 m_translation;
+
+        internal Matrix4x4(Vector3 scale, Vector3 translation)
+        {
+            m_scale = scale;
+            m_translation = translation;
+        }
+
+        public Vector3 MultiplyPoint3x4(Vector3 point)
+        {
+            return Vector3.Scale(m_scale, point) + m_translation;
+        }
+    }
+
+    public struct Bounds
+    {
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            min = center - size * 0.5f;
+            max = center + size * 0.5f;
+        }
+
+        public Vector3 min { get; private set; }
+        public Vector3 max { get; private set; }
+
+        public void Encapsulate(Vector3 point)
+        {
+            min = Vector3.Min(min, point);
+            max = Vector3.Max(max, point);
+        }
+    }
+
     public struct Rect
     {
         public float x;

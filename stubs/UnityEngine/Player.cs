@@ -196,6 +196,10 @@ namespace UnityEngine
             {
                 var go = new GameObject(entry.Name);
                 go.m_activeSelf = false;
+                if (entry.Name == "Main Camera")
+                {
+                    go.tag = "MainCamera";
+                }
                 foreach (string typeName in entry.Components)
                 {
                     Type type = GameAssembly?.GetType(typeName) ?? Type.GetType(typeName);

@@ -47,7 +47,7 @@ namespace UnityEngine
         /// Builds a blank prefab or scene object: the components listed under "components" added,
         /// values from Resources/name.json (keyed by script type name, or plain for a one-script
         /// prefab), the references under "links" (field name: path from a root) set, null
-        /// references filled, the buttons under "clicks" (child: method) wired to a script's
+        /// references filled, the links set again for a path that only the filling made, the buttons under "clicks" (child: method) wired to a script's
         /// method, as the editor wires them, and the children listed under "inactive" turned off.
         /// </summary>
         internal static void Build(GameObject go, string resourceName)
@@ -76,6 +76,10 @@ namespace UnityEngine
                 Link(scripts, link.Name, (string)link.Value);
             }
             Fill(go);
+            foreach (JProperty link in (data?["links"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                Link(scripts, link.Name, (string)link.Value);
+            }
             foreach (JProperty click in (data?["clicks"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
                 UI.Button button = go.transform.Find(click.Name)?.GetComponent<UI.Button>();
@@ -102,7 +106,7 @@ namespace UnityEngine
             foreach (MonoBehaviour script in scripts)
             {
                 FieldInfo f = SerializedFields(script.GetType()).FirstOrDefault(x => x.Name == fieldName);
-                if (f != null && target != null)
+                if (f != null && target != null && (f.FieldType == typeof(GameObject) || typeof(Transform).IsAssignableFrom(f.FieldType) || target.GetComponent(f.FieldType) != null))
                 {
                     f.SetValue(script, f.FieldType == typeof(GameObject) ? target.gameObject
                         : typeof(Transform).IsAssignableFrom(f.FieldType) ? target : (object)target.GetComponent(f.FieldType));

@@ -59,6 +59,21 @@ namespace UnityEngine
             get { return m_children.Count; }
         }
 
+        public Vector3 TransformPoint(Vector3 localPoint)
+        {
+            return position + Vector3.Scale(lossyScale, localPoint);
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 worldPoint)
+        {
+            return Vector3.Scale(worldPoint - position, Inverse(lossyScale));
+        }
+
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get { return new Matrix4x4(Inverse(lossyScale), Vector3.Scale(-position, Inverse(lossyScale))); }
+        }
+
         private static Vector3 Inverse(Vector3 v)
         {
             return new Vector3(v.x == 0 ? 0 : 1 / v.x, v.y == 0 ? 0 : 1 / v.y, v.z == 0 ? 0 : 1 / v.z);
@@ -174,6 +189,16 @@ namespace UnityEngine
         public Rect rect
         {
             get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); }
+        }
+
+        /// <summary>The rect's corners in world space: bottom left, top left, top right, bottom right.</summary>
+        public void GetWorldCorners(Vector3[] corners)
+        {
+            Rect r = rect;
+            corners[0] = TransformPoint(new Vector3(r.x, r.y, 0f));
+            corners[1] = TransformPoint(new Vector3(r.x, (r.y + r.height), 0f));
+            corners[2] = TransformPoint(new Vector3((r.x + r.width), (r.y + r.height), 0f));
+            corners[3] = TransformPoint(new Vector3((r.x + r.width), r.y, 0f));
         }
     }
 }

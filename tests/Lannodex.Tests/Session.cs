@@ -132,6 +132,14 @@ namespace Lannodex.Tests
             return game.GetType(typeName, true).GetProperty(property).GetValue(null);
         }
 
+        /// <summary>The first active object of a game type (use it as dynamic).</summary>
+        public object Find(string typeName)
+        {
+            Type type = m_context.LoadFromAssemblyName(new AssemblyName("Lannodex")).GetType(typeName, true);
+            Type engineObject = m_context.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Object", true);
+            return engineObject.GetMethod("FindObjectOfType", new[] { typeof(Type) }).Invoke(null, new object[] { type });
+        }
+
         /// <summary>Calls a static method of a game type, as the running game would.</summary>
         public object Call(string typeName, string method, params object[] args)
         {

@@ -39,6 +39,7 @@ namespace QuameVio.Lannodex
         {
             m_playButton.GetComponent<Button>().onClick.AddListener(HandleGameplayRequested);
             m_coinShopButton.onClick.AddListener(HandleCoinShopRequested);
+            m_placematViewModel.Scroll = m_placematScroll;
         }
 
         private void OnEnable()

@@ -16,11 +16,11 @@ namespace QuameVio.Lannodex
             if (!positions.TileSpacesHaveBeenAssigned)
             {
                 var blocked = new HashSet<int2>();
-                var center = new int2(PlacematViewModel.GridSize.x / 2, PlacematViewModel.GridSize.y / 2);
+                var center = new int2(PlacematViewModel.DefaultGridSize.x / 2, PlacematViewModel.DefaultGridSize.y / 2);
                 for (int i = 0; i < positions.npcs.Length; i++)
                 {
                     int2? tile = BasePlacematGrid.GetNearestVacantTilePosition(positions.npcs[i].tilePosition == new int2(0) ? center : positions.npcs[i].tilePosition,
-                        new int2(1), PlacematViewModel.GridSize, blocked);
+                        new int2(1), PlacematViewModel.DefaultGridSize, blocked);
                     if (tile.HasValue)
                     {
                         positions.npcs[i].tilePosition = tile.Value;

@@ -10,7 +10,12 @@ namespace QuameVio.Lannodex
     {
         private static MivilinDatabase s_instance;
 
-        [SerializeField] private List<string> m_decorationIds = new List<string>();
+        public List<MivilinData> mivilinDataCollection = new List<MivilinData>();
+        public List<DecorationData> decorationDataCollection = new List<DecorationData>();
+
+        public NpcGraphicData DefaultMaleMivilinAnimationData;
+        public NpcGraphicData DefaultFemaleMivilinAnimationData;
+        public NpcGraphicData SharedDecorationData;
 
         public static MivilinDatabase Instance
         {
@@ -26,12 +31,48 @@ namespace QuameVio.Lannodex
 
         public bool HasDecorationData(string itemId)
         {
-            return m_decorationIds.Contains(itemId);
+            return decorationDataCollection.Exists(d => d.id == itemId);
         }
 
         public NpcType GetNpcType(string npcId)
         {
-            return m_decorationIds.Contains(npcId) ? NpcType.DECORATION : NpcType.MIVILIN;
+            return HasDecorationData(npcId) ? NpcType.DECORATION : NpcType.MIVILIN;
+        }
+
+        public List<MivilinData> GetAllLannodex()
+        {
+            return mivilinDataCollection;
+        }
+
+        public List<DecorationData> GetAllDecorations()
+        {
+            return decorationDataCollection;
+        }
+
+        /// <summary>The decorations that the shops of these locations sell.</summary>
+        public List<string> GetBuyableDecorationIds(List<string> locationIds)
+        {
+            return decorationDataCollection.FindAll(d => d.isBuyable && locationIds.Contains(d.npcUnlockLocation)).ConvertAll(d => d.id);
+        }
+
+        public bool TryGetMivilinData(string id, out MivilinData data)
+        {
+            data = mivilinDataCollection.Find(m => m.id == id);
+            return data != null;
+        }
+
+        public bool TryGetDecorationData(string id, out DecorationData data)
+        {
+            data = decorationDataCollection.Find(d => d.id == id);
+            return data != null;
+        }
+
+        public bool TryGetBasePlaceableData(string id, out BasePlaceableData data)
+        {
+            MivilinData mivilin;
+            DecorationData decoration;
+            data = TryGetMivilinData(id, out mivilin) ? mivilin : TryGetDecorationData(id, out decoration) ? (BasePlaceableData)decoration : null;
+            return data != null;
         }
     }
 }

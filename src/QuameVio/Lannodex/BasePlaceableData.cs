@@ -1,0 +1,14 @@
+using System;
+
+namespace QuameVio.Lannodex
+{
+    /// <summary>What the characters and the decorations of the collection share: name, tiles and model.</summary>
+    [Serializable]
+    public class BasePlaceableData
+    {
+        public string id;
+        public string nameLocalizationId;
+        public int2 tileSize = new int2(1);
+        public ModelData modelData;
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuameVio.Lannodex
+{
+    public enum NpcGender
+    {
+        MALE,
+        FEMALE
+    }
+}
