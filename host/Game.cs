@@ -111,11 +111,20 @@ namespace Lannodex.Host
             }
         }
 
+        /// <summary>The active object of that name; NAME#N the Nth of that name (from 1); NAME/CHILD a child of it.</summary>
         private static GameObject Find(string name)
         {
-            return Player.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>())
-                .Select(t => t.gameObject)
-                .FirstOrDefault(go => go.name == name);
+            string[] path = name.Split('/');
+            string[] first = path[0].Split('#');
+            int index = first.Length > 1 && int.TryParse(first[1], out int n) ? n - 1 : 0;
+            Transform found = Player.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>())
+                .Where(t => t.gameObject.name == first[0])
+                .Skip(index).FirstOrDefault();
+            for (int i = 1; i < path.Length && found != null; i++)
+            {
+                found = found.Find(path[i]);
+            }
+            return found != null && found.gameObject.activeInHierarchy ? found.gameObject : null;
         }
 
         private string Tap(string name)

@@ -2,6 +2,7 @@
 public enum ChestType
 {
     None,
+    NoChest,
     Wood,
     Silver,
     Gold,

@@ -7,5 +7,10 @@ public enum RewardSequenceType
     DAILY_GIFT,
     PAPAQUEST,
     IAP,
-    VIDEO_AD
+    VIDEO_AD,
+    PINNEDQUEST,
+    DAILY_BONUS,
+    MISSION,
+    MINIMAP,
+    OTHER
 }

@@ -49,6 +49,26 @@ namespace Sony
             });
         }
     
+        public static void PinnedQuest_Event(PinnedQuestEffector effector, PinnedQuestData quest, int progress)
+        {
+            Send("pinned_quest." + effector.ToString().ToLowerInvariant(), new Dictionary<string, string>
+            {
+                { "quest_id", quest.Id },
+                { "progress", progress.ToString() }
+            });
+        }
+
+        /// <summary>A chest opened: its sequence, its kind, the boosters in it and the character.</summary>
+        public static void Chest_Event(RewardSequenceType sequenceType, ChestType chestType, Dictionary<BoosterType, int> rewards, string npcId)
+        {
+            var payload = new Dictionary<string, string> { { "chest", chestType.ToString() }, { "npc", npcId ?? string.Empty } };
+            foreach (KeyValuePair<BoosterType, int> reward in rewards)
+            {
+                payload[reward.Key.ToString()] = reward.Value.ToString();
+            }
+            Send("chest." + sequenceType.ToString().ToLowerInvariant(), payload);
+        }
+
         /// <summary>A change of coins: why, how many (negative when spent), and what for.</summary>
         public static void Coins_Event(CoinEffector effector, int amount, string details)
         {

@@ -140,9 +140,13 @@ namespace HutongGames.PlayMaker
             return action;
         }
 
+        /// <summary>A machine without states (no graph) does nothing.</summary>
         internal void Start()
         {
-            EnterState(StartState);
+            if (StartState != null)
+            {
+                EnterState(StartState);
+            }
         }
 
         public void Event(FsmEvent fsmEvent)

@@ -206,10 +206,31 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>The state last played, already at its end.</summary>
+        /// <summary>
+        /// The state last played, already at its end; else the state that the parameters lead to
+        /// in Resources/Animators/NAME.json (NAME the object's): {"initial": STATE, "rules":
+        /// [{"param", "value", "state"}]}, the first rule whose parameter has that value, at once.
+        /// </summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(Parameters.TryGetValue("state", out object state) ? (string)state : string.Empty);
+            if (Parameters.TryGetValue("state", out object state))
+            {
+                return new AnimatorStateInfo((string)state);
+            }
+            string json = Resources.ReadText("Animators/" + name, ".json");
+            if (json == null)
+            {
+                return new AnimatorStateInfo(string.Empty);
+            }
+            var graph = Newtonsoft.Json.Linq.JObject.Parse(json);
+            foreach (var rule in graph["rules"])
+            {
+                if (Parameters.TryGetValue((string)rule["param"], out object value) && string.Equals(value.ToString(), rule["value"].ToString(), StringComparison.OrdinalIgnoreCase))
+                {
+                    return new AnimatorStateInfo((string)rule["state"]);
+                }
+            }
+            return new AnimatorStateInfo((string)graph["initial"]);
         }
 
         public void Play(string stateName, int layer)
@@ -250,6 +271,36 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
+        public struct MinMaxGradient
+        {
+            public Color colorMin;
+            public Color colorMax;
+        }
+
+        /// <summary>The system's main settings; a change through a copy reaches the system.</summary>
+        public struct MainModule
+        {
+            private readonly ParticleSystem m_system;
+
+            internal MainModule(ParticleSystem system)
+            {
+                m_system = system;
+            }
+
+            public MinMaxGradient startColor
+            {
+                get { return m_system.m_startColor; }
+                set { m_system.m_startColor = value; }
+            }
+        }
+
+        private MinMaxGradient m_startColor;
+
+        public MainModule main
+        {
+            get { return new MainModule(this); }
+        }
+
         public bool isPlaying { get; private set; }
         public void Play()
         {

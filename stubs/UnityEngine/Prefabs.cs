@@ -1,9 +1,11 @@
 // Stand-in for the Unity engine: blank prefabs in place of the missing prefab and scene files.
 // Null serialized references are filled: a GameObject or Component field gets a child of the object
-// whose script holds it, named after the field (a game script already in the same root, not made for
+// whose script holds it (an array of them one such child), named after the field (a game script already in the same root, not made for
 // another field, is reused), art a blank placeholder, a ScriptableObject the database loaded from
 // Resources by its type name. A field named ...Prefab gets a blank prefab asset instead: a game
-// script's from Resources by its type name, any other one named after the field.
+// script's from Resources by its type name, any other one named after the field. The elements of an
+// array of serializable structs (their count from the data) get their references the same way,
+// under a child named after the field and the index.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +22,9 @@ namespace UnityEngine
 
         /// <summary>Scripts made to fill a field: another field of their type gets its own.</summary>
         private static readonly HashSet<Component> s_made = new HashSet<Component>();
+
+        /// <summary>The values of the object being built, for the scripts made inside it too.</summary>
+        private static JObject s_values;
 
         internal static bool IsSerialized(FieldInfo f)
         {
@@ -75,7 +80,9 @@ namespace UnityEngine
             {
                 Link(scripts, link.Name, (string)link.Value);
             }
+            s_values = data;
             Fill(go);
+            s_values = null;
             foreach (JProperty link in (data?["links"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
                 Link(scripts, link.Name, (string)link.Value);
@@ -152,6 +159,16 @@ namespace UnityEngine
                     {
                         FillObject(root, owner, value, value.GetType(), depth + 1);
                     }
+                    else if (value is Array array && depth < MaxDepth && IsSerializableStruct(f.FieldType.GetElementType()))
+                    {
+                        // Each element's references are children of an object named after the field and its index.
+                        for (int i = 0; i < array.Length; i++)
+                        {
+                            object element = array.GetValue(i);
+                            FillObject(root, NewChild(owner, Child(f.Name) + i).gameObject, element, element.GetType(), depth + 1);
+                            array.SetValue(element, i);
+                        }
+                    }
                     else if (value is IList list && depth < MaxDepth)
                     {
                         foreach (object element in list)
@@ -181,6 +198,11 @@ namespace UnityEngine
             return fieldName.TrimStart('_');
         }
 
+        private static bool IsSerializableStruct(Type type)
+        {
+            return type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsDefined(typeof(SerializableAttribute), false) && IsGameType(type);
+        }
+
         private static bool IsPlainSerializable(Type type)
         {
             return type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false) &&
@@ -195,7 +217,15 @@ namespace UnityEngine
             }
             if (type.IsArray)
             {
-                return Array.CreateInstance(type.GetElementType(), 0);
+                // An array of objects or components holds one, as a scene's list would.
+                Type element = type.GetElementType();
+                bool holdsObjects = element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element);
+                Array array = Array.CreateInstance(element, holdsObjects && depth < MaxDepth ? 1 : 0);
+                if (array.Length == 1)
+                {
+                    array.SetValue(Make(root, owner, element, name, depth), 0);
+                }
+                return array;
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
@@ -238,6 +268,10 @@ namespace UnityEngine
                 Transform child = NewChild(owner, name);
                 Component made = typeof(Transform).IsAssignableFrom(type) ? child : child.gameObject.AddComponent(type);
                 s_made.Add(made);
+                if (s_values?[type.Name] is JObject values && IsGameType(type))
+                {
+                    JsonUtility.FromJsonOverwrite(values.ToString(), made);
+                }
                 Fill(root, child.gameObject, depth + 1);
                 return made;
             }

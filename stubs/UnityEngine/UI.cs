@@ -326,8 +326,28 @@ namespace UnityEngine.UI
         {
         }
 
-        public RectTransform content { get; set; }
-        public RectTransform viewport { get; set; }
+        private RectTransform m_content;
+        private RectTransform m_viewport;
+
+        /// <summary>A blank child when the scroll view has none set.</summary>
+        public RectTransform content
+        {
+            get { return m_content ?? (m_content = Child("content")); }
+            set { m_content = value; }
+        }
+
+        public RectTransform viewport
+        {
+            get { return m_viewport ?? (m_viewport = Child("viewport")); }
+            set { m_viewport = value; }
+        }
+
+        private RectTransform Child(string childName)
+        {
+            var child = new GameObject(childName);
+            child.transform.SetParent(transform, false);
+            return (RectTransform)child.transform;
+        }
         public bool horizontal { get; set; }
         public bool vertical { get; set; } = true;
         public Vector2 velocity { get; set; }

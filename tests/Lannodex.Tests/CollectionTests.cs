@@ -9,7 +9,7 @@ namespace Lannodex.Tests
 
         private const string PlayTutorialDone = "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"]";
 
-        private static Session Collection(int highestLevelCompletedIndex, string moreSave)
+        internal static Session Collection(int highestLevelCompletedIndex, string moreSave)
         {
             var session = new Session(Session.ReturningPlayer(highestLevelCompletedIndex, moreSave));
             session.Run("tap playButton");

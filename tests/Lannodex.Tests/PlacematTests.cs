@@ -8,18 +8,10 @@ namespace Lannodex.Tests
                                     "{\"uniqueNpcId\": \"PapaMivilin\", \"npcId\": \"PapaMivilin\", \"location\": \"villageLocation\", \"tilePosition\": {\"x\": 2, \"y\": 2}}, " +
                                     "{\"uniqueNpcId\": \"Bench1\", \"npcId\": \"Bench\", \"location\": \"villageLocation\", \"tilePosition\": {\"x\": 10, \"y\": 10}}]}";
 
-        private static Session Collection()
-        {
-            var session = new Session(Session.ReturningPlayer(2, Save));
-            session.Run("tap playButton");
-            session.Run("wait 1");
-            return session;
-        }
-
         [Fact]
         public void EachPlacedItemHasItsModelAndADragMovesItToTheFreeTileWhereItIsLetGo()
         {
-            using (Session session = Collection())
+            using (Session session = CollectionTests.Collection(2, Save))
             {
                 Assert.NotNull(session.Active("BenchModel"));
                 Assert.NotNull(session.Active("PapaMivilinModel"));
@@ -37,7 +29,7 @@ namespace Lannodex.Tests
         [Fact]
         public void TwoFingersMovingApartZoomThePlacematIn()
         {
-            using (Session session = Collection())
+            using (Session session = CollectionTests.Collection(2, Save))
             {
                 session.Run("press 400 900");
                 session.Run("press 600 900 1");

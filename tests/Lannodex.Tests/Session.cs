@@ -132,6 +132,13 @@ namespace Lannodex.Tests
             return game.GetType(typeName, true).GetProperty(property).GetValue(null);
         }
 
+        /// <summary>A new value of a game type, as the running game would make it.</summary>
+        public object New(string typeName, params object[] args)
+        {
+            Assembly game = m_context.LoadFromAssemblyName(new AssemblyName("Lannodex"));
+            return Activator.CreateInstance(game.GetType(typeName, true), args);
+        }
+
         /// <summary>The first active object of a game type (use it as dynamic).</summary>
         public object Find(string typeName)
         {

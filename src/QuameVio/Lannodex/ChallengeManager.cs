@@ -10,6 +10,20 @@ namespace QuameVio.Lannodex
     /// </summary>
     public class ChallengeManager
     {
+        public static bool challengeIsInProgress
+        {
+            get { return GetCurrentChallengeState() != null; }
+        }
+
+        /// <summary>The player played a challenge that has ended and has not collected its reward.</summary>
+        public static bool ShouldRewardPlayerIfChallengeComplete()
+        {
+            LannodexPlayerData playerData = LannodexSaveService.Instance.playerData;
+            ActiveChallengeData current = GetCurrentChallengeState();
+            return !string.IsNullOrEmpty(playerData.activeChallengeId) && !playerData.challengeRewardCollected &&
+                   (current == null || current.challengeId != playerData.activeChallengeId);
+        }
+
         /// <summary>The challenge running now, or null when none is.</summary>
         public static ActiveChallengeData GetCurrentChallengeState()
         {

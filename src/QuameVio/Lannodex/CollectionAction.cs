@@ -33,5 +33,10 @@ namespace QuameVio.Lannodex
         {
             get { return hud.PlacematViewModel; }
         }
+
+        protected CollectionPanesController PanesController
+        {
+            get { return hud.panesController; }
+        }
     }
 }

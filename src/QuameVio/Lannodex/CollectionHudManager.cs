@@ -20,6 +20,8 @@ namespace QuameVio.Lannodex
         [SerializeField] private PlacematViewModel m_placematViewModel;
         [SerializeField] private IconDatabase m_iconDatabase;
         [SerializeField] private MivilinInventory m_inventory;
+        [SerializeField] private ChallengeModeHUD m_challengeModeHud;
+        [SerializeField] private CollectionPanesController m_panesController;
 
         private CoinStoreFlowController m_coinStoreFlowController;
 
@@ -28,6 +30,26 @@ namespace QuameVio.Lannodex
         public PlacematViewModel PlacematViewModel
         {
             get { return m_placematViewModel; }
+        }
+
+        public MivilinDatabase MivilinDB
+        {
+            get { return MivilinDatabase.Instance; }
+        }
+
+        public CollectionPanesController panesController
+        {
+            get { return m_panesController; }
+        }
+
+        public ChallengeModeHUD challengeModeHud
+        {
+            get { return m_challengeModeHud; }
+        }
+
+        public bool IsScrollEnabled
+        {
+            get { return m_placematScroll.enabled; }
         }
 
         private static LannodexSaveService SaveService
@@ -79,6 +101,16 @@ namespace QuameVio.Lannodex
             GoingToGameplayStarted?.Invoke();
             BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
             BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
+            BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
+            BaseGameInitializer.PlayLevel(GameplaySceneName);
+        }
+
+        /// <summary>Plays the next endless level of the challenge.</summary>
+        public void HandleHeftysChallengeGameplayRequested()
+        {
+            GoingToGameplayStarted?.Invoke();
+            BaseGameInitializer.SetLevelConfiguration("levelIndex", SaveService.playerData.highestInfinityLevelCompleted + 1);
+            BaseGameInitializer.SetLevelConfiguration("isInfinity", true);
             BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
             BaseGameInitializer.PlayLevel(GameplaySceneName);
         }

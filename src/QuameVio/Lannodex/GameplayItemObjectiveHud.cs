@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using QuameVio.BubbleShooter;
 using UnityEngine;
@@ -15,9 +16,14 @@ namespace QuameVio.Lannodex
 
         private void Awake()
         {
-            if (m_objectiveHuds.Length == 0)
+            if (m_objectiveHuds.Length < 2)
             {
-                m_objectiveHuds = new[] { Instantiate(m_objectiveHudPrefab, transform), Instantiate(m_objectiveHudPrefab, transform) };
+                var huds = new List<SingleItemObjectiveHud>(m_objectiveHuds);
+                while (huds.Count < 2)
+                {
+                    huds.Add(Instantiate(m_objectiveHudPrefab, transform));
+                }
+                m_objectiveHuds = huds.ToArray();
                 for (int i = 0; i < m_objectiveHuds.Length; i++)
                 {
                     m_objectiveHuds[i].name = "objective" + (i + 1);

@@ -14,6 +14,11 @@ namespace QuameVio.Lannodex
             return iconId != null && m_iconIds.Contains(iconId) ? Resources.Load<Sprite>("Icons/" + iconId) : null;
         }
 
+        public Sprite GetIconForChest(ChestType chestType)
+        {
+            return GetIcon(chestType + "Chest");
+        }
+
         public Sprite GetIcon(BoosterType boosterType)
         {
             return GetIcon(boosterType.ToString());

@@ -12,6 +12,10 @@ namespace QuameVio.Lannodex
 
         public LocalPlayerPlacematModel()
         {
+            if (string.IsNullOrEmpty(playerData.CurrentCollectionLocationId))
+            {
+                playerData.CurrentCollectionLocationId = DefaultLocationId;
+            }
             PlacematPlayerData positions = playerData.placematPositions;
             if (!positions.TileSpacesHaveBeenAssigned)
             {
@@ -44,7 +48,7 @@ namespace QuameVio.Lannodex
 
         public string LocationId
         {
-            get { return string.IsNullOrEmpty(playerData.CurrentCollectionLocationId) ? DefaultLocationId : playerData.CurrentCollectionLocationId; }
+            get { return playerData.CurrentCollectionLocationId; }
         }
     }
 }

@@ -14,5 +14,10 @@ namespace QuameVio.Lannodex
         public int requiredLevel;
         public QuestEventBus.EventType questEvent;
         public int goalAmount;
+        public QuestType questType;
+        public string decorationId;
+        public string titleLocalizationId;
+        public string descriptionLocalizationId;
+        public ChestType rewardType;
     }
 }

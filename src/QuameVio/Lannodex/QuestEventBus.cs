@@ -24,5 +24,21 @@ namespace QuameVio.Lannodex
                 EventPublished(type, amount, data);
             }
         }
+
+        public static void Publish(int type, int amount)
+        {
+            Publish((EventType)type, amount, null);
+        }
+
+        public static void Publish(int type, int amount, object data)
+        {
+            Publish((EventType)type, amount, data);
+        }
+
+        /// <summary>A decoration moved onto the placemat counts as one placed.</summary>
+        public static void Publish(QuestsPublisherClasses publisher, QuestsSubSections section, object data)
+        {
+            Publish(EventType.DECORATION_PLACED, 1, data);
+        }
     }
 }

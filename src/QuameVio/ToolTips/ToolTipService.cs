@@ -37,6 +37,12 @@ namespace QuameVio.ToolTips
             return toolTip as T;
         }
 
+        /// <summary>Opens the tooltip where it is.</summary>
+        public void Open(ToolTipBase toolTip)
+        {
+            OpenAt(toolTip, toolTip.transform.position);
+        }
+
         public void OpenAt(ToolTipBase toolTip, Vector3 position)
         {
             StopAllCoroutines();

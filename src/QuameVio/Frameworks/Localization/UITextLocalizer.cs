@@ -11,6 +11,9 @@ namespace QuameVio.Frameworks.Localization
     {
         [SerializeField] private string m_id;
 
+        /// <summary>The values of the text's {0}, {1}... placeholders.</summary>
+        public string[] fields;
+
         public string id
         {
             get { return m_id; }
@@ -30,7 +33,8 @@ namespace QuameVio.Frameworks.Localization
         {
             if (!string.IsNullOrEmpty(m_id))
             {
-                GetComponent<Text>().text = Localization.GetText(m_id);
+                string text = Localization.GetText(m_id);
+                GetComponent<Text>().text = fields == null || fields.Length == 0 ? text : string.Format(text, (object[])fields);
             }
         }
     }
