@@ -74,6 +74,7 @@ namespace Lannodex.Tests
             using (Session session = CollectionTests.Collection(34, Save))
             {
                 Assert.Contains("Winter", session.Active("locationPrettyNameText"));
+                Assert.Equal("winterLocation", (string)session.PlayerData.NewLocationIdForSale);
                 session.Run("tap extraCloseButton");
                 session.Run("wait 1");
                 Assert.Equal("winterLocation", (string)session.PlayerData.CurrentCollectionLocationId);
