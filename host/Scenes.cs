@@ -26,7 +26,7 @@ namespace Lannodex.Host
                 new SceneObject("Main Camera", "UnityEngine.Camera"),
                 new SceneObject("CollectionController", "PlayMakerFSM"),
                 new SceneObject("CollectionHud", "QuameVio.Lannodex.CollectionHudManager", "QuameVio.Lannodex.MivilinInventory",
-                    "QuameVio.Lannodex.PinchToZoom"),
+                    "QuameVio.Lannodex.PinchToZoom", "MissionService"),
                 new SceneObject("LannodexSpineBuilder", "QuameVio.Lannodex.LannodexSpineBuilder")
             };
             table["LannodexGameplay"] = new[]

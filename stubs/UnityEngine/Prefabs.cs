@@ -80,9 +80,10 @@ namespace UnityEngine
             {
                 Link(scripts, link.Name, (string)link.Value);
             }
+            JObject outer = s_values;
             s_values = data;
             Fill(go);
-            s_values = null;
+            s_values = outer;
             foreach (JProperty link in (data?["links"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
                 Link(scripts, link.Name, (string)link.Value);

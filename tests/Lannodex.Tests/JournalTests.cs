@@ -5,10 +5,10 @@ namespace Lannodex.Tests
 {
     public class JournalTests
     {
-        private const string Save = "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, \"unlockedNPCs\": [\"PapaMivilin\", \"Brainy\"], " +
+        private const string Save = "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, \"unlockedNPCs\": [\"PapaMivilin\", \"BrainyMivilin\"], " +
                                     "\"placematPositions\": {\"npcs\": [" +
                                     "{\"uniqueNpcId\": \"PapaMivilin\", \"npcId\": \"PapaMivilin\", \"location\": \"villageLocation\", \"tilePosition\": {\"x\": 2, \"y\": 2}}, " +
-                                    "{\"uniqueNpcId\": \"Brainy\", \"npcId\": \"Brainy\", \"location\": \"INVENTORY\", \"tilePosition\": {\"x\": 0, \"y\": 0}}]}";
+                                    "{\"uniqueNpcId\": \"BrainyMivilin\", \"npcId\": \"BrainyMivilin\", \"location\": \"INVENTORY\", \"tilePosition\": {\"x\": 0, \"y\": 0}}]}";
 
         [Fact]
         public void ADecorationBoughtForItsPriceIsPlacedOnAFreeTileAndKeptAfterARestart()
@@ -57,7 +57,7 @@ namespace Lannodex.Tests
                 Assert.Contains("text=\"Mission\"", session.Run("screen"));
                 session.Run("tap npcItemView(Clone)#1/placeButton");
                 session.Run("wait 2");
-                Assert.NotNull(session.Active("Brainy tile 13,24"));
+                Assert.NotNull(session.Active("BrainyMivilin tile 13,24"));
                 Assert.Null(session.Active("lannodexTabBadge"));
             }
         }

@@ -2,7 +2,10 @@ using System;
 
 namespace QuameVio.Lannodex
 {
-    /// <summary>What the characters and the decorations of the collection share: name, tiles and model.</summary>
+    /// <summary>
+    /// What the characters and the decorations of the collection share: name, tiles, model, and
+    /// whether a mission's rainbow chest may give it.
+    /// </summary>
     [Serializable]
     public class BasePlaceableData
     {
@@ -10,5 +13,6 @@ namespace QuameVio.Lannodex
         public string nameLocalizationId;
         public int2 tileSize = new int2(1);
         public ModelData modelData;
+        public bool isRainbowChestable;
     }
 }

@@ -34,6 +34,11 @@ namespace QuameVio.Lannodex
             get { return hud.PlacematViewModel; }
         }
 
+        protected MissionService missionService
+        {
+            get { return hud.missionService; }
+        }
+
         protected CollectionPanesController PanesController
         {
             get { return hud.panesController; }

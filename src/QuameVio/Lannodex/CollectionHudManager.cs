@@ -1,17 +1,22 @@
 using System;
 using QuameVio.BubbleShooter;
+using QuameVio.ExampleProject;
+using QuameVio.Popups;
+using QuameVio.ServerService;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace QuameVio.Lannodex
 {
     /// <summary>
-    /// The collection's HUD: the coins, Play (the next level), the coin shop, and the placemat,
-    /// whose scrolling it turns on and off.
+    /// The collection's HUD: the coins, Play (the next level), the coin shop, the placemat, whose
+    /// scrolling it turns on and off, and the mission banners: the next mission's level, or the
+    /// mission complete, whose tap opens its reward.
     /// </summary>
     public class CollectionHudManager : MonoBehaviour
     {
         private const string GameplaySceneName = "LannodexGameplay";
+        private const string PinnedQuestsDatabaseFileName = "PinnedQuestsDatabase.json";
 
         [SerializeField] private Text m_coinsText;
         [SerializeField] private PulsePlayButton m_playButton;
@@ -22,6 +27,11 @@ namespace QuameVio.Lannodex
         [SerializeField] private MivilinInventory m_inventory;
         [SerializeField] private ChallengeModeHUD m_challengeModeHud;
         [SerializeField] private CollectionPanesController m_panesController;
+        [SerializeField] private MissionService m_missionService;
+        [SerializeField] private PlaceNpcToPlacematSequence m_placeNpcToPlacematSequence;
+        [SerializeField] private MissionGoalHud m_missionGoalHud;
+        [SerializeField] private MissionCompleteHud m_missionCompleteHud;
+        [SerializeField] private RewardDatabase m_rewardDatabase;
 
         private CoinStoreFlowController m_coinStoreFlowController;
 
@@ -40,6 +50,16 @@ namespace QuameVio.Lannodex
         public CollectionPanesController panesController
         {
             get { return m_panesController; }
+        }
+
+        public MissionService missionService
+        {
+            get { return m_missionService; }
+        }
+
+        public PlaceNpcToPlacematSequence placeNpcToPlacematSequence
+        {
+            get { return m_placeNpcToPlacematSequence; }
         }
 
         public ChallengeModeHUD challengeModeHud
@@ -62,6 +82,15 @@ namespace QuameVio.Lannodex
             m_playButton.GetComponent<Button>().onClick.AddListener(HandleGameplayRequested);
             m_coinShopButton.onClick.AddListener(HandleCoinShopRequested);
             m_placematViewModel.Scroll = m_placematScroll;
+            m_missionService.Init(SaveService, MivilinDatabase.Instance);
+            m_missionGoalHud.ClickEvent += HandleMissionGoalClicked;
+            m_missionCompleteHud.ClickEvent += HandleMissionCompleteClicked;
+            RewardSystem.rewardDatabase = m_rewardDatabase;
+            RewardSystem.heartService = new HeartService();
+            RefreshMissionHud();
+            // The pinned quests read at start what an earlier visit downloaded.
+            PriorityDownloadManager.Instance.GetLocalPathAsync(new DownloadRequest(PinnedQuestsDatabaseFileName, null));
+            PinnedQuestsManager.CheckForNewQuest();
         }
 
         private void OnEnable()
@@ -113,6 +142,41 @@ namespace QuameVio.Lannodex
             BaseGameInitializer.SetLevelConfiguration("isInfinity", true);
             BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
             BaseGameInitializer.PlayLevel(GameplaySceneName);
+        }
+
+        /// <summary>The complete banner while a won mission's reward waits, else the next mission's level.</summary>
+        private void RefreshMissionHud()
+        {
+            int highestLevelCompletedIndex = SaveService.playerData.highestLevelCompletedIndex;
+            bool isRewardWaiting = m_missionService.IsMissionLevel(highestLevelCompletedIndex) && !m_missionService.HasCollectedLastMissionReward();
+            int? nextMissionLevelIndex = m_missionService.GetNextMissionLevelIndex();
+            m_missionCompleteHud.gameObject.SetActive(isRewardWaiting);
+            m_missionGoalHud.gameObject.SetActive(!isRewardWaiting && nextMissionLevelIndex.HasValue);
+            if (nextMissionLevelIndex.HasValue)
+            {
+                m_missionGoalHud.SetUI(nextMissionLevelIndex.Value + 1);
+            }
+        }
+
+        private void HandleMissionCompleteClicked()
+        {
+            m_missionService.SetMissionRewardCollected(SaveService.playerData.highestLevelCompletedIndex);
+            SaveService.Save();
+            RefreshMissionHud();
+            GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>().SendEvent("MissionReward");
+        }
+
+        private void HandleMissionGoalClicked()
+        {
+            MissionPopup popup = NewPopupService.Instance.GetPopup<MissionPopup>("MissionPopup");
+            popup.ClearListeners();
+            popup.CloseEvent += () => NewPopupService.Instance.ClosePopup(popup);
+            popup.PlayEvent += () =>
+            {
+                NewPopupService.Instance.ClosePopup(popup);
+                HandleGameplayRequested();
+            };
+            NewPopupService.Instance.OpenAndCloseOthers(popup);
         }
 
         public void HandleCoinShopRequested()

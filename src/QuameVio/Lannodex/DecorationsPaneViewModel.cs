@@ -10,7 +10,7 @@ namespace QuameVio.Lannodex
     /// <summary>
     /// The decorations tab: the decorations each location's shop sells, how many of each wait in
     /// the inventory, and buying one for coins. A decoration bought waits in the inventory as a
-    /// copy with its own unique id until it is placed.
+    /// copy with its own unique id until it is placed. The pinned quest's starred ones are marked.
     /// </summary>
     public class DecorationsPaneViewModel : BaseViewModel, IDecorationsPaneViewModel
     {
@@ -94,6 +94,7 @@ namespace QuameVio.Lannodex
         public List<DecorationItemData> GetDecorationsForLocation(string locationId)
         {
             var items = new List<DecorationItemData>();
+            PinnedQuestData? pinnedQuest = PinnedQuestsManager.GetActiveEvent();
             foreach (DecorationData decoration in m_database.GetAllDecorations())
             {
                 if (decoration.npcUnlockLocation != locationId)
@@ -107,6 +108,7 @@ namespace QuameVio.Lannodex
                     decorationId = decoration.id,
                     npcItemPrice = decoration.price,
                     isStored = stored > 0,
+                    isQuestObject = pinnedQuest.HasValue && pinnedQuest.Value.StarredNpcs.Contains(decoration.id),
                     quantityStored = stored,
                     isUnlocked = PlayerData.unlockedNPCs.Contains(decoration.id),
                     isBuyable = decoration.isBuyable,

@@ -79,9 +79,10 @@ namespace QuameVio.Popups
                     LogIt.Error(this, "No popup prefab " + popupName);
                     return null;
                 }
-                prefab.gameObject.SetActive(false);
+                // Made awake, then hidden until opened, so its callers can set it up first.
                 popup = Instantiate(prefab, attachPoint);
                 popup.name = popupName;
+                popup.gameObject.SetActive(false);
                 m_popups[popupName] = popup;
             }
             T typed = popup as T;

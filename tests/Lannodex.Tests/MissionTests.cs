@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace Lannodex.Tests
+{
+    public class MissionTests
+    {
+        private const string PlayTutorialDone = "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"]";
+
+        private const string Quests = "\"shopFTUEPopupShown\": true, \"lastQuestRefreshTime\": \"2100-01-01T00:00:00+00:00\", \"currentQuestStatusList\": [" +
+                                      "{\"id\": \"placeDecoration1\", \"seen\": true}, {\"id\": \"popBubbles150\", \"seen\": true}, {\"id\": \"popBubbles400\", \"seen\": true}]";
+
+        [Fact]
+        public void AWonMissionLevelsRainbowChestGrantsItsRewardAndPlacesTheNewCharacter()
+        {
+            using (Session session = CollectionTests.Collection(4, PlayTutorialDone + ", \"levelIndexOfLastCollectedMissionReward\": 3"))
+            {
+                Assert.Null(session.Active("missionGoalHud"));
+                session.Run("tap missionCompleteHud/button");
+                session.Run("wait 1");
+                Assert.Contains("MissionPopup_Header", session.Active("titleText"));
+                session.Run("tap openChestButton");
+                session.Run("wait 5");
+
+                Assert.NotNull(session.Active("BakerMivilin tile 13,24"));
+                Assert.Contains("BakerMivilin", (List<string>)session.PlayerData.unlockedNPCs);
+                Assert.True((int)session.PlayerData.GetCoins() >= 600);
+                Assert.Null(session.Active("missionCompleteHud"));
+                Assert.Contains("level 10", session.Active("stringFormattedLocalizer"));
+            }
+        }
+
+        [Fact]
+        public void TheMissionRollGivesTheFixedCharacterAtItsLevelThenOnlyChestableOnesNotOwnedInUnlockedLocations()
+        {
+            using (Session session = CollectionTests.Collection(4, PlayTutorialDone))
+            {
+                dynamic missions = session.Find("MissionService");
+                Assert.Equal("HeftyMivilin", (string)missions.GetNpcRewardForMission(14));
+                // Below level 9 a character is always given while one is left.
+                Assert.Equal("BakerMivilin", (string)missions.GetNpcRewardForMission(4));
+                Assert.Equal(9, (int?)missions.GetNextMissionLevelIndex());
+            }
+            using (Session session = CollectionTests.Collection(4, PlayTutorialDone + ", \"placematPositions\": {\"npcs\": [{\"uniqueNpcId\": \"BakerMivilin\", \"npcId\": \"BakerMivilin\", \"location\": \"INVENTORY\"}]}"))
+            {
+                dynamic missions = session.Find("MissionService");
+                Assert.Empty((List<string>)missions.GetPossibleMivilinRewards());
+                // The flower bed is winter's, a location not unlocked.
+                Assert.Equal(new List<string> { "Lantern" }, (List<string>)missions.GetPossibleDecorationRewards());
+            }
+        }
+
+        [Fact]
+        public void ADailyQuestCompletedByPlacingItsDecorationIsCollectedAndACooldownCardTakesItsPlace()
+        {
+            using (Session session = CollectionTests.Collection(12, PlayTutorialDone + ", " + Quests))
+            {
+                session.Run("tap decorationsTabButton");
+                session.Run("wait 1");
+                session.Run("tap npcItemView(Clone)#1/buyButton");
+                session.Run("tap decorationDetailView/buyButton");
+                session.Run("tap npcItemView(Clone)#1/placeButton");
+                session.Run("wait 2");
+                int coins = (int)session.PlayerData.GetCoins();
+
+                session.Run("tap missionTabButton");
+                session.Run("wait 1");
+                Assert.Contains("Place 1 Bench.", session.Active("descriptionText"));
+                Assert.Contains("1/1", session.Active("progressText"));
+                session.Run("tap collectButton");
+                session.Run("wait 1");
+                session.Run("tap openChestButton");
+                session.Run("wait 5");
+
+                Assert.True((int)session.PlayerData.GetCoins() > coins);
+                Assert.Equal(2, ((System.Collections.IList)session.PlayerData.currentQuestStatusList).Count);
+                Assert.NotNull(session.Active("CooldownQuestItem(Clone)"));
+            }
+        }
+
+        [Fact]
+        public void OneQuestSwapsOnceADayAndBelowTheUnlockLevelTheCardsAreLocked()
+        {
+            using (Session session = CollectionTests.Collection(12, PlayTutorialDone + ", " + Quests))
+            {
+                session.Run("tap missionTabButton");
+                session.Run("wait 1");
+                session.Run("tap resetButton");
+                session.Run("tap ChangeQuestPopup/confirmButton");
+                session.Run("wait 1");
+                Assert.Null(session.Active("resetButton"));
+                Assert.Equal(System.DateTimeOffset.UtcNow.Date, ((System.DateTimeOffset)session.PlayerData.lastQuestChangeTime).UtcDateTime.Date);
+                Assert.Equal(3, ((System.Collections.IList)session.PlayerData.currentQuestStatusList).Count);
+            }
+            using (Session session = CollectionTests.Collection(2, PlayTutorialDone + ", " + Quests))
+            {
+                session.Run("tap missionTabButton");
+                session.Run("wait 1");
+                Assert.NotNull(session.Active("LockedQuestItem(Clone)"));
+                Assert.Null(session.Active("ActiveQuestItem(Clone)"));
+            }
+        }
+
+        [Fact]
+        public void ThePinnedQuestFromTheCdnCountsItsStarredCharacterPlacedAndIsClaimed()
+        {
+            const string Pinned = "[{\"cohort\": \"default\", \"quests\": [{\"id\": \"pinnedBrainy\", \"locationId\": \"villageLocation\", \"requiredLevel\": 1, " +
+                                  "\"lastLevelAvailableOn\": 100, \"questHeader\": \"Quest_Facebook\", \"questBlurb\": \"Quest_Facebook\", \"pinnedQuestType\": \"PlaceStarredNpcs\", " +
+                                  "\"pinnedQuestAmount\": 1, \"starredNpcs\": [\"BrainyMivilin\"], \"rewardType\": \"Wood\"}]}]";
+            string save = PlayTutorialDone + ", \"shopFTUEPopupShown\": true, \"unlockedNPCs\": [\"PapaMivilin\", \"BrainyMivilin\"], \"placematPositions\": {\"npcs\": [" +
+                          "{\"uniqueNpcId\": \"BrainyMivilin\", \"npcId\": \"BrainyMivilin\", \"location\": \"INVENTORY\"}]}";
+            using (var first = new Session(Session.ReturningPlayer(12, save)))
+            {
+                // The collection downloads the quests; the next start reads them.
+                Directory.CreateDirectory(Path.Combine(first.Home, "cdn"));
+                File.WriteAllText(Path.Combine(first.Home, "cdn", "PinnedQuestsDatabase.json"), (string)first.Call("QuameVio.Encryption", "Encrypt", Pinned));
+                first.Run("tap playButton");
+                first.Run("wait 1");
+                first.Run("quit");
+                using (var session = new Session(Session.CopyOf(first.Home)))
+                {
+                    session.Run("tap playButton");
+                    session.Run("wait 1");
+                    Assert.Equal("pinnedBrainy", (string)session.PlayerData.currentPinnedQuestId);
+                    session.Run("tap lannodexTabButton");
+                    session.Run("wait 1");
+                    session.Run("tap npcItemView(Clone)#1/placeButton");
+                    session.Run("wait 2");
+
+                    session.Run("tap missionTabButton");
+                    session.Run("wait 1");
+                    Assert.Contains("1/1", session.Active("pinnedQuestProgressText"));
+                    session.Run("tap pinnedQuestButton");
+                    session.Run("wait 1");
+                    session.Run("tap openChestButton");
+                    session.Run("wait 5");
+                    Assert.Contains("pinnedBrainy", (List<string>)session.PlayerData.pinnedQuestsPlayed);
+                    Assert.Null(session.Active("RewardSequencePopup"));
+                }
+            }
+        }
+    }
+}
