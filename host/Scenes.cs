@@ -24,6 +24,7 @@ namespace Lannodex.Host
             table["Collection"] = new[]
             {
                 new SceneObject("Main Camera", "UnityEngine.Camera"),
+                new SceneObject("PapaQuestHUD", "QuameVio.Lannodex.PapaQuestHUD", "QuameVio.Lannodex.PapaQuestService", "UnityEngine.UI.Button"),
                 new SceneObject("CollectionController", "PlayMakerFSM"),
                 new SceneObject("CollectionHud", "QuameVio.Lannodex.CollectionHudManager", "QuameVio.Lannodex.MivilinInventory",
                     "QuameVio.Lannodex.PinchToZoom", "MissionService"),
@@ -32,7 +33,7 @@ namespace Lannodex.Host
             table["LannodexGameplay"] = new[]
             {
                 new SceneObject("Game", "QuameVio.Lannodex.MivilinGameInitializer", "QuameVio.Lannodex.LannodexActualGame",
-                    "QuameVio.Lannodex.WinCelebrationBackground"),
+                    "QuameVio.Lannodex.WinCelebrationBackground", "QuameVio.Lannodex.PapaQuestService"),
                 new SceneObject("RewardedVideoAttachment", "RewardedVideoAttachment")
             };
         }

@@ -240,7 +240,6 @@ public class PapaQuestPopup : ClosePopup
 				}
 			}
 		}
-		base.Update();
 
 		// isIn and the transition flags keep each tween sequence from starting again every frame
 		// while it runs.

@@ -58,6 +58,16 @@ namespace Sony
             });
         }
 
+        public static void Quest_Event(QuestEffector effector, ActivePapaQuest quest, string details)
+        {
+            Send("quest." + effector.ToString().ToLowerInvariant(), new Dictionary<string, string>
+            {
+                { "quest_id", quest == null ? string.Empty : quest.papaQuestId },
+                { "progress", quest == null ? "0" : quest.progress.ToString() },
+                { "details", details ?? string.Empty }
+            });
+        }
+
         /// <summary>A chest opened: its sequence, its kind, the boosters in it and the character.</summary>
         public static void Chest_Event(RewardSequenceType sequenceType, ChestType chestType, Dictionary<BoosterType, int> rewards, string npcId)
         {

@@ -52,7 +52,7 @@ namespace UnityEngine
         /// Builds a blank prefab or scene object: the components listed under "components" added,
         /// values from Resources/name.json (keyed by script type name, or plain for a one-script
         /// prefab), the references under "links" (field name: path from a root) set, null
-        /// references filled, the links set again for a path that only the filling made, the buttons under "clicks" (child: method) wired to a script's
+        /// references filled, the links set again for a path that only the filling made, the buttons under "clicks" (child, or the object's own name: method) wired to a script's
         /// method, as the editor wires them, and the children listed under "inactive" turned off.
         /// </summary>
         internal static void Build(GameObject go, string resourceName)
@@ -90,7 +90,7 @@ namespace UnityEngine
             }
             foreach (JProperty click in (data?["clicks"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
-                UI.Button button = go.transform.Find(click.Name)?.GetComponent<UI.Button>();
+                UI.Button button = (click.Name == go.name ? go.transform : go.transform.Find(click.Name))?.GetComponent<UI.Button>();
                 if (button != null)
                 {
                     button.m_persistentMethod = (string)click.Value;

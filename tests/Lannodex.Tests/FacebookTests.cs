@@ -72,8 +72,8 @@ namespace Lannodex.Tests
                 session.Run("tap closeButton");
                 session.Run("wait 1");
                 Assert.StartsWith("scene: Collection", session.Run("screen"));
-                // A first start has not downloaded the pinned quests yet, and says so.
-                Assert.Empty(session.Errors.FindAll(e => !e.Contains("PinnedQuestsDatabase.json")));
+                // This home's CDN serves no quest databases, and the quest services say so.
+                Assert.Empty(session.Errors.FindAll(e => !e.Contains("PinnedQuestsDatabase.json") && !e.Contains("Download failed")));
             }
         }
     }

@@ -87,6 +87,7 @@ namespace Lannodex.Tests
         {
             const string local = @"{
                 ""playerId"": ""HASH"", ""shopFTUEPopupShown"": true, ""highestLevelCompletedIndex"": 4, ""challengeCrownsAcquired"": 9,
+                ""activePapaQuestId"": ""win5"", ""activePapaQuestProgress"": 2, ""papaQuestFtueSeen"": true,
                 ""unlockedNPCs"": [""PapaMivilin"", ""Brainy""], ""completedFtues"": [""a""],
                 ""UnlockedCollectionLocations"": [""villageLocation""],
                 ""hearts"": 2, ""heartReplenishStartTime"": ""2026-01-01T10:00:00"",
@@ -94,6 +95,7 @@ namespace Lannodex.Tests
                     { ""uniqueNpcId"": ""PapaMivilin"", ""npcId"": ""PapaMivilin"", ""location"": ""villageLocation"", ""tilePosition"": { ""x"": 1, ""y"": 1 } } ] } }";
             const string remote = @"{
                 ""playerId"": ""HASH"", ""isTester"": true, ""highestLevelCompletedIndex"": 6, ""challengeCrownsAcquired"": 3,
+                ""activePapaQuestId"": ""win5"", ""activePapaQuestProgress"": 3,
                 ""unlockedNPCs"": [""Brainy"", ""Hefty""], ""completedFtues"": [""b""],
                 ""UnlockedCollectionLocations"": [""villageLocation"", ""winterLocation""],
                 ""hearts"": 5, ""heartReplenishStartTime"": ""2026-01-01T12:00:00"",
@@ -110,6 +112,9 @@ namespace Lannodex.Tests
                 Assert.Equal(new[] { "PapaMivilin", "Brainy", "Hefty" }, ((System.Collections.Generic.IEnumerable<string>)data.unlockedNPCs).ToArray());
                 Assert.Equal(new[] { "a", "b" }, ((System.Collections.Generic.IEnumerable<string>)data.completedFtues).ToArray());
                 Assert.Equal(5, (int)data.hearts);
+                Assert.Equal("win5", (string)data.activePapaQuestId);
+                Assert.Equal(3, (int)data.activePapaQuestProgress);
+                Assert.True((bool)data.papaQuestFtueSeen);
 
                 // Remote holds more placements, so its entries win by id; each keeps its own tile.
                 JArray npcs = (JArray)CloudRecord(session, HashedDeviceId)["placematPositions"]["npcs"];

@@ -5,7 +5,7 @@ namespace Lannodex.Tests
     public class WinTests
     {
         /// <summary>Two reds at the top left: a red shot at the top, beside them, wins.</summary>
-        private const string Level = "{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 1, \"rows\": [[\"red\", \"red\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\"]]}";
+        internal const string Level = "{\"GameMode\": \"PopBubbles\", \"bubbleCount\": 1, \"rows\": [[\"red\", \"red\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\"]]}";
 
         [Fact]
         public void AWinSavesTheProgressResetsTheAttemptsAndHomeGoesToTheCollection()

@@ -58,6 +58,26 @@ namespace QuameVio.BubbleShooter
             }
         }
 
+        protected void DispatchIntroStartEvent()
+        {
+            OnIntroStart();
+        }
+
+        protected void DispatchIntroEndEvent()
+        {
+            OnIntroEnd();
+        }
+
+        protected void DispatchOutroStartEvent()
+        {
+            OnOutroStart();
+        }
+
+        protected void DispatchOutroEndEvent()
+        {
+            OnOutroEnd();
+        }
+
         protected virtual void OnIntroStart()
         {
             isTransitioningIn = true;

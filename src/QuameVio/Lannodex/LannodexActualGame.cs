@@ -100,7 +100,7 @@ namespace QuameVio.Lannodex {
             }
         }
 
-        bool m_hasShownBossBeatenPopup, m_hasShownLevelsChallengeVictoryPopup, m_hasShownStreakEventPopup;
+        bool m_hasShownBossBeatenPopup, m_hasShownLevelsChallengeVictoryPopup, m_hasShownStreakEventPopup, m_hasShownPapaQuestPopup;
         bool m_didStartGameWithSeasonalQuestCompleted;
 
         public event Action<MivilinLevelInfoPopup> LevelInfoPopupOpened = new Action<MivilinLevelInfoPopup>(a => { });
@@ -567,6 +567,27 @@ namespace QuameVio.Lannodex {
             popup.CloseEvent -= HandleCloseSeasonEventProgressPopup;
 
             popupService.ClosePopup(popup);
+        }
+        #endregion
+
+        #region Papa Quest Logic
+        void OpenPapaQuestProgressPopup(PapaQuestService papaQuestService) {
+            ActivePapaQuest quest = papaQuestService.GetCurrentQuestState();
+            int progressBeforeLevel = quest.progress;
+            quest.progress += 1;
+            papaQuestService.SetCurrentQuestState(quest, true);
+
+            PapaQuestVictoryFlowPopup popup = popupService.GetPopup<PapaQuestVictoryFlowPopup>("PapaQuestVictoryFlowPopup");
+            popup.CloseEvent += HandleClosePapaQuestProgressPopup;
+            popup.PopulateData(quest, progressBeforeLevel);
+            popupService.OpenAndCloseOthers(popup);
+        }
+
+        void HandleClosePapaQuestProgressPopup() {
+            PapaQuestVictoryFlowPopup popup = popupService.GetPopup<PapaQuestVictoryFlowPopup>("PapaQuestVictoryFlowPopup");
+            popup.CloseEvent -= HandleClosePapaQuestProgressPopup;
+            popupService.ClosePopup(popup);
+            OpenNextVictoryPopup();
         }
         #endregion
 
@@ -1888,7 +1909,8 @@ namespace QuameVio.Lannodex {
         /// Victory popups are chained in a fixed order. Each closing handler calls this method
         /// again, and the m_hasShown flags skip the steps already done. The order is boss beaten,
         /// then minimap (which ends the chain by loading the minimap scene), then seasonal
-        /// progress, then streak, then the endless leaderboard or the mission tally.
+        /// progress, then the timed quest (a won level counts one), then streak, then the endless
+        /// leaderboard or the mission tally.
         /// </summary>
         void OpenNextVictoryPopup() {
 
@@ -1916,6 +1938,15 @@ namespace QuameVio.Lannodex {
                 m_hasShownLevelsChallengeVictoryPopup = true;
 
                 OpenSeasonalEventProgressPopup(seasonalEvent);
+                return;
+            }
+
+            //timed quest
+            PapaQuestService papaQuestService = PapaQuestService.instance;
+            if (papaQuestService != null && !isInfinityLevel && !m_hasShownPapaQuestPopup && papaQuestService.missionIsInProgress) {
+                m_hasShownPapaQuestPopup = true;
+
+                OpenPapaQuestProgressPopup(papaQuestService);
                 return;
             }
 

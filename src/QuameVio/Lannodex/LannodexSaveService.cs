@@ -463,6 +463,21 @@ namespace QuameVio.Lannodex
             }
 
             merged.challengeCrownsAcquired = Mathf.Max(localData.challengeCrownsAcquired, remoteData.challengeCrownsAcquired);
+            // The timed quest's identity, time and extensions come from local, as the seasonal
+            // event's do; progress is maxed only when both copies name the same quest.
+            merged.activePapaQuestId = localData.activePapaQuestId;
+            merged.activePapaQuestCohort = localData.activePapaQuestCohort;
+            merged.activePapaQuestCohortName = localData.activePapaQuestCohortName;
+            merged.activePapaQuestExpiration = localData.activePapaQuestExpiration;
+            merged.activePapaQuestPlannedReward = localData.activePapaQuestPlannedReward;
+            merged.activePapaQuestExtentions = localData.activePapaQuestExtentions;
+            bool isSamePapaQuest = localData.activePapaQuestId == remoteData.activePapaQuestId;
+            merged.activePapaQuestProgress = isSamePapaQuest ? Mathf.Max(localData.activePapaQuestProgress, remoteData.activePapaQuestProgress) : localData.activePapaQuestProgress;
+            merged.activePapaQuestSeenProgress = isSamePapaQuest ? Mathf.Max(localData.activePapaQuestSeenProgress, remoteData.activePapaQuestSeenProgress) : localData.activePapaQuestSeenProgress;
+            merged.activePapaQuestPlayerHasSeen = localData.activePapaQuestPlayerHasSeen || isSamePapaQuest && remoteData.activePapaQuestPlayerHasSeen;
+            merged.activePapaQuestPaidToWin = localData.activePapaQuestPaidToWin || isSamePapaQuest && remoteData.activePapaQuestPaidToWin;
+            merged.papaQuestFirstQuestPlayed = localData.papaQuestFirstQuestPlayed || remoteData.papaQuestFirstQuestPlayed;
+            merged.papaQuestFtueSeen = localData.papaQuestFtueSeen || remoteData.papaQuestFtueSeen;
             // Seasonal event identity always comes from local. Progress is maxed and the start
             // time takes the earlier of the two only when both copies name the same event.
             merged.activeSeasonalEventId = localData.activeSeasonalEventId;

@@ -2,12 +2,8 @@ using QuameVio.BubbleShooter;
 
 namespace QuameVio.Lannodex
 {
-    /// <summary>A fill meter that is first shown at the value last seen.</summary>
+    /// <summary>The fill meter of the journal's quests.</summary>
     public class UIImageFillMeter : ImageFillMeter
     {
-        public void SetInitialValue(float value)
-        {
-            fillAmount = value;
-        }
     }
 }

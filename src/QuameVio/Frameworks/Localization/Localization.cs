@@ -54,6 +54,12 @@ namespace QuameVio.Frameworks.Localization
             return textId != null && Texts.TryGetValue(textId, out text) ? text : textId;
         }
 
+        /// <summary>The text with its {0}, {1}... filled from the values, when there are any.</summary>
+        public static string GetText(string textId, params object[] values)
+        {
+            return values == null || values.Length == 0 ? GetText(textId) : string.Format(GetText(textId), values);
+        }
+
         /// <summary>Takes the text table downloaded from the CDN, when there is one.</summary>
         public static void CdnRefresh()
         {
