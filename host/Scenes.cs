@@ -27,7 +27,7 @@ namespace Lannodex.Host
                 new SceneObject("PapaQuestHUD", "QuameVio.Lannodex.PapaQuestHUD", "QuameVio.Lannodex.PapaQuestService", "UnityEngine.UI.Button"),
                 new SceneObject("CollectionController", "PlayMakerFSM"),
                 new SceneObject("CollectionHud", "QuameVio.Lannodex.CollectionHudManager", "QuameVio.Lannodex.MivilinInventory",
-                    "QuameVio.Lannodex.PinchToZoom", "MissionService"),
+                    "QuameVio.Lannodex.PinchToZoom", "MissionService", "RewardedAdFreeCoins"),
                 new SceneObject("LannodexSpineBuilder", "QuameVio.Lannodex.LannodexSpineBuilder")
             };
             table["LannodexGameplay"] = new[]

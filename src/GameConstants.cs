@@ -83,9 +83,66 @@ public static class GameConstants
         return GetInt("MAX_LEVEL");
     }
 
-    /// <summary>The coins a coin pack gives, by its store id ("COINS_" + the id).</summary>
+    /// <summary>The coins a coin pack gives.</summary>
     public static int GetCoinQuantityForIap(string iapId)
     {
-        return GetInt("COINS_" + iapId);
+        return GetInfoForIap(iapId, true).coinAmount;
+    }
+
+    public struct IapInfo
+    {
+        public int coinAmount;
+        public int discount;
+        public string saleBanner;
+    }
+
+    /// <summary>
+    /// A pack's coins, discount (%) and sale badge, from "IAP_" + the last part of its store id:
+    /// "coins,discount,badge".
+    /// </summary>
+    public static IapInfo GetInfoForIap(string iapId, bool warnIfMissing)
+    {
+        string text;
+        if (!TryGetString("IAP_" + iapId.Substring(iapId.LastIndexOf('.') + 1), out text))
+        {
+            if (warnIfMissing)
+            {
+                LogIt.Warn(nameof(GameConstants), "No pack " + iapId);
+            }
+            return new IapInfo { saleBanner = "NONE" };
+        }
+        string[] parts = text.Split(',');
+        return new IapInfo
+        {
+            coinAmount = int.Parse(parts[0], CultureInfo.InvariantCulture),
+            discount = parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : 0,
+            saleBanner = parts.Length > 2 ? parts[2].Trim() : "NONE"
+        };
+    }
+
+    public class IamSaleInfo
+    {
+        public DateTimeOffset startDate;
+        public DateTimeOffset endDate;
+        public int maxPurchases;
+    }
+
+    /// <summary>The running sale of the sale button, from IAM_SALE_START, _END and _MAX_PURCHASES; null without one.</summary>
+    public static IamSaleInfo iamSaleInfo
+    {
+        get
+        {
+            string start, end;
+            if (!TryGetString("IAM_SALE_START", out start) || !TryGetString("IAM_SALE_END", out end))
+            {
+                return null;
+            }
+            return new IamSaleInfo
+            {
+                startDate = DateTimeOffset.Parse(start, CultureInfo.InvariantCulture),
+                endDate = DateTimeOffset.Parse(end, CultureInfo.InvariantCulture),
+                maxPurchases = GetInt("IAM_SALE_MAX_PURCHASES")
+            };
+        }
     }
 }

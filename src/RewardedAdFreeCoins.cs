@@ -143,14 +143,17 @@ public class RewardedAdFreeCoins : MonoBehaviour
 
     private void OnVideoFinished(bool didWatch)
     {
+        // Hides the button. Polling, which rolls a new coin amount for the next ad, starts again
+        // only once the coins shown are granted, so it cannot change them while they are shown.
+        videoBtn.gameObject.SetActive(false);
         if (didWatch)
         {
             OpenRewardSequencePopup();
         }
-
-        // Hides the button and restarts polling, so a new coin amount is rolled for the next ad.
-        videoBtn.gameObject.SetActive(false);
-        InvokeRepeating("CheckToShowAdButton", 1f, 5f);
+        else
+        {
+            InvokeRepeating("CheckToShowAdButton", 1f, 5f);
+        }
     }
 
     private void RewardSequenceDoneCallback()
@@ -188,6 +191,7 @@ public class RewardedAdFreeCoins : MonoBehaviour
         // Coins are granted only after the popup finishes, then saved at once.
         RewardSystem.UpdateRewardDataInInventory(m_rewardData, RewardSequenceType.VIDEO_AD);
         m_saveService.Save(true);
+        InvokeRepeating("CheckToShowAdButton", 1f, 5f);
     }
 
     private void CloseRewardSequencePopup()

@@ -59,10 +59,17 @@ namespace UnityEngine.Purchasing
         }
 
         public ProductDefinition definition { get; }
+        public ProductMetadata metadata { get; } = new ProductMetadata();
         public bool availableToPurchase { get { return true; } }
         public bool hasReceipt { get { return receipt != null; } }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
+    }
+
+    /// <summary>What the store says of a product: every price here is the same.</summary>
+    public class ProductMetadata
+    {
+        public string localizedPriceString { get { return "$0.99"; } }
     }
 
     public class ProductCollection

@@ -34,6 +34,12 @@ public class SwrveSDK
         }
     }
 
+    /// <summary>The campaign message a trigger would show: none, as no campaign is held here.</summary>
+    public SwrveBaseMessage GetBaseMessage(string trigger)
+    {
+        return null;
+    }
+
     /// <summary>An analytics event, logged.</summary>
     public void NamedEvent(string name, Dictionary<string, string> payload = null)
     {
@@ -50,4 +56,9 @@ public class SwrveSDK
     {
         return values == null || values.Count == 0 ? string.Empty : " " + string.Join(", ", values.Select(p => p.Key + "=" + p.Value));
     }
+}
+
+/// <summary>A campaign's in-app message.</summary>
+public class SwrveBaseMessage
+{
 }

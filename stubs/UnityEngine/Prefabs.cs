@@ -53,7 +53,8 @@ namespace UnityEngine
         /// values from Resources/name.json (keyed by script type name, or plain for a one-script
         /// prefab), the references under "links" (field name: path from a root) set, null
         /// references filled, the links set again for a path that only the filling made, the buttons under "clicks" (child, or the object's own name: method) wired to a script's
-        /// method, as the editor wires them, and the children listed under "inactive" turned off.
+        /// method, as the editor wires them, the children under "children" (path: engine components)
+        /// made, and the children listed under "inactive" turned off.
         /// </summary>
         internal static void Build(GameObject go, string resourceName)
         {
@@ -94,6 +95,17 @@ namespace UnityEngine
                 if (button != null)
                 {
                     button.m_persistentMethod = (string)click.Value;
+                }
+            }
+            foreach (JProperty child in (data?["children"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                Transform parent = go.transform.Find(child.Name.Substring(0, Math.Max(0, child.Name.LastIndexOf('/'))));
+                var made = new GameObject(child.Name.Substring(child.Name.LastIndexOf('/') + 1));
+                made.m_isAsset = go.m_isAsset;
+                made.transform.SetParent(parent ?? go.transform, false);
+                foreach (JToken typeName in (JArray)child.Value)
+                {
+                    made.AddComponent(Type.GetType((string)typeName));
                 }
             }
             foreach (JToken child in (JArray)data?["inactive"] ?? new JArray())

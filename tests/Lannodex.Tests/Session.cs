@@ -150,8 +150,9 @@ namespace Lannodex.Tests
         /// <summary>Calls a static method of a game type, as the running game would.</summary>
         public object Call(string typeName, string method, params object[] args)
         {
-            Assembly game = m_context.LoadFromAssemblyName(new AssemblyName("Lannodex"));
-            return Call(game.GetType(typeName, true).GetMethod(method), null, args);
+            // The engine's and the stand-ins' types are in the stubs.
+            Assembly assembly = m_context.LoadFromAssemblyName(new AssemblyName(typeName.StartsWith("UnityEngine.") ? "Stubs" : "Lannodex"));
+            return Call(assembly.GetType(typeName, true).GetMethod(method), null, args);
         }
 
         public string Run(string command)

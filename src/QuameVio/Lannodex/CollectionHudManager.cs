@@ -32,6 +32,7 @@ namespace QuameVio.Lannodex
         [SerializeField] private MissionGoalHud m_missionGoalHud;
         [SerializeField] private MissionCompleteHud m_missionCompleteHud;
         [SerializeField] private RewardDatabase m_rewardDatabase;
+        [SerializeField] private IamSaleButton m_iamSaleButton;
 
         private CoinStoreFlowController m_coinStoreFlowController;
 
@@ -60,6 +61,11 @@ namespace QuameVio.Lannodex
         public PlaceNpcToPlacematSequence placeNpcToPlacematSequence
         {
             get { return m_placeNpcToPlacematSequence; }
+        }
+
+        public IamSaleButton IamSaleButtonRef
+        {
+            get { return m_iamSaleButton; }
         }
 
         public ChallengeModeHUD challengeModeHud

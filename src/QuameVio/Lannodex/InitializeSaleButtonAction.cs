@@ -1,6 +1,5 @@
 using HutongGames.PlayMaker;
 using QuameVio.Lannodex.Collection;
-using QuameVio.Lannodex.Flows;
 using UnityEngine;
 
 namespace QuameVio.Lannodex

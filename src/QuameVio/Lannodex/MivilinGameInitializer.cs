@@ -13,6 +13,7 @@ namespace QuameVio.Lannodex
     public class MivilinGameInitializer : MonoBehaviour
     {
         [SerializeField] private LannodexActualGame m_game;
+        [SerializeField] private RewardDatabase m_rewardDatabase;
         [SerializeField] private LannodexGameplayHud m_hud;
         [SerializeField] private MivilinInventory m_inventory;
         [SerializeField] private LannodexBubbleShooter m_bubbleShooterPrefab;
@@ -36,6 +37,7 @@ namespace QuameVio.Lannodex
 
             var heartService = new HeartService();
             RewardSystem.heartService = heartService;
+            RewardSystem.rewardDatabase = m_rewardDatabase;
 
             m_game.isInfinityLevel = isInfinity;
             m_game.isMinimapLevel = isMiniMapLevel;

@@ -18,6 +18,11 @@ namespace QuameVio.Purchasing
             get { return m_storeController != null; }
         }
 
+        public IStoreController StoreController
+        {
+            get { return m_storeController; }
+        }
+
         protected abstract string[] Skus { get; }
 
         /// <summary>The store's publisher key.</summary>
@@ -57,10 +62,12 @@ namespace QuameVio.Purchasing
                 if (isValid)
                 {
                     m_storeController.ConfirmPendingPurchase(product);
+                    PurchaseService.Instance.Fulfil(product);
                 }
                 else
                 {
                     LogIt.Error(this, "Invalid receipt for " + product.definition.id);
+                    PurchaseService.Instance.Fail(product.definition.id, "Invalid receipt");
                 }
             });
             return PurchaseProcessingResult.Pending;
@@ -69,6 +76,7 @@ namespace QuameVio.Purchasing
         public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
         {
             LogIt.Log(this, "Purchase of " + (product != null ? product.definition.id : "an unknown product") + " failed: " + failureReason);
+            PurchaseService.Instance.Fail(product != null ? product.definition.id : null, failureReason.ToString());
         }
     }
 }
