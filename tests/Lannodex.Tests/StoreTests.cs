@@ -23,11 +23,17 @@ namespace Lannodex.Tests
                 Assert.Contains("text=\"" + (500 + shown) + "\"", session.Active("coinsText"));
                 Assert.Equal(1, (int)session.PlayerData.rvCollectionViews);
             }
-            string capped = Save + ", \"rvCollectionViews\": 3, \"rvLastViewTimeCollection\": \"" + DateTime.Now.ToString("s") + "\"";
-            using (Session session = CollectionTests.Collection(12, capped))
+            string capped = Save + ", \"rvCollectionViews\": 3, \"rvLastViewTimeCollection\": \"";
+            using (Session session = CollectionTests.Collection(12, capped + DateTime.Now.ToString("s") + "\""))
             {
                 session.Run("wait 12");
                 Assert.Null(session.Active("videoBtn"));
+            }
+            // Past the cooldown (4 hours) the views count again from none.
+            using (Session session = CollectionTests.Collection(12, capped + DateTime.Now.AddHours(-5).ToString("s") + "\""))
+            {
+                session.Run("wait 7");
+                Assert.NotNull(session.Active("videoBtn"));
             }
         }
 
