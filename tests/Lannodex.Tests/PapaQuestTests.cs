@@ -24,7 +24,7 @@ namespace Lannodex.Tests
                 session.Run("wait 1");
                 session.Run("tap PapaQuestHUD");
                 session.Run("wait 1");
-                Assert.Contains("0/3", session.Active("progressText"));
+                Assert.Contains("progressText text=\"0/3\"", session.Run("screen"));
                 session.Run("tap PayToWinButton");
                 session.Run("wait 1");
                 Assert.Contains("300", session.Active("buttonAmountText"));

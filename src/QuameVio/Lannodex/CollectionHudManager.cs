@@ -33,6 +33,7 @@ namespace QuameVio.Lannodex
         [SerializeField] private MissionCompleteHud m_missionCompleteHud;
         [SerializeField] private RewardDatabase m_rewardDatabase;
         [SerializeField] private IamSaleButton m_iamSaleButton;
+        [SerializeField] private SeasonalEventHUD m_seasonalEventHud;
 
         private CoinStoreFlowController m_coinStoreFlowController;
 
@@ -61,6 +62,11 @@ namespace QuameVio.Lannodex
         public PlaceNpcToPlacematSequence placeNpcToPlacematSequence
         {
             get { return m_placeNpcToPlacematSequence; }
+        }
+
+        public SeasonalEventHUD seasonalEventHud
+        {
+            get { return m_seasonalEventHud; }
         }
 
         public IamSaleButton IamSaleButtonRef

@@ -72,6 +72,8 @@ namespace QuameVio.Lannodex
             m_isSuperActive = false;
             BubbleLauncher.BubbleThrownEvent -= HandleBubbleThrown;
             BubbleLauncher.BubbleThrownEvent += HandleBubbleThrown;
+            GameWonEvent -= HandleGameWon;
+            GameWonEvent += HandleGameWon;
             super.value = 0f;
             hasRainbowChest = LevelMetaDatabase.IsMissionLevel(levelIndex);
         }
@@ -151,6 +153,7 @@ namespace QuameVio.Lannodex
         {
             Collect(bubble);
             m_bubblesPoppedSinceQuest++;
+            SeasonalEventManager.RecordBubblePopped(bubble);
             if (super.supersAreEnabled && !super.isFull)
             {
                 super.value += m_superFillPerBubble;
@@ -283,12 +286,18 @@ namespace QuameVio.Lannodex
             UnloadBooster();
         }
 
+        private void HandleGameWon()
+        {
+            SeasonalEventManager.RecordLevelWon(LannodexLevelData.GetSuperMivilinId(levelData));
+        }
+
         /// <summary>A full meter loads the super in the launcher.</summary>
         public void ActivateSuper()
         {
             if (super.isFull && !BoosterOrSuperIsActiveInLauncher)
             {
                 m_isSuperActive = true;
+                SeasonalEventManager.RecordSuperActivated(LannodexLevelData.GetSuperMivilinId(levelData));
                 m_loadedShot = CreateShot(BubbleColorMask.colorless);
                 BubbleQueue.Load(m_loadedShot, "super");
             }
