@@ -55,5 +55,39 @@ namespace Lannodex.Tests
                 Assert.True((int)session.PlayerData.GetCoins() > 500);
             }
         }
+
+        [Fact]
+        public void AStreakWinRisesAStepWithItsBoosterALossDropsOneButNotBelowNoneAndAnEndedEventResets()
+        {
+            using (Session session = Collection(24, Save, WinTests.Level))
+            {
+                Assert.Equal("streak2026", (string)session.PlayerData.currentStreakEventId);
+                PlayLevel100(session);
+                session.Shoot(2.5f, 13.2f);
+                session.Run("wait 3");
+                Assert.Equal(1, (int)session.PlayerData.currentStreakProgress);
+                Assert.Equal(1, (int)session.PlayerData.boosterInventory.quantities.Count);
+                session.Run("tap SeasonalEventVictoryFlowPopup/closeButton");
+                Assert.NotNull(session.Active("StreakEventPopup"));
+            }
+            foreach (int progress in new[] { 2, 0 })
+            {
+                string streak = Save + ", \"currentStreakEventId\": \"streak2026\", \"currentStreakProgress\": " + progress;
+                using (Session session = Collection(24, streak, LoseTests.Level))
+                {
+                    PlayLevel100(session);
+                    session.Shoot(5, 8);
+                    session.Run("tap cancelButton");
+                    Assert.Equal(System.Math.Max(0, progress - 1), (int)session.PlayerData.currentStreakProgress);
+                }
+            }
+            using (Session session = Collection(24, Save + ", \"currentStreakEventId\": \"streak2025\", \"currentStreakProgress\": 1", WinTests.Level))
+            {
+                session.Run("tap hudButton");
+                Assert.NotNull(session.Active("StreakEventEndedPopup"));
+                Assert.Equal(0, (int)session.PlayerData.currentStreakProgress);
+                Assert.Equal("", (string)session.PlayerData.currentStreakEventId);
+            }
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace Lannodex.Tests
     public class LoseTests
     {
         /// <summary>One bubble to shoot at a board whose item no bubble holds: the level can only be lost.</summary>
-        private const string Level = "{\"GameMode\": \"RescueMivilin\", \"bubbleCount\": 1, \"objectives\": [{\"stringId\": \"mivilin\", \"totalQuantity\": 1}], " +
+        internal const string Level = "{\"GameMode\": \"RescueMivilin\", \"bubbleCount\": 1, \"objectives\": [{\"stringId\": \"mivilin\", \"totalQuantity\": 1}], " +
                                      "\"rows\": [[\"red\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"\", \"blue\"]]}";
 
         /// <summary>A player with these hearts (the last one lost now) and coins, who has just run out of bubbles.</summary>

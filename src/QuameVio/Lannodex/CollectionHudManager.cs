@@ -34,6 +34,8 @@ namespace QuameVio.Lannodex
         [SerializeField] private RewardDatabase m_rewardDatabase;
         [SerializeField] private IamSaleButton m_iamSaleButton;
         [SerializeField] private SeasonalEventHUD m_seasonalEventHud;
+        [SerializeField] private PlayButtonHud m_playButtonHud;
+        [SerializeField] private StreakEventHUD m_streakEventHud;
 
         private CoinStoreFlowController m_coinStoreFlowController;
 
@@ -67,6 +69,11 @@ namespace QuameVio.Lannodex
         public SeasonalEventHUD seasonalEventHud
         {
             get { return m_seasonalEventHud; }
+        }
+
+        public StreakEventHUD StreakEventHudRef
+        {
+            get { return m_streakEventHud; }
         }
 
         public IamSaleButton IamSaleButtonRef

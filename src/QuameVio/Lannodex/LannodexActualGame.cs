@@ -323,12 +323,16 @@ namespace QuameVio.Lannodex {
                         && activeEvent.Value.TimeRemaining.Value.TotalSeconds > 0
                         ) {
                         // Each win on a non-FTUE level adds one streak step while the event still
-                        // has time left. The value is capped at MaxStreakCount, so a win at the
-                        // cap leaves it unchanged.
+                        // has time left, and grants that step's booster. The value is capped at
+                        // MaxStreakCount, so a win at the cap leaves it unchanged.
+                        int previousStreakProgress = SaveService.playerData.currentStreakProgress;
                         SaveService.playerData.currentStreakProgress++;
 
                         if (SaveService.playerData.currentStreakProgress >= activeEvent.Value.MaxStreakCount) {
                             SaveService.playerData.currentStreakProgress = activeEvent.Value.MaxStreakCount;
+                        }
+                        if (SaveService.playerData.currentStreakProgress > previousStreakProgress) {
+                            SaveService.playerData.boosterInventory.Add(activeEvent.Value.BoostersInOrder[SaveService.playerData.currentStreakProgress - 1], 1);
                         }
                         Sony.Analytics.Streak_Event(StreakEffector.LEVELWON,
                                                     activeEvent.Value.Id,
@@ -1568,8 +1572,7 @@ namespace QuameVio.Lannodex {
                     isStreakCountReduced = true;
 
                     if (activeEvent.Value.LoseType == StreakEventData.StreakLoseType.OneDrop) {
-                        // Nothing here stops this decrement from going below zero.
-                        SaveService.playerData.currentStreakProgress--;
+                        SaveService.playerData.currentStreakProgress = Mathf.Max(0, SaveService.playerData.currentStreakProgress - 1);
                     } else {
                         SaveService.playerData.currentStreakProgress = 0;
                     }

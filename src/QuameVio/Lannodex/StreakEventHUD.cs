@@ -40,6 +40,8 @@ namespace QuameVio.Lannodex
                 // keep using this snapshot until Init runs again.
                 m_streakEventData = activeEvent.Value;
                 m_isInited = true;
+                // The event the player sees is the one the levels count for.
+                LannodexSaveService.Instance.playerData.currentStreakEventId = activeEvent.Value.Id;
 
                 if (m_mainPlayButtonHud)
                 {
