@@ -30,6 +30,10 @@ namespace Lannodex.Host
                     "QuameVio.Lannodex.PinchToZoom", "MissionService", "RewardedAdFreeCoins"),
                 new SceneObject("LannodexSpineBuilder", "QuameVio.Lannodex.LannodexSpineBuilder")
             };
+            table["LannodexMiniMap"] = new[]
+            {
+                new SceneObject("Minimap", "MinimapView", "MinimapScene")
+            };
             table["LannodexGameplay"] = new[]
             {
                 new SceneObject("Game", "QuameVio.Lannodex.MivilinGameInitializer", "QuameVio.Lannodex.LannodexActualGame",

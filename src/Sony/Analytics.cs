@@ -68,6 +68,11 @@ namespace Sony
             });
         }
 
+        public static void Minimap_Event(MinimapEffector effector)
+        {
+            Send("minimap." + effector.ToString().ToLowerInvariant());
+        }
+
         /// <summary>A chest opened: its sequence, its kind, the boosters in it and the character.</summary>
         public static void Chest_Event(RewardSequenceType sequenceType, ChestType chestType, Dictionary<BoosterType, int> rewards, string npcId)
         {

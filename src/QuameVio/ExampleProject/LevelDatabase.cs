@@ -3,6 +3,7 @@ using System.IO;
 using Newtonsoft.Json;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
+using QuameVio.MinimapEvent;
 using QuameVio.ServerService;
 using UnityEngine;
 
@@ -39,6 +40,19 @@ namespace QuameVio.ExampleProject
                 return null;
             }
             return level;
+        }
+
+        /// <summary>A level of the running minimap event: its file, downloaded from the CDN, holds that one level.</summary>
+        public static ILevelData GetMinimapLevelData(int levelIndex)
+        {
+            MinimapEventData active = MinimapEventManager.Instance.GetActiveEvent();
+            string path = active == null || levelIndex >= active.levelsFileList.Length ? null : DownloadManager.Instance.GetLocalPath(active.levelsFileList[levelIndex]);
+            if (path == null)
+            {
+                LogIt.Error("LevelDatabase", "No minimap level " + levelIndex);
+                return null;
+            }
+            return JsonConvert.DeserializeObject<LannodexLevelData>(File.ReadAllText(path));
         }
 
         private static string ReadFile(string fileName)

@@ -36,6 +36,7 @@ namespace QuameVio.Lannodex
         [SerializeField] private SeasonalEventHUD m_seasonalEventHud;
         [SerializeField] private PlayButtonHud m_playButtonHud;
         [SerializeField] private StreakEventHUD m_streakEventHud;
+        [SerializeField] private MinimapEventHUD m_minimapHud;
 
         private CoinStoreFlowController m_coinStoreFlowController;
 
@@ -69,6 +70,11 @@ namespace QuameVio.Lannodex
         public SeasonalEventHUD seasonalEventHud
         {
             get { return m_seasonalEventHud; }
+        }
+
+        public MinimapEventHUD minimapHud
+        {
+            get { return m_minimapHud; }
         }
 
         public StreakEventHUD StreakEventHudRef

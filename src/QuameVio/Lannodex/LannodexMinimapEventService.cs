@@ -14,6 +14,15 @@ namespace QuameVio.Lannodex
             get { return s_instance ?? (s_instance = new LannodexMinimapEventService()); }
         }
 
+        /// <summary>The minimap's manager, kept across scenes, with this save as its model.</summary>
+        [UnityEngine.RuntimeInitializeOnLoadMethod]
+        private static void CreateManager()
+        {
+            MinimapEventManager manager = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<MinimapEventManager>("MinimapEventManager"));
+            UnityEngine.Object.DontDestroyOnLoad(manager.gameObject);
+            manager.Init(Instance);
+        }
+
         private static LannodexPlayerData playerData
         {
             get { return LannodexSaveService.Instance.playerData; }
@@ -64,6 +73,28 @@ namespace QuameVio.Lannodex
         public void RecordLevelLoss()
         {
             RecordOutcome(false);
+        }
+
+        public string GetRewardIdForCurrentEvent()
+        {
+            MinimapEventData active = MinimapEventManager.Instance.GetActiveEvent();
+            return active == null ? null : active.rewardDataId;
+        }
+
+        public void RewardsGivenToUser()
+        {
+            playerData.activeMinimapEventRewardsGiven = true;
+        }
+
+        /// <summary>The event done: played, and its progress cleared for the next.</summary>
+        public void CompleteCurrentEvent()
+        {
+            playerData.minimapEventsPlayed.Add(playerData.activeMinimapEventId);
+            playerData.activeMinimapEventId = string.Empty;
+            playerData.activeMinimapEventProgress = 0;
+            playerData.activeMinimapEventRewardsGiven = false;
+            ResetLevelWinStatus();
+            LannodexSaveService.Instance.Save(true);
         }
 
         /// <summary>The last level's outcome is forgotten, as when it was never played.</summary>

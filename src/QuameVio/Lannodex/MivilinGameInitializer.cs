@@ -28,7 +28,9 @@ namespace QuameVio.Lannodex
             LannodexPlayerData playerData = LannodexSaveService.Instance.playerData;
             ILevelData levelData = isInfinity
                 ? InfinityModeLevelDatabase.GetInfinityLevel(playerData.highestInfinityLevelCompleted, ref playerData.infinityLevelsPlayed, playerData.currentInfinityLevelInfo)
-                : LevelDatabase.GetLevelData(levelIndex + 1);
+                : isMiniMapLevel
+                    ? LevelDatabase.GetMinimapLevelData(levelIndex)
+                    : LevelDatabase.GetLevelData(levelIndex + 1);
             if (levelData == null)
             {
                 LogIt.Error(this, "No level to play for level index " + levelIndex);

@@ -3,6 +3,7 @@ using HutongGames.PlayMaker;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
 using QuameVio.MinimapEvent;
+using QuameVio.Popups;
 using QuameVio.ServerService;
 using UnityEngine;
 

@@ -1,0 +1,6 @@
+using QuameVio.Windowing;
+
+public interface IMinimapViewModel : IViewModel
+{
+    void HandlePlayButtonClicked();
+}
