@@ -51,8 +51,9 @@ namespace UnityEngine
         /// <summary>
         /// Builds a blank prefab or scene object: the components listed under "components" added,
         /// values from Resources/name.json (keyed by script type name, or plain for a one-script
-        /// prefab), the references under "links" (field name: path from a root) set, null
-        /// references filled, the links set again for a path that only the filling made, the buttons under "clicks" (child, or the object's own name: method) wired to a script's
+        /// prefab), the references under "links" (field name, or child/field for a script made inside: path
+        /// from a root) set, null references filled, the links set again for a path that only the
+        /// filling made, the buttons under "clicks" (child, or the object's own name: method) wired to a script's
         /// method, as the editor wires them, the children under "children" (path: engine components)
         /// made, and the children listed under "inactive" turned off.
         /// </summary>
@@ -87,15 +88,10 @@ namespace UnityEngine
             s_values = outer;
             foreach (JProperty link in (data?["links"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
-                Link(scripts, link.Name, (string)link.Value);
-            }
-            foreach (JProperty click in (data?["clicks"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
-            {
-                UI.Button button = (click.Name == go.name ? go.transform : go.transform.Find(click.Name))?.GetComponent<UI.Button>();
-                if (button != null)
-                {
-                    button.m_persistentMethod = (string)click.Value;
-                }
+                // "child/field" links a field of a script made inside the object.
+                int slash = link.Name.LastIndexOf('/');
+                Transform holder = slash < 0 ? go.transform : go.transform.Find(link.Name.Substring(0, slash));
+                Link(holder == null ? new List<MonoBehaviour>() : holder.GetComponents<MonoBehaviour>().ToList(), link.Name.Substring(slash + 1), (string)link.Value);
             }
             foreach (JProperty child in (data?["children"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
@@ -106,6 +102,14 @@ namespace UnityEngine
                 foreach (JToken typeName in (JArray)child.Value)
                 {
                     made.AddComponent(Type.GetType((string)typeName));
+                }
+            }
+            foreach (JProperty click in (data?["clicks"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                UI.Button button = (click.Name == go.name ? go.transform : go.transform.Find(click.Name))?.GetComponent<UI.Button>();
+                if (button != null)
+                {
+                    button.m_persistentMethod = (string)click.Value;
                 }
             }
             foreach (JToken child in (JArray)data?["inactive"] ?? new JArray())

@@ -113,8 +113,9 @@ namespace QuameVio.Lannodex
             RewardSystem.rewardDatabase = m_rewardDatabase;
             RewardSystem.heartService = new HeartService();
             RefreshMissionHud();
-            // The pinned quests read at start what an earlier visit downloaded.
+            // The pinned quests and the challenges read what an earlier visit downloaded.
             PriorityDownloadManager.Instance.GetLocalPathAsync(new DownloadRequest(PinnedQuestsDatabaseFileName, null));
+            PriorityDownloadManager.Instance.GetLocalPathAsync(new DownloadRequest(ChallengeManager.DatabaseFileName, null));
             PinnedQuestsManager.CheckForNewQuest();
         }
 

@@ -12,6 +12,7 @@ namespace QuameVio.Lannodex
         [SerializeField] private Button m_playButton;
         [SerializeField] private Button m_homeButton;
         [SerializeField] private Button m_collectButton;
+        [SerializeField] private Text m_scoresText;
 
         public event Action PlayButtonClickedEvent;
         public event Action HomeButtonClickedEvent;
@@ -43,6 +44,16 @@ namespace QuameVio.Lannodex
             m_playButton.gameObject.SetActive(isRunning);
             m_homeButton.gameObject.SetActive(isFromGameplay);
             m_collectButton.gameObject.SetActive(!isRunning);
+            string challengeId = challenge != null ? challenge.challengeId : LannodexSaveService.Instance.playerData.activeChallengeId;
+            LannodexDynamoDB.Instance.GetChallengeScores(challengeId, scores =>
+            {
+                var lines = new System.Text.StringBuilder();
+                for (int i = 0; i < scores.Count; i++)
+                {
+                    lines.Append(i + 1).Append(". ").Append(scores[i].playerId == playerId ? "You" : scores[i].playerName).Append(' ').Append(scores[i].score).Append('\n');
+                }
+                m_scoresText.text = lines.ToString().TrimEnd();
+            });
         }
 
         private void HandlePlayClicked()

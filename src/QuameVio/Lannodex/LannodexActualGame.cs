@@ -369,6 +369,7 @@ namespace QuameVio.Lannodex {
             if (isInfinityLevel) {
                 SaveService.playerData.currentInfinityLevelInfo = String.Empty;
                 SaveService.playerData.highestInfinityLevelCompleted = SaveService.playerData.highestInfinityLevelCompleted + 1;
+                ChallengeManager.RecordInfinityLevelWon();
             }
 
             if (isInfinityLevel)

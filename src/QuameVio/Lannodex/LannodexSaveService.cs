@@ -438,6 +438,7 @@ namespace QuameVio.Lannodex
             merged.iapPurchaseHistory = localList;
 
             merged.infinityLevelsPlayed = localData.highestInfinityLevelCompleted <= remoteData.highestInfinityLevelCompleted ? remoteData.infinityLevelsPlayed : localData.infinityLevelsPlayed;
+            merged.highestInfinityLevelCompleted = Mathf.Max(localData.highestInfinityLevelCompleted, remoteData.highestInfinityLevelCompleted);
             merged.unlockedNPCs = new List<string>();
             if (localData.unlockedNPCs != null) merged.unlockedNPCs.AddRangeDistinct(localData.unlockedNPCs);
             if (remoteData.unlockedNPCs != null)
