@@ -5,13 +5,15 @@ public class TransactionalManager
 {
     public enum NotificationType
     {
-        MivilinUnlocked
+        MivilinUnlocked,
+        SendHeartUser,
+        HeartSent
     }
 
     public static readonly TransactionalManager instance = new TransactionalManager();
 
     /// <summary>To these friends, or to all when none are named.</summary>
-    public void SendNotifications(NotificationType type, List<string> recipientIds, string text)
+    public void SendNotifications(NotificationType type, List<string> recipientIds, string text = null)
     {
         Notifications.NotificationServer.Send(type.ToString(), recipientIds, text);
     }

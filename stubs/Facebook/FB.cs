@@ -34,6 +34,18 @@ namespace Facebook.Unity
         IEnumerable<string> To { get; }
     }
 
+    public interface IGraphResult : IResult
+    {
+        Texture2D Texture { get; }
+    }
+
+    public enum HttpMethod
+    {
+        GET,
+        POST,
+        DELETE
+    }
+
     public class AccessToken
     {
         internal AccessToken(string userId, IEnumerable<string> permissions)
@@ -65,6 +77,14 @@ namespace Facebook.Unity
             public bool Cancelled { get; set; }
             public string RawResult { get; set; }
             public IEnumerable<string> To { get; set; }
+        }
+
+        private sealed class GraphResult : IGraphResult
+        {
+            public string Error { get; set; }
+            public bool Cancelled { get; set; }
+            public string RawResult { get; set; }
+            public Texture2D Texture { get; set; }
         }
 
         private sealed class LoginResult : ILoginResult
@@ -147,6 +167,34 @@ namespace Facebook.Unity
                 result.To = to ?? friends;
                 result.RawResult = string.Join(",", result.To);
                 Debug.Log("Facebook request \"" + title + "\" (" + data + ") sent to " + result.RawResult + ": " + message);
+            }
+            callback?.Invoke(result);
+        }
+
+        /// <summary>
+        /// A Graph API read: "me/friends" gives the friends of facebook.json ({"data": [{"id", "name"}]}),
+        /// "ID/picture" a blank profile picture.
+        /// </summary>
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
+        {
+            var result = new GraphResult();
+            JObject user = User;
+            if (!IsLoggedIn || user == null)
+            {
+                result.Error = "Not signed in";
+            }
+            else if (query.Contains("/picture"))
+            {
+                result.Texture = new Texture2D(50, 50);
+            }
+            else
+            {
+                var data = new JArray();
+                foreach (JToken friend in (JArray)user["friends"] ?? new JArray())
+                {
+                    data.Add(friend.Type == JTokenType.Object ? friend : new JObject { ["id"] = friend, ["name"] = friend });
+                }
+                result.RawResult = new JObject { ["data"] = data }.ToString();
             }
             callback?.Invoke(result);
         }

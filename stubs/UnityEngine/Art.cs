@@ -20,6 +20,14 @@ namespace UnityEngine
     {
         public int width { get; set; } = 1;
         public int height { get; set; } = 1;
+        public FilterMode filterMode { get; set; }
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
     }
 
     public class Texture2D : Texture

@@ -416,9 +416,9 @@ namespace UnityEngine
                 {
                     ((Behaviour)copy).enabled = b.enabled;
                 }
-                if (c is UI.Button button)
+                if (c is UI.Selectable selectable)
                 {
-                    ((UI.Button)copy).m_persistentMethod = button.m_persistentMethod;
+                    ((UI.Selectable)copy).m_persistentMethod = selectable.m_persistentMethod;
                 }
                 go.Attach(copy);
                 map[c] = copy;

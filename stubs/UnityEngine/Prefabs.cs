@@ -2,7 +2,7 @@
 // Null serialized references are filled: a GameObject or Component field gets a child of the object
 // whose script holds it (an array of them one such child), named after the field (a game script already in the same root, not made for
 // another field, is reused), art a blank placeholder, a ScriptableObject the database loaded from
-// Resources by its type name. A field named ...Prefab gets a blank prefab asset instead: a game
+// Resources by its type name. A field named ...Prefab, or listed under "assets", gets a blank prefab asset instead: a game
 // script's from Resources by its type name, any other one named after the field. The elements of an
 // array of serializable structs (their count from the data) get their references the same way,
 // under a child named after the field and the index.
@@ -54,7 +54,7 @@ namespace UnityEngine
         /// prefab), the references under "links" (field name, or child/field for a script made inside: path
         /// from a root) set, null references filled, the links set again for a path that only the
         /// filling made, the buttons under "clicks" (child, or the object's own name: method) wired to a script's
-        /// method, as the editor wires them, the children under "children" (path: engine components)
+        /// method (a toggle's value change too), as the editor wires them, the children under "children" (path: engine components)
         /// made, and the children listed under "inactive" turned off.
         /// </summary>
         internal static void Build(GameObject go, string resourceName)
@@ -106,10 +106,10 @@ namespace UnityEngine
             }
             foreach (JProperty click in (data?["clicks"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
-                UI.Button button = (click.Name == go.name ? go.transform : go.transform.Find(click.Name))?.GetComponent<UI.Button>();
-                if (button != null)
+                UI.Selectable selectable = (click.Name == go.name ? go.transform : go.transform.Find(click.Name))?.GetComponent<UI.Selectable>();
+                if (selectable != null)
                 {
-                    button.m_persistentMethod = (string)click.Value;
+                    selectable.m_persistentMethod = (string)click.Value;
                 }
             }
             foreach (JToken child in (JArray)data?["inactive"] ?? new JArray())
@@ -256,7 +256,7 @@ namespace UnityEngine
             {
                 return type.IsAbstract ? null : Resources.Load(type.Name, type);
             }
-            if (name.EndsWith("Prefab") && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            if ((name.EndsWith("Prefab") || ((JArray)s_values?["assets"])?.Any(asset => (string)asset == name) == true) && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
             {
                 return type.IsAbstract ? null : Resources.Load(IsGameType(type) ? type.Name : name, type);
             }

@@ -50,6 +50,9 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
 
+        /// <summary>The listener wired in the prefab: RemoveAllListeners leaves it.</summary>
+        internal UnityAction<T0> m_persistentCall;
+
         public void AddListener(UnityAction<T0> call)
         {
             m_listeners.Add(call);
@@ -71,6 +74,7 @@ namespace UnityEngine.Events
             {
                 call(arg0);
             }
+            m_persistentCall?.Invoke(arg0);
         }
     }
 }
@@ -242,6 +246,22 @@ namespace UnityEngine.UI
             set { targetGraphic = value; }
         }
 
+        /// <summary>A method the prefab wires the click or value change to, called on the nearest script above that has it.</summary>
+        internal string m_persistentMethod;
+
+        internal void CallPersistentMethod(params object[] args)
+        {
+            for (Transform t = transform; m_persistentMethod != null && t != null; t = t.parent)
+            {
+                MonoBehaviour target = System.Array.Find(t.GetComponents<MonoBehaviour>(), script => Player.FindMethod(script.GetType(), m_persistentMethod, args.Length) != null);
+                if (target != null)
+                {
+                    Player.Send(target, m_persistentMethod, args);
+                    break;
+                }
+            }
+        }
+
         public void Select()
         {
         }
@@ -255,23 +275,12 @@ namespace UnityEngine.UI
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
-        /// <summary>A method the prefab wires the click to, called on the nearest script above that has it.</summary>
-        internal string m_persistentMethod;
-
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (isActiveAndEnabled && interactable)
             {
                 onClick.Invoke();
-                for (Transform t = transform; m_persistentMethod != null && t != null; t = t.parent)
-                {
-                    MonoBehaviour target = System.Array.Find(t.GetComponents<MonoBehaviour>(), script => Player.FindMethod(script.GetType(), m_persistentMethod) != null);
-                    if (target != null)
-                    {
-                        Player.Send(target, m_persistentMethod);
-                        break;
-                    }
-                }
+                CallPersistentMethod();
             }
         }
     }
@@ -288,6 +297,12 @@ namespace UnityEngine.UI
         }
 
         private bool m_isOn;
+
+        public Toggle()
+        {
+            // The prefab's wired method is called by every value change, as a persistent listener is.
+            onValueChanged.m_persistentCall = value => CallPersistentMethod(value);
+        }
 
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public ToggleGroup group { get; set; }

@@ -43,6 +43,11 @@ namespace QuameVio.BubbleShooter
 
         protected virtual void OnCloseClicked()
         {
+            DispatchCloseEvent();
+        }
+
+        protected void DispatchCloseEvent()
+        {
             if (CloseEvent != null)
             {
                 CloseEvent();

@@ -11,7 +11,7 @@ namespace QuameVio.Lannodex
     /// <summary>
     /// The collection's HUD: the coins, Play (the next level), the coin shop, the placemat, whose
     /// scrolling it turns on and off, and the mission banners: the next mission's level, or the
-    /// mission complete, whose tap opens its reward.
+    /// mission complete, whose tap opens its reward. The friends: their leaderboard and send lives.
     /// </summary>
     public class CollectionHudManager : MonoBehaviour
     {
@@ -37,6 +37,8 @@ namespace QuameVio.Lannodex
         [SerializeField] private PlayButtonHud m_playButtonHud;
         [SerializeField] private StreakEventHUD m_streakEventHud;
         [SerializeField] private MinimapEventHUD m_minimapHud;
+        [SerializeField] private Button m_friendsButton;
+        [SerializeField] private Button m_sendLivesRequestButton;
 
         private CoinStoreFlowController m_coinStoreFlowController;
 
@@ -106,6 +108,8 @@ namespace QuameVio.Lannodex
         {
             m_playButton.GetComponent<Button>().onClick.AddListener(HandleGameplayRequested);
             m_coinShopButton.onClick.AddListener(HandleCoinShopRequested);
+            m_friendsButton.onClick.AddListener(HandleFriendsRequested);
+            m_sendLivesRequestButton.onClick.AddListener(HandleSendLivesRequested);
             m_placematViewModel.Scroll = m_placematScroll;
             m_missionService.Init(SaveService, MivilinDatabase.Instance);
             m_missionGoalHud.ClickEvent += HandleMissionGoalClicked;
@@ -202,6 +206,52 @@ namespace QuameVio.Lannodex
                 NewPopupService.Instance.ClosePopup(popup);
                 HandleGameplayRequested();
             };
+            NewPopupService.Instance.OpenAndCloseOthers(popup);
+        }
+
+        /// <summary>The friends leaderboard: its Facebook button signs in, a row opens the friend's card.</summary>
+        private void HandleFriendsRequested()
+        {
+            LannodexLeaderboardPopup popup = NewPopupService.Instance.GetPopup<LannodexLeaderboardPopup>("LannodexLeaderboardPopup");
+            popup.OpenSecondLeaderBoardPopupEvent -= HandleFriendCardRequested;
+            popup.FacebookButtonClicked -= HandleLeaderboardFacebookClicked;
+            popup.ClearListeners();
+            popup.CloseEvent += () => NewPopupService.Instance.ClosePopup(popup);
+            popup.OpenSecondLeaderBoardPopupEvent += HandleFriendCardRequested;
+            popup.FacebookButtonClicked += HandleLeaderboardFacebookClicked;
+            popup.Init(LannodexDynamoDB.Instance);
+            NewPopupService.Instance.OpenAndCloseOthers(popup);
+        }
+
+        private void HandleLeaderboardFacebookClicked()
+        {
+            var loginFlow = new FacebookLoginFlowController();
+            loginFlow.FinishEvent += controller => HandleFriendsRequested();
+            loginFlow.StartFlow();
+        }
+
+        /// <summary>A friend's card; closing it goes back to the leaderboard, home to the collection.</summary>
+        private void HandleFriendCardRequested(LeaderboardUserInfoData data)
+        {
+            LannodexLeaderboardUserInfoPopup popup = NewPopupService.Instance.GetPopup<LannodexLeaderboardUserInfoPopup>("LannodexLeaderboardUserInfoPopup");
+            popup.OpenCollectionFriendsEvent -= HandleFriendCardHome;
+            popup.ClearListeners();
+            popup.CloseEvent += HandleFriendsRequested;
+            popup.OpenCollectionFriendsEvent += HandleFriendCardHome;
+            popup.Init(data);
+            NewPopupService.Instance.OpenAndCloseOthers(popup);
+        }
+
+        private void HandleFriendCardHome(LeaderboardUserInfoData data)
+        {
+            NewPopupService.Instance.CloseAllPopups();
+        }
+
+        private void HandleSendLivesRequested()
+        {
+            SendLivesPopup popup = NewPopupService.Instance.GetPopup<SendLivesPopup>("SendLivesPopup");
+            popup.ClearListeners();
+            popup.CloseEvent += () => NewPopupService.Instance.ClosePopup(popup);
             NewPopupService.Instance.OpenAndCloseOthers(popup);
         }
 

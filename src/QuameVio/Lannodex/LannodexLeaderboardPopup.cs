@@ -4,7 +4,6 @@ using System.Linq;
 using Facebook.Unity;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
-using QuameVio.Game;
 using QuameVio.Widgets;
 using UnityEngine;
 using UnityEngine.UI;

@@ -54,8 +54,8 @@ namespace QuameVio.Lannodex
         public void ActivateItem()
         {
             m_toggleItem.isOn = true;
-            // If the prefab also wires this event to HandleToggleClicked, the id could be reported
-            // twice. A duplicate Add in the popup's list would then need two Removes.
+            // If the prefab also wires this event to HandleToggleClicked, the id is reported twice;
+            // the popup lists it once.
             m_toggleItem.onValueChanged.Invoke(true);
         }
 

@@ -178,13 +178,12 @@ namespace QuameVio.Lannodex
         {
             if (isActive)
             {
-                // There is no duplicate check, so the same id can be added more than once if the
-                // item fires its event twice.
-                m_sendHeartsToFriendsList.Add(fbId);
+                // The item may fire its event twice; the id is listed once, so one untick removes it.
+                if (!m_sendHeartsToFriendsList.Contains(fbId))
+                    m_sendHeartsToFriendsList.Add(fbId);
             }
             else
             {
-                // Remove takes out only the first match.
                 m_sendHeartsToFriendsList.Remove(fbId);
             }
 
