@@ -23,7 +23,7 @@ namespace Lannodex.Tests
                 foreach (string challenge in new[] { "now", "past" })
                 {
                     File.WriteAllText(Path.Combine(board, challenge + "_a.json"), "{\"challengeId\": \"" + challenge + "\", \"playerId\": \"a\", \"playerName\": \"Ann\", \"score\": 5}");
-                    File.WriteAllText(Path.Combine(board, challenge + "_b.json"), "{\"challengeId\": \"" + challenge + "\", \"playerId\": \"b\", \"playerName\": \"Bob\", \"score\": 1}");
+                    File.WriteAllText(Path.Combine(board, challenge + "_b.json"), "{\"challengeId\": \"" + challenge + "\", \"playerId\": \"b\", \"playerName\": \"Bob\", \"score\": 0}");
                 }
             };
         }
