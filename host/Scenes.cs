@@ -19,6 +19,7 @@ namespace Lannodex.Host
             table["Title"] = new[]
             {
                 new SceneObject("TitleScreen", "QuameVio.Lannodex.TitleScreenController"),
+                new SceneObject("ABTestingCheck", "QuameVio.Lannodex.ABTestingCheck"),
                 new SceneObject("MivilinInventory", "QuameVio.Lannodex.MivilinInventory")
             };
             table["Collection"] = new[]

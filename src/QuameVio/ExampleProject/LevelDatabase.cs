@@ -39,6 +39,12 @@ namespace QuameVio.ExampleProject
                 LogIt.Error("LevelDatabase", "No level " + levelNumber + " in " + fileName);
                 return null;
             }
+            // The A/B table's bubble count for the player's cohort, where it holds the level.
+            int? bubbleCount = ABTesting.Instance.GetBubbles(levelNumber);
+            if (bubbleCount.HasValue)
+            {
+                level.bubbleCount = bubbleCount.Value;
+            }
             return level;
         }
 

@@ -1,4 +1,3 @@
-using ServerService;
 using QuameVio.ServerService;
 using System.Collections.Generic;
 using System.IO;
