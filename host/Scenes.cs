@@ -29,7 +29,8 @@ namespace Lannodex.Host
                 new SceneObject("CollectionController", "PlayMakerFSM"),
                 new SceneObject("CollectionHud", "QuameVio.Lannodex.CollectionHudManager", "QuameVio.Lannodex.MivilinInventory",
                     "QuameVio.Lannodex.PinchToZoom", "MissionService", "RewardedAdFreeCoins"),
-                new SceneObject("LannodexSpineBuilder", "QuameVio.Lannodex.LannodexSpineBuilder")
+                new SceneObject("LannodexSpineBuilder", "QuameVio.Lannodex.LannodexSpineBuilder"),
+                new SceneObject("Cheats", "Cheats", "DynamoLookupPresenter", "AddPlayersInChallengeCheat")
             };
             table["LannodexMiniMap"] = new[]
             {

@@ -4,9 +4,7 @@ using UnityEngine.UI;
 using QuameVio.Popups;
 using QuameVio.Lannodex;
 using QuameVio.IAPService;
-using QuameVio.LannodexFriends;
 using QuameVio;
-using ServerService;
 
 /// <summary>
 /// Writes run one at a time: each successful callback starts the next write.
