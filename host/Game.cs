@@ -177,7 +177,7 @@ namespace Lannodex.Host
                 MethodInfo found = script.GetType()
                     .GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .FirstOrDefault(m => m.GetCustomAttributes<ContextMenu>().Any(a => a.menuItem == method) ||
-                                         (m.Name == method && (m.IsPublic || m.IsDefined(typeof(ContextMenu)))));
+                                         (m.Name == method && (m.IsPublic && m.GetParameters().Length == 0 || m.IsDefined(typeof(ContextMenu)))));
                 if (found != null)
                 {
                     found.Invoke(script, null);

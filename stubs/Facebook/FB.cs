@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -159,12 +160,7 @@ namespace Facebook.Unity
             }
             else
             {
-                var friends = new List<string>();
-                foreach (JToken friend in (JArray)user["friends"] ?? new JArray())
-                {
-                    friends.Add(friend.Type == JTokenType.Object ? (string)friend["id"] : (string)friend);
-                }
-                result.To = to ?? friends;
+                result.To = to ?? Friends(user).Select(friend => (string)friend["id"]).ToList();
                 result.RawResult = string.Join(",", result.To);
                 Debug.Log("Facebook request \"" + title + "\" (" + data + ") sent to " + result.RawResult + ": " + message);
             }
@@ -189,14 +185,15 @@ namespace Facebook.Unity
             }
             else
             {
-                var data = new JArray();
-                foreach (JToken friend in (JArray)user["friends"] ?? new JArray())
-                {
-                    data.Add(friend.Type == JTokenType.Object ? friend : new JObject { ["id"] = friend, ["name"] = friend });
-                }
-                result.RawResult = new JObject { ["data"] = data }.ToString();
+                result.RawResult = new JObject { ["data"] = new JArray(Friends(user)) }.ToString();
             }
             callback?.Invoke(result);
+        }
+
+        /// <summary>The friends of facebook.json, each as {"id", "name"}; an entry that is an id alone is named by its id.</summary>
+        private static IEnumerable<JToken> Friends(JObject user)
+        {
+            return ((JArray)user["friends"] ?? new JArray()).Select(friend => friend.Type == JTokenType.Object ? friend : new JObject { ["id"] = friend, ["name"] = friend });
         }
 
         /// <summary>An app event for Facebook's analytics; it is only logged.</summary>

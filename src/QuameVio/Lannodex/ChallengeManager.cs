@@ -58,7 +58,7 @@ namespace QuameVio.Lannodex
         public static ActiveChallengeData GetCurrentChallengeState()
         {
             string downloaded = DownloadManager.Instance.GetLocalPath(DatabaseFileName);
-            TextAsset database = Resources.Load<TextAsset>("ChallengeDatabase");
+            TextAsset database = downloaded != null ? null : Resources.Load<TextAsset>("ChallengeDatabase");
             string json = downloaded != null ? File.ReadAllText(downloaded) : database == null ? null : database.text;
             DateTime now = ServerTime.GetCurrentServerDateTime();
             ChallengeData current = json == null

@@ -48,7 +48,7 @@ namespace QuameVio.Lannodex
                         playerData.activeSeasonalEventSeenProgress = 0;
                         playerData.activeSeasonalEventPlayerHasSeen = false;
                         playerData.activeSeasonalEventPaidToWin = false;
-                        playerData.activeSeasonalEventPlayerStartTime = DateTime.UtcNow;
+                        playerData.activeSeasonalEventPlayerStartTime = now;
                     }
                     ActiveSeasonalEvent.seasonalEventData = data;
                     return;
