@@ -55,7 +55,7 @@ namespace Lannodex.Host
                 case "screen":
                     return Screen();
                 case "tap":
-                    return Tap(argument);
+                    return Tap(words.Length > 2 ? argument + " " + words[2] : argument);
                 case "type":
                     return Type(argument, words.Length > 2 ? words[2] : string.Empty);
                 case "key":
@@ -94,11 +94,16 @@ namespace Lannodex.Host
                     Player.Background(words[0] == "background");
                     Frames(FrameSeconds);
                     return string.Empty;
+                case "offline":
+                case "online":
+                    Application.internetReachability = words[0] == "offline" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+                    Frames(FrameSeconds);
+                    return string.Empty;
                 case "quit":
                     Application.Quit();
                     return "bye";
                 default:
-                    return "commands: screen, tap NAME, type NAME TEXT, key NAME, press X Y [TOUCH], move X Y [TOUCH], release X Y [TOUCH], wait SECONDS, menu OBJECT METHOD, background, foreground, quit";
+                    return "commands: screen, tap NAME, type NAME TEXT, key NAME, press X Y [TOUCH], move X Y [TOUCH], release X Y [TOUCH], wait SECONDS, menu OBJECT METHOD, background, foreground, offline, online, quit";
             }
         }
 

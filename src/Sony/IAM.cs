@@ -5,7 +5,7 @@ namespace Sony
 {
     /// <summary>
     /// In-app marketing messages: a trigger asks the marketing SDK for the message it holds for it,
-    /// and the caller hears whether one was shown. The SDK here holds none.
+    /// and the caller hears whether one was shown.
     /// </summary>
     public static class IAM
     {
@@ -18,7 +18,12 @@ namespace Sony
                 eventPayload["source"] = source;
             }
             SwrveComponent.Instance.SDK.NamedEvent(trigger, eventPayload);
-            shownCallback?.Invoke(false);
+            SwrveBaseMessage message = SwrveComponent.Instance.SDK.GetBaseMessage(trigger);
+            if (message != null)
+            {
+                LogIt.Log(nameof(IAM), "Showed " + message.Name + " for " + trigger);
+            }
+            shownCallback?.Invoke(message != null);
         }
     }
 }

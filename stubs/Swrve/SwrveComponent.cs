@@ -1,8 +1,11 @@
 // Stand-in for the Swrve SDK (analytics, marketing messages and user ids): it keeps a user id on
-// the device and logs what it is sent.
+// the device and logs what it is sent. Its campaigns are LANNODEX_HOME/swrve.json, a message name
+// for each trigger that has one: {"iam.saleButton": "Weekend sale"}; without that file it holds none.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 
 public class SwrveComponent
@@ -34,10 +37,12 @@ public class SwrveSDK
         }
     }
 
-    /// <summary>The campaign message a trigger would show: none, as no campaign is held here.</summary>
+    /// <summary>The campaign message of a trigger, or null when no campaign has one.</summary>
     public SwrveBaseMessage GetBaseMessage(string trigger)
     {
-        return null;
+        string file = Path.Combine(Player.Home, "swrve.json");
+        var campaigns = File.Exists(file) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file)) : null;
+        return campaigns != null && campaigns.TryGetValue(trigger, out string name) ? new SwrveBaseMessage { Name = name } : null;
     }
 
     /// <summary>An analytics event, logged.</summary>
@@ -61,4 +66,5 @@ public class SwrveSDK
 /// <summary>A campaign's in-app message.</summary>
 public class SwrveBaseMessage
 {
+    public string Name { get; set; }
 }

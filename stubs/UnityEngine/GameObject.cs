@@ -274,6 +274,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         private bool m_enabled = true;
+        internal bool m_onEnableSent;
 
         public bool enabled
         {

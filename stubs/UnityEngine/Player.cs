@@ -261,7 +261,7 @@ namespace UnityEngine
                 Wake(component);
                 if (component is Behaviour b && b.enabled)
                 {
-                    Send(b, "OnEnable");
+                    Enable(b, true);
                 }
             }
         }
@@ -305,8 +305,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>OnEnable once as a behaviour becomes enabled and active, OnDisable once as it stops.</summary>
         internal static void Enable(Behaviour b, bool enabled)
         {
+            if (b.m_onEnableSent == enabled)
+            {
+                return;
+            }
+            b.m_onEnableSent = enabled;
             Send(b, enabled ? "OnEnable" : "OnDisable");
             if (!enabled && b is MonoBehaviour mb && !mb.gameObject.activeInHierarchy)
             {

@@ -55,7 +55,7 @@ namespace UnityEngine
         /// from a root) set, null references filled, the links set again for a path that only the
         /// filling made, the buttons under "clicks" (child, or the object's own name: method) wired to a script's
         /// method (a toggle's value change too), as the editor wires them, the children under "children" (path: engine components)
-        /// made, and the children listed under "inactive" turned off.
+        /// made, the children listed under "inactive" turned off, and those under "parents" (child: new parent) moved.
         /// </summary>
         internal static void Build(GameObject go, string resourceName)
         {
@@ -115,6 +115,14 @@ namespace UnityEngine
             foreach (JToken child in (JArray)data?["inactive"] ?? new JArray())
             {
                 go.transform.Find((string)child)?.gameObject.SetActive(false);
+            }
+            foreach (JProperty child in (data?["parents"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                Transform parent = go.transform.Find((string)child.Value);
+                if (parent != null)
+                {
+                    go.transform.Find(child.Name)?.SetParent(parent, false);
+                }
             }
         }
 

@@ -51,6 +51,8 @@ namespace Lannodex.Tests
                 Assert.Contains("text=\"500\"", session.Active("coinsText"));
 
                 session.Run("tap PurchaseFailPopup/closeButton");
+                // Two approvals: a tap that asked the billing twice would grant the pack twice.
+                session.Call("UnityEngine.Purchasing.UnityPurchasing", "ApproveNextPurchase");
                 session.Call("UnityEngine.Purchasing.UnityPurchasing", "ApproveNextPurchase");
                 session.Run("tap coinShopButton");
                 session.Run("wait 1");
