@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Lannodex.Tests
@@ -38,6 +40,21 @@ namespace Lannodex.Tests
                 session.Run("tap playButton");
                 Assert.Null(session.Active("LevelInfoPopup"));
                 Assert.Contains("0 / 2", session.Active("objectiveText"));
+            }
+        }
+
+        [Fact]
+        public void EveryLevelFrom0To99ShipsWithBubblesOnItsBoardAndBubblesToShoot()
+        {
+            using (var session = new Session())
+            {
+                for (int number = 0; number <= 99; number++)
+                {
+                    dynamic level = session.Call("QuameVio.ExampleProject.LevelDatabase", "GetLevelData", number);
+                    Assert.True(level != null, "no level " + number);
+                    Assert.True(level.bubbleCount > 0, "no bubbles to shoot on level " + number);
+                    Assert.True(((IEnumerable<string[]>)level.rows).SelectMany(row => row).Any(cell => cell != ""), "an empty board on level " + number);
+                }
             }
         }
 

@@ -139,7 +139,7 @@ namespace QuameVio.Lannodex
             m_coinsText.text = coins.ToString();
         }
 
-        /// <summary>Plays the next level, past the essential downloads from level 99; with none left, says so.</summary>
+        /// <summary>Plays the next level, past the essential downloads from next level index 99; with none left, says so.</summary>
         public void HandleGameplayRequested()
         {
             if (InputLocker.IsLocked(InputLocker.Inputs.PLAY_LEVEL))
@@ -152,7 +152,7 @@ namespace QuameVio.Lannodex
                 GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>().SendEvent("AllLevelsCompleted");
                 return;
             }
-            if (levelIndex + 1 >= 99 && !EssentialCDNFilesManager.AreAllFilesDownloaded)
+            if (levelIndex >= 99 && !EssentialCDNFilesManager.AreAllFilesDownloaded)
             {
                 new EssentialCDNFilesPopupFlowController().StartFlow(HandleGameplayRequested);
                 return;
