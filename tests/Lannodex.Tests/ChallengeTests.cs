@@ -43,6 +43,7 @@ namespace Lannodex.Tests
                 session.Shoot(2.5f, 13.2f);
                 session.Run("wait 3");
                 Assert.Equal(1, (int)session.PlayerData.highestInfinityLevelCompleted);
+                Assert.Contains("easy,1", (System.Collections.Generic.List<string>)session.PlayerData.infinityLevelsPlayed);
                 Assert.Equal(1, (int)session.PlayerData.challengeProgress);
                 Assert.Contains("2. You 1", session.Run("screen"));
             }

@@ -24,23 +24,22 @@ namespace Lannodex.Tests
                 session.Run("tap npcItemView(Clone)#1/placeButton");
                 session.Run("wait 2");
                 Assert.NotNull(session.Active("Bench tile 12,24"));
-
-                // 350 coins buy the lantern; then the pink house (100) asks for the coin store.
-                session.Run("tap decorationsTabButton");
-                session.Run("wait 1");
-                session.Run("tap npcItemView(Clone)#2/buyButton");
-                session.Run("tap decorationDetailView/buyButton");
-                session.Run("tap npcItemView(Clone)#3/buyButton");
-                session.Run("tap decorationDetailView/buyButton");
-                Assert.Contains("text=\"50\"", session.Active("coinsText"));
-                Assert.NotNull(session.Active("CoinStorePopup"));
-
                 session.Run("quit");
                 using (var again = new Session(Session.CopyOf(session.Home)))
                 {
                     again.Run("tap playButton");
                     again.Run("wait 1");
                     Assert.NotNull(again.Active("Bench tile 12,24"));
+
+                    // 350 coins buy the lantern; then the pink house (100) asks for the coin store.
+                    again.Run("tap decorationsTabButton");
+                    again.Run("wait 1");
+                    again.Run("tap npcItemView(Clone)#2/buyButton");
+                    again.Run("tap decorationDetailView/buyButton");
+                    again.Run("tap npcItemView(Clone)#3/buyButton");
+                    again.Run("tap decorationDetailView/buyButton");
+                    Assert.Contains("text=\"50\"", again.Active("coinsText"));
+                    Assert.NotNull(again.Active("CoinStorePopup"));
                 }
             }
         }

@@ -22,12 +22,19 @@ namespace Lannodex.Tests
                 Assert.Contains("MissionPopup_Header", session.Active("titleText"));
                 session.Run("tap openChestButton");
                 session.Run("wait 5");
-
                 Assert.NotNull(session.Active("BakerMivilin tile 13,24"));
-                Assert.Contains("BakerMivilin", (List<string>)session.PlayerData.unlockedNPCs);
-                Assert.True((int)session.PlayerData.GetCoins() >= 600);
-                Assert.Null(session.Active("missionCompleteHud"));
-                Assert.Contains("level 10", session.Active("stringFormattedLocalizer"));
+
+                session.Run("quit");
+                using (var again = new Session(Session.CopyOf(session.Home)))
+                {
+                    again.Run("tap playButton");
+                    again.Run("wait 1");
+                    Assert.NotNull(again.Active("BakerMivilin tile"));
+                    Assert.Contains("BakerMivilin", (List<string>)again.PlayerData.unlockedNPCs);
+                    Assert.True((int)again.PlayerData.GetCoins() >= 600);
+                    Assert.Null(again.Active("missionCompleteHud"));
+                    Assert.Contains("level 10", again.Active("stringFormattedLocalizer"));
+                }
             }
         }
 

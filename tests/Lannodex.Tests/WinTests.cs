@@ -22,6 +22,7 @@ namespace Lannodex.Tests
                 {
                     Assert.Equal(99, (int)restarted.PlayerData.highestLevelCompletedIndex);
                     Assert.Equal(100, (int)restarted.PlayerData.lastLevelCompleted);
+                    Assert.Equal(0, (int)restarted.PlayerData.currentLevelAttempts);
                 }
                 session.Run("tap homeButton");
                 Assert.StartsWith("scene: Collection", session.Run("screen"));

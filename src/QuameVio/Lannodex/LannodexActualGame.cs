@@ -342,6 +342,16 @@ namespace QuameVio.Lannodex {
                 }
             }
 
+            // The endless level counter moves on before PrepNextLevel asks for the next endless
+            // level based on it, and before the synced save, so the merge keeps the endless levels
+            // played; the attempts reset before it too, so the cloud keeps none for the next level.
+            if (isInfinityLevel) {
+                SaveService.playerData.currentInfinityLevelInfo = String.Empty;
+                SaveService.playerData.highestInfinityLevelCompleted = SaveService.playerData.highestInfinityLevelCompleted + 1;
+                ChallengeManager.RecordInfinityLevelWon();
+            }
+            SaveService.playerData.currentLevelAttempts = 0;
+
             // The win progress is saved here, as the win sequence starts, rather than when the
             // popup appears later.
             SaveService.Save(shouldSync: true);
@@ -362,14 +372,6 @@ namespace QuameVio.Lannodex {
             if (launcherAnimator)
             {
                 launcherAnimator.SetBool("SildeIn", false);
-            }
-
-            // The endless level counter moves on before PrepNextLevel asks for the next endless
-            // level based on it.
-            if (isInfinityLevel) {
-                SaveService.playerData.currentInfinityLevelInfo = String.Empty;
-                SaveService.playerData.highestInfinityLevelCompleted = SaveService.playerData.highestInfinityLevelCompleted + 1;
-                ChallengeManager.RecordInfinityLevelWon();
             }
 
             if (isInfinityLevel)
@@ -404,7 +406,6 @@ namespace QuameVio.Lannodex {
                 Sony.Analytics.Funnel_event(FunnelEvents.WIN_FIRST_LEVEL);
             }
 
-            SaveService.playerData.currentLevelAttempts = 0;
             DisplayEndGamePopupDelayed();
         }
 

@@ -65,10 +65,16 @@ namespace QuameVio.Lannodex
             get { return m_isWalking; }
             set
             {
+                bool stopped = m_isWalking && !value;
                 m_isWalking = value;
                 if (m_model != null && m_model.Animator != null)
                 {
                     m_model.Animator.SetBool("Walk", value);
+                }
+                if (stopped)
+                {
+                    // The tile the walk reached is kept.
+                    LannodexSaveService.Instance.Save(false);
                 }
             }
         }

@@ -148,7 +148,7 @@ namespace QuameVio.Lannodex
             }
         }
 
-        /// <summary>Moves an item to a location and tile in the model, and shows or hides it.</summary>
+        /// <summary>Moves an item to a location and tile in the model and the save, and shows or hides it.</summary>
         public void SetNpcLocationInData(string uniqueNpcId, string locationId, int2 tilePosition)
         {
             NpcPlacematData[] npcs = m_model.Npcs;
@@ -161,6 +161,7 @@ namespace QuameVio.Lannodex
             npcs[index].location = locationId;
             npcs[index].tilePosition = tilePosition;
             m_model.Npcs = npcs;
+            LannodexSaveService.Instance.Save(false);
 
             IPlacematNpcViewModel viewModel;
             bool isShown = m_npcViewModels.TryGetValue(uniqueNpcId, out viewModel);
@@ -237,7 +238,6 @@ namespace QuameVio.Lannodex
                 BasePlacematGrid.FillBlockedTilePositions(ref blocked, m_model, m_dragged.UniqueNpcId);
                 int2? tile = BasePlacematGrid.GetNearestVacantTilePosition(GetTilePositionFromLocalPosition(local, m_dragged.TileSize), m_dragged.TileSize, GridSize, blocked);
                 SetNpcLocationInData(m_dragged.UniqueNpcId, LocationId, tile ?? m_dragged.TilePosition);
-                LannodexSaveService.Instance.Save(false);
                 m_dragged = null;
             }
         }

@@ -57,6 +57,7 @@ namespace QuameVio.Lannodex
             if (outcome != LevelOutcome.WON)
             {
                 LannodexSaveService.Instance.playerData.currentLevelAttempts++;
+                LannodexSaveService.Instance.Save();
             }
             var stats = new Dictionary<string, object>
             {
