@@ -185,7 +185,15 @@ namespace Lannodex.Host
                                          (m.Name == method && (m.IsPublic && m.GetParameters().Length == 0 || m.IsDefined(typeof(ContextMenu)))));
                 if (found != null)
                 {
-                    found.Invoke(script, null);
+                    try
+                    {
+                        found.Invoke(script, null);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        // As the engine does for a click, an exception in the called method is logged.
+                        Debug.LogException(e.InnerException);
+                    }
                     Frames(FrameSeconds);
                     return string.Empty;
                 }

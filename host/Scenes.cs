@@ -30,6 +30,7 @@ namespace Lannodex.Host
                 new SceneObject("CollectionHud", "QuameVio.Lannodex.CollectionHudManager", "QuameVio.Lannodex.MivilinInventory",
                     "QuameVio.Lannodex.PinchToZoom", "MissionService", "RewardedAdFreeCoins"),
                 new SceneObject("LannodexSpineBuilder", "QuameVio.Lannodex.LannodexSpineBuilder"),
+                new SceneObject("CollectionVideoAttachment", "RewardedVideoAttachment"),
                 new SceneObject("Cheats", "Cheats", "DynamoLookupPresenter", "AddPlayersInChallengeCheat")
             };
             table["LannodexMiniMap"] = new[]

@@ -9,6 +9,11 @@ public class MinimapViewModel : BaseViewModel, IMinimapViewModel
 
     public void HandlePlayButtonClicked()
     {
+        if (!NoHeartsFlowController.HasHeart())
+        {
+            new NoHeartsFlowController().StartFlow(HandlePlayButtonClicked);
+            return;
+        }
         BaseGameInitializer.SetLevelConfiguration("levelIndex", LannodexMinimapEventService.Instance.LevelNumberCompleted);
         BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
         BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", true);

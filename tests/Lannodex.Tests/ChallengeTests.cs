@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -8,30 +7,39 @@ namespace Lannodex.Tests
     {
         private const string Save = "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, \"hasSeenQuestFtue\": true";
 
-        /// <summary>A player with the challenges downloaded, and two others on the running one's board.</summary>
-        private static Action<string> Home(string moreSave = null, bool isOneRunning = true)
+        /// <summary>
+        /// A player whose last visit downloaded the challenges from the CDN, stored as the game stores
+        /// them, and two others on the running one's board; on the title.
+        /// </summary>
+        internal static Session Downloaded(string moreSave = null, bool isOneRunning = true)
         {
-            return home =>
+            using (var first = new Session(Session.ReturningPlayer(12, Save + (moreSave == null ? string.Empty : ", " + moreSave))))
             {
-                Session.ReturningPlayer(12, Save + (moreSave == null ? string.Empty : ", " + moreSave))(home);
-                Directory.CreateDirectory(Path.Combine(home, "device", "cdn"));
-                File.WriteAllText(Path.Combine(home, "device", "cdn", "ChallengeDatabase.json"),
+                Directory.CreateDirectory(Path.Combine(first.Home, "cdn"));
+                File.WriteAllText(Path.Combine(first.Home, "cdn", "ChallengeDatabase.json"), (string)first.Call("QuameVio.Encryption", "Encrypt",
                     "[{\"ID\": \"now\", \"startDateTime\": \"" + (isOneRunning ? "2026" : "2024") + "-01-01 00:00\", \"endDateTime\": \"" + (isOneRunning ? "2036" : "2024") + "-01-02 00:00\"}, " +
-                    "{\"ID\": \"past\", \"startDateTime\": \"2025-01-01 00:00\", \"endDateTime\": \"2025-02-01 00:00\"}]");
-                string board = Path.Combine(home, "cloud", "challengeScores");
-                Directory.CreateDirectory(board);
-                foreach (string challenge in new[] { "now", "past" })
+                    "{\"ID\": \"past\", \"startDateTime\": \"2025-01-01 00:00\", \"endDateTime\": \"2025-02-01 00:00\"}]"));
+                first.Run("tap playButton");
+                first.Run("wait 1");
+                first.Run("quit");
+                return new Session(home =>
                 {
-                    File.WriteAllText(Path.Combine(board, challenge + "_a.json"), "{\"challengeId\": \"" + challenge + "\", \"playerId\": \"a\", \"playerName\": \"Ann\", \"score\": 5}");
-                    File.WriteAllText(Path.Combine(board, challenge + "_b.json"), "{\"challengeId\": \"" + challenge + "\", \"playerId\": \"b\", \"playerName\": \"Bob\", \"score\": 0}");
-                }
-            };
+                    Session.CopyOf(first.Home)(home);
+                    string board = Path.Combine(home, "cloud", "challengeScores");
+                    Directory.CreateDirectory(board);
+                    foreach (string challenge in new[] { "now", "past" })
+                    {
+                        File.WriteAllText(Path.Combine(board, challenge + "_a.json"), "{\"challengeId\": \"" + challenge + "\", \"playerId\": \"a\", \"playerName\": \"Ann\", \"score\": 5}");
+                        File.WriteAllText(Path.Combine(board, challenge + "_b.json"), "{\"challengeId\": \"" + challenge + "\", \"playerId\": \"b\", \"playerName\": \"Bob\", \"score\": 0}");
+                    }
+                });
+            }
         }
 
         [Fact]
         public void TheRunningChallengeShowsItsBoardOnceAndAnEndlessLevelWonScoresOnIt()
         {
-            using (var session = new Session(Home()))
+            using (Session session = Downloaded())
             {
                 session.Run("tap playButton");
                 session.Run("wait 1");
@@ -52,7 +60,7 @@ namespace Lannodex.Tests
         [Fact]
         public void AnEndedChallengesRankGivesItsChestOnce()
         {
-            using (var session = new Session(Home("\"playerId\": \"b\", \"activeChallengeId\": \"past\", \"challengeProgress\": 1", false)))
+            using (Session session = Downloaded("\"playerId\": \"b\", \"activeChallengeId\": \"past\", \"challengeProgress\": 1", false))
             {
                 session.Run("tap playButton");
                 session.Run("wait 1");

@@ -8,15 +8,9 @@ namespace Lannodex.Tests
         /// <summary>A player in the collection, with a challenge running and another player's record in the cloud.</summary>
         private static Session Collection()
         {
-            var session = new Session(home =>
-            {
-                Session.ReturningPlayer(12, "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, \"hasSeenQuestFtue\": true")(home);
-                Directory.CreateDirectory(Path.Combine(home, "device", "cdn"));
-                File.WriteAllText(Path.Combine(home, "device", "cdn", "ChallengeDatabase.json"),
-                    "[{\"ID\": \"now\", \"startDateTime\": \"2026-01-01 00:00\", \"endDateTime\": \"2036-01-02 00:00\"}]");
-                Directory.CreateDirectory(Path.Combine(home, "cloud", "players"));
-                File.WriteAllText(Path.Combine(home, "cloud", "players", "p2.json"), "{\"playerId\": \"p2\", \"facebookId\": \"2002\", \"highestLevelCompletedIndex\": 40}");
-            });
+            Session session = ChallengeTests.Downloaded();
+            Directory.CreateDirectory(Path.Combine(session.Home, "cloud", "players"));
+            File.WriteAllText(Path.Combine(session.Home, "cloud", "players", "p2.json"), "{\"playerId\": \"p2\", \"facebookId\": \"2002\", \"highestLevelCompletedIndex\": 40}");
             session.Run("tap playButton");
             session.Run("wait 1");
             return session;

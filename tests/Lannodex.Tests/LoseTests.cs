@@ -92,13 +92,16 @@ namespace Lannodex.Tests
                 Assert.NotNull(session.Active("CoinStorePopup"));
                 Assert.Equal(0, (int)session.PlayerData.hearts);
             }
-            using (Session session = Lost(1, 150))
+            // Play with no heart left asks for one first; the refill goes on to the level.
+            using (Session session = CollectionTests.Collection(12, "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, \"hasSeenQuestFtue\": true, " +
+                                                                    "\"hearts\": 0, \"heartReplenishStartTime\": \"" + DateTime.UtcNow.ToString("o") + "\""))
             {
-                session.Run("tap cancelButton");
-                session.Run("tap confirmButton");
+                session.Run("tap playButton");
+                Assert.NotNull(session.Active("NoHeartsPopup"));
+                Assert.StartsWith("scene: Collection", session.Run("screen"));
                 session.Run("tap confirmButton");
                 Assert.Equal(5, (int)session.PlayerData.hearts);
-                Assert.Equal(50, (int)session.PlayerData.GetCoins());
+                Assert.Equal(400, (int)session.PlayerData.GetCoins());
                 session.Run("wait 1");
                 Assert.NotNull(session.Active("LevelInfoPopup"));
             }

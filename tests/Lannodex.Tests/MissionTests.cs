@@ -63,6 +63,17 @@ namespace Lannodex.Tests
         {
             using (Session session = CollectionTests.Collection(12, PlayTutorialDone + ", " + Quests))
             {
+                // A lantern placed leaves the bench's quest as it was.
+                session.Run("tap decorationsTabButton");
+                session.Run("wait 1");
+                session.Run("tap npcItemView(Clone)#2/buyButton");
+                session.Run("tap decorationDetailView/buyButton");
+                session.Run("tap npcItemView(Clone)#2/placeButton");
+                session.Run("wait 2");
+                session.Run("tap missionTabButton");
+                session.Run("wait 1");
+                Assert.Contains("0/1", session.Active("progressText"));
+
                 session.Run("tap decorationsTabButton");
                 session.Run("wait 1");
                 session.Run("tap npcItemView(Clone)#1/buyButton");
@@ -83,6 +94,21 @@ namespace Lannodex.Tests
                 Assert.True((int)session.PlayerData.GetCoins() > coins);
                 Assert.Equal(2, ((System.Collections.IList)session.PlayerData.currentQuestStatusList).Count);
                 Assert.NotNull(session.Active("CooldownQuestItem(Clone)"));
+            }
+        }
+
+        [Fact]
+        public void TheBubblesPoppedInALevelMoveTheBubblesQuest()
+        {
+            using (Session session = Session.BeforeLevel(WinTests.Level, 12, PlayTutorialDone + ", " + Quests))
+            {
+                session.Run("tap playButton");
+                session.Shoot(2.5f, 13.2f);
+                session.Run("wait 3");
+                foreach (dynamic status in (System.Collections.IEnumerable)session.PlayerData.currentQuestStatusList)
+                {
+                    Assert.Equal(((string)status.id).StartsWith("popBubbles") ? 3 : 0, (int)status.progress);
+                }
             }
         }
 

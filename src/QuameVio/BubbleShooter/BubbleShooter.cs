@@ -217,6 +217,7 @@ namespace QuameVio.BubbleShooter
             }
             yield return StartCoroutine(SettleRoutine());
             Board.Notify<IHandleTurnEnd>(handler => handler.OnTurnEnd());
+            OnTurnEnd();
             m_isResolving = false;
             if (AreGoalsMet())
             {
@@ -269,6 +270,11 @@ namespace QuameVio.BubbleShooter
         }
 
         protected virtual void OnBubbleDropped(IBubble bubble)
+        {
+        }
+
+        /// <summary>A turn has played out, before its win or loss.</summary>
+        protected virtual void OnTurnEnd()
         {
         }
 

@@ -59,7 +59,8 @@ namespace QuameVio.Lannodex
         {
             string downloaded = DownloadManager.Instance.GetLocalPath(DatabaseFileName);
             TextAsset database = downloaded != null ? null : Resources.Load<TextAsset>("ChallengeDatabase");
-            string json = downloaded != null ? File.ReadAllText(downloaded) : database == null ? null : database.text;
+            // The downloaded file is encrypted, as every downloaded database is; the Resources copy is plain.
+            string json = downloaded != null ? Encryption.Decrypt(File.ReadAllText(downloaded)) : database == null ? null : database.text;
             DateTime now = ServerTime.GetCurrentServerDateTime();
             ChallengeData current = json == null
                 ? null

@@ -139,7 +139,7 @@ namespace QuameVio.Lannodex
             m_coinsText.text = coins.ToString();
         }
 
-        /// <summary>Plays the next level, past the essential downloads from next level index 99; with none left, says so.</summary>
+        /// <summary>Plays the next level, past the essential downloads from next level index 99 and the no-hearts popup; with none left, says so.</summary>
         public void HandleGameplayRequested()
         {
             if (InputLocker.IsLocked(InputLocker.Inputs.PLAY_LEVEL))
@@ -157,6 +157,11 @@ namespace QuameVio.Lannodex
                 new EssentialCDNFilesPopupFlowController().StartFlow(HandleGameplayRequested);
                 return;
             }
+            if (!NoHeartsFlowController.HasHeart())
+            {
+                new NoHeartsFlowController().StartFlow(HandleGameplayRequested);
+                return;
+            }
             GoingToGameplayStarted?.Invoke();
             BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
             BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
@@ -167,6 +172,11 @@ namespace QuameVio.Lannodex
         /// <summary>Plays the next endless level of the challenge.</summary>
         public void HandleHeftysChallengeGameplayRequested()
         {
+            if (!NoHeartsFlowController.HasHeart())
+            {
+                new NoHeartsFlowController().StartFlow(HandleHeftysChallengeGameplayRequested);
+                return;
+            }
             GoingToGameplayStarted?.Invoke();
             BaseGameInitializer.SetLevelConfiguration("levelIndex", SaveService.playerData.highestInfinityLevelCompleted + 1);
             BaseGameInitializer.SetLevelConfiguration("isInfinity", true);

@@ -160,6 +160,12 @@ namespace QuameVio.Lannodex
             }
         }
 
+        /// <summary>The daily quests hear the bubbles popped as the level plays.</summary>
+        protected override void OnTurnEnd()
+        {
+            TriggerNewBubblesPoppedQuest();
+        }
+
         protected override void OnBubbleDropped(IBubble bubble)
         {
             Collect(bubble);

@@ -3,8 +3,8 @@ using System;
 namespace QuameVio.Lannodex
 {
     /// <summary>
-    /// An active daily quest: while begun, each published event of its kind adds to its progress,
-    /// which is kept in the player's quest status.
+    /// An active daily quest: while begun, each published event of its kind (of its decoration, if it
+    /// names one) adds to its progress, which is kept in the player's quest status.
     /// </summary>
     public class Quest
     {
@@ -49,7 +49,9 @@ namespace QuameVio.Lannodex
         private void OnEventPublished(QuestEventBus.EventType type, int amount, object data)
         {
             QuestStatus status = Status;
-            if (type != questData.questEvent || status == null || status.progress >= questData.goalAmount)
+            // A quest that names its decoration counts that decoration's placements only.
+            bool isOtherDecoration = !string.IsNullOrEmpty(questData.decorationId) && !Equals(data, questData.decorationId);
+            if (type != questData.questEvent || isOtherDecoration || status == null || status.progress >= questData.goalAmount)
             {
                 return;
             }
