@@ -319,7 +319,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Copies the serialized fields of a clone's source, remapping references inside the cloned
-        /// tree; plain serializable objects are copied by value, as the engine does.
+        /// tree; plain serializable objects and structs are copied by value, as the engine does.
         /// </summary>
         internal static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {
@@ -335,7 +335,7 @@ namespace UnityEngine
             {
                 return map.TryGetValue(o, out Object mapped) ? mapped : o;
             }
-            if (value != null && IsPlainSerializable(value.GetType()))
+            if (value != null && (IsPlainSerializable(value.GetType()) || IsSerializableStruct(value.GetType())))
             {
                 object copy = Activator.CreateInstance(value.GetType());
                 CopyFields(value, copy, map);

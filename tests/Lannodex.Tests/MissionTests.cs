@@ -19,7 +19,7 @@ namespace Lannodex.Tests
                 Assert.Null(session.Active("missionGoalHud"));
                 session.Run("tap missionCompleteHud/button");
                 session.Run("wait 1");
-                Assert.Contains("MissionPopup_Header", session.Active("titleText"));
+                Assert.Contains("Mission complete!", session.Active("titleText"));
                 session.Run("tap openChestButton");
                 session.Run("wait 5");
                 Assert.NotNull(session.Active("BakerMivilin tile 13,24"));

@@ -86,6 +86,7 @@ namespace Lannodex.Tests
                     session.Run("tap combo1");
                     session.Run("wait 1");
                     Assert.NotNull(session.Active("MultiPurchaseSuccessPopup"));
+                    Assert.Contains("text=\"2\"", session.Active("boosterQty"));
                     Assert.Contains("text=\"1500\"", session.Active("coinsText"));
                     var boosters = ((System.Collections.IDictionary)session.PlayerData.boosterInventory.quantities);
                     Assert.Equal("StarShower=2", string.Join(",", boosters.Keys.Cast<object>().Select(k => k + "=" + boosters[k])));

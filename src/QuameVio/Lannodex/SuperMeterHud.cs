@@ -57,6 +57,8 @@ namespace QuameVio.Lannodex
 
         private void Awake()
         {
+            // The meter shows its value from the start; it is told only of later changes.
+            m_fillImage.fillAmount = m_superValue;
             m_superButton.onClick.AddListener(HandleClicked);
         }
 
