@@ -122,6 +122,10 @@ namespace UnityEngine
                 Player.BuildingAsset = wasBuilding;
                 return asset as T;
             }
+            if (typeof(T) == typeof(TextAsset))
+            {
+                return new TextAsset(string.Empty) { name = name } as T;
+            }
             return typeof(Art).IsAssignableFrom(typeof(T)) ? (T)Art.Blank(typeof(T), name) : null;
         }
     }

@@ -6,6 +6,7 @@ namespace Lannodex.Tests
     {
         private const string Save = "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"placematPositions\": {\"npcs\": [" +
                                     "{\"uniqueNpcId\": \"PapaMivilin\", \"npcId\": \"PapaMivilin\", \"location\": \"villageLocation\", \"tilePosition\": {\"x\": 2, \"y\": 2}}, " +
+                                    "{\"uniqueNpcId\": \"BrainyMivilin\", \"npcId\": \"BrainyMivilin\", \"location\": \"villageLocation\", \"tilePosition\": {\"x\": 30, \"y\": 20}}, " +
                                     "{\"uniqueNpcId\": \"Bench1\", \"npcId\": \"Bench\", \"location\": \"villageLocation\", \"tilePosition\": {\"x\": 10, \"y\": 10}}]}";
 
         [Fact]
@@ -15,13 +16,15 @@ namespace Lannodex.Tests
             {
                 Assert.NotNull(session.Active("BenchModel"));
                 Assert.NotNull(session.Active("PapaMivilinModel"));
+                // A Spine character's model holds its skeleton.
+                Assert.NotNull(session.Active("New Spine GameObject"));
 
                 // Tiles are 40 units: the bench (2 by 1) stands on 10,10 and 11,10.
                 session.Run("press 420 410");
                 session.Run("move 200 250");
                 session.Run("release 200 250");
                 Assert.NotNull(session.Active("Bench tile 4,6"));
-                dynamic bench = session.PlayerData.placematPositions.npcs[1];
+                dynamic bench = session.PlayerData.placematPositions.npcs[2];
                 Assert.Equal(4, (int)bench.tilePosition.x);
             }
         }

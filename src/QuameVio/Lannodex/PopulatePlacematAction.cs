@@ -26,6 +26,13 @@ namespace QuameVio.Lannodex
 		{
 			base.OnEnter ();
 
+			// The characters that are Spine skeletons share one atlas and skeleton; each has its texture.
+			var spineLannodex = MivilinDatabase.Instance.GetAllLannodex ().FindAll (mivilin => !mivilin.modelData.usePrefab);
+			AssetBundleManager textures = AssetBundleManager.LoadFromFile (System.IO.Path.Combine (AssetBundleManagerSettings.instance.builtInAssetBundlesPath, CollectionNpcAnimationLoader.MivilinTexturesBundleName));
+			Object.FindObjectOfType<LannodexSpineBuilder> ().CreateSkeletonDataForMultipleNpcs (spineLannodex.ConvertAll (mivilin => mivilin.id),
+				textures.LoadAsset<TextAsset> ("MivilinAtlas"), textures.LoadAsset<TextAsset> ("MivilinSkeleton"),
+				spineLannodex.ConvertAll (mivilin => textures.LoadAsset<Texture2D> (mivilin.modelData.spineAnimationData.textureAtlasName)).ToArray ());
+
 			// A new local model is built on each entry, which replaces any earlier placemat model.
 			PlacematViewModel.Model = new LocalPlayerPlacematModel ();
 
