@@ -14,26 +14,38 @@ namespace Lannodex.Tests
         [Fact]
         public void AWonMissionLevelsRainbowChestGrantsItsRewardAndPlacesTheNewCharacter()
         {
-            using (Session session = CollectionTests.Collection(4, PlayTutorialDone + ", \"levelIndexOfLastCollectedMissionReward\": 3"))
+            using (Session quitting = CollectionTests.Collection(4, PlayTutorialDone + ", \"levelIndexOfLastCollectedMissionReward\": 3"))
             {
-                Assert.Null(session.Active("missionGoalHud"));
-                session.Run("tap missionCompleteHud/button");
-                session.Run("wait 1");
-                Assert.Contains("Mission complete!", session.Active("titleText"));
-                session.Run("tap openChestButton");
-                session.Run("wait 5");
-                Assert.NotNull(session.Active("BakerMivilin tile 13,24"));
+                Assert.Null(quitting.Active("missionGoalHud"));
+                quitting.Run("tap missionCompleteHud/button");
+                quitting.Run("wait 1");
+                Assert.Contains("Mission complete!", quitting.Active("titleText"));
+                quitting.Run("tap openChestButton");
+                quitting.Run("wait 2.5");
+                quitting.Run("quit");
 
-                session.Run("quit");
-                using (var again = new Session(Session.CopyOf(session.Home)))
+                // Quit while the chest plays out: it is still there to open.
+                using (var session = new Session(Session.CopyOf(quitting.Home)))
                 {
-                    again.Run("tap playButton");
-                    again.Run("wait 1");
-                    Assert.NotNull(again.Active("BakerMivilin tile"));
-                    Assert.Contains("BakerMivilin", (List<string>)again.PlayerData.unlockedNPCs);
-                    Assert.True((int)again.PlayerData.GetCoins() >= 600);
-                    Assert.Null(again.Active("missionCompleteHud"));
-                    Assert.Contains("level 10", again.Active("stringFormattedLocalizer"));
+                    session.Run("tap playButton");
+                    session.Run("wait 1");
+                    session.Run("tap missionCompleteHud/button");
+                    session.Run("wait 1");
+                    session.Run("tap openChestButton");
+                    session.Run("wait 5");
+                    Assert.NotNull(session.Active("BakerMivilin tile 13,24"));
+
+                    session.Run("quit");
+                    using (var again = new Session(Session.CopyOf(session.Home)))
+                    {
+                        again.Run("tap playButton");
+                        again.Run("wait 1");
+                        Assert.NotNull(again.Active("BakerMivilin tile"));
+                        Assert.Contains("BakerMivilin", (List<string>)again.PlayerData.unlockedNPCs);
+                        Assert.True((int)again.PlayerData.GetCoins() >= 600);
+                        Assert.Null(again.Active("missionCompleteHud"));
+                        Assert.Contains("level 10", again.Active("stringFormattedLocalizer"));
+                    }
                 }
             }
         }

@@ -185,7 +185,7 @@ namespace QuameVio.Lannodex
         }
 
         /// <summary>The complete banner while a won mission's reward waits, else the next mission's level.</summary>
-        private void RefreshMissionHud()
+        public void RefreshMissionHud()
         {
             int highestLevelCompletedIndex = SaveService.playerData.highestLevelCompletedIndex;
             bool isRewardWaiting = m_missionService.IsMissionLevel(highestLevelCompletedIndex) && !m_missionService.HasCollectedLastMissionReward();
@@ -198,11 +198,10 @@ namespace QuameVio.Lannodex
             }
         }
 
+        /// <summary>The reward is marked collected as it is granted, at the end of the sequence.</summary>
         private void HandleMissionCompleteClicked()
         {
-            m_missionService.SetMissionRewardCollected(SaveService.playerData.highestLevelCompletedIndex);
-            SaveService.Save();
-            RefreshMissionHud();
+            m_missionCompleteHud.gameObject.SetActive(false);
             GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>().SendEvent("MissionReward");
         }
 
