@@ -98,6 +98,7 @@ namespace Lannodex.Tests
                 session.Run("wait 1");
                 Assert.Contains("Place 1 Bench.", session.Active("descriptionText"));
                 Assert.Contains("1/1", session.Active("progressText"));
+                Assert.Contains("{\"id\":\"placeDecoration1\",\"progress\":1", File.ReadAllText(Path.Combine(session.Home, "device", "LannodexPlayerData.json")).Replace(" ", "").Replace("\n", ""));
                 session.Run("tap collectButton");
                 session.Run("wait 1");
                 session.Run("tap openChestButton");

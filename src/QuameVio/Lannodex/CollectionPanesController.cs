@@ -826,6 +826,7 @@ namespace QuameVio.Lannodex
 						// This is the quest event for a decoration being placed, with amount 1 and
 						// the decoration id.
 						QuestEventBus.Publish(2000, 1, npcId);
+						LannodexSaveService.Instance.Save(false);
 					}
 				}
 			}
