@@ -47,6 +47,24 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void TheCollectionsNoHeartsPopupSignsInAndGrantsTheRewardOnce()
+        {
+            using (Session session = CollectionTests.Collection(12, "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, " +
+                                                                    "\"hasSeenQuestFtue\": true, \"hearts\": 0, \"heartReplenishStartTime\": \"" + System.DateTime.UtcNow.ToString("o") + "\""))
+            {
+                File.WriteAllText(Path.Combine(session.Home, "facebook.json"), "{\"id\": \"1001\"}");
+                session.Run("tap playButton");
+                session.Run("tap NoHeartsPopup/facebookButton");
+                session.Run("wait 1");
+                session.Run("tap FacebookLoginRewardPopup/closeButton");
+                session.Run("wait 1");
+                Assert.True((bool)session.PlayerData.earnedFacebookIncent);
+                Assert.Equal(750, (int)session.PlayerData.GetCoins());
+                Assert.Null(session.Active("NoHeartsPopup"));
+            }
+        }
+
+        [Fact]
         public void WithoutAFacebookUserTheLoginIsCancelledAndTheTitleIsBack()
         {
             using (var session = new Session(Session.ReturningPlayer(5)))

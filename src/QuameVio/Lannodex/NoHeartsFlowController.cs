@@ -1,13 +1,16 @@
 using System;
+using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
 using QuameVio.Popups;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace QuameVio.Lannodex
 {
     /// <summary>
     /// A Play with no heart left: the no-hearts popup offers a refill for coins (too few open the coin
-    /// store) or a heart for a video, and once a heart is there Play goes on.
+    /// store) or a heart for a video, and once a heart is there Play goes on. Its Facebook offer signs
+    /// in as the level's does, then reloads the scene from the synced save.
     /// </summary>
     public class NoHeartsFlowController
     {
@@ -31,6 +34,7 @@ namespace QuameVio.Lannodex
             m_popup.ClearListeners();
             m_popup.ConfirmEvent += HandleConfirm;
             m_popup.CancelEvent += Close;
+            m_popup.FacebookButtonClickedEvent += HandleFacebookClicked;
             m_popup.prettyHeartTimerDelegate = () => m_heartService.timeUntilNextHeart.HasValue ? m_heartService.timeUntilNextHeart.Value.ToPrettyString() : "MAX";
             m_popup.EarnedFacebookIncent = LannodexSaveService.Instance.playerData.earnedFacebookIncent;
             NewPopupService.Instance.OpenAndCloseOthers(m_popup);
@@ -58,6 +62,27 @@ namespace QuameVio.Lannodex
             Play();
         }
 
+        private void HandleFacebookClicked()
+        {
+            if (FbService.instance.IsLoggedIn)
+            {
+                FbService.instance.LogOut();
+                return;
+            }
+            m_popup.interactable = false;
+            var loginFlow = new FacebookLoginFlowController();
+            loginFlow.FinishEvent += controller =>
+            {
+                m_popup.interactable = true;
+                if (controller.isFacebookLoginSuccessful)
+                {
+                    Close();
+                    LoadingScreen.LoadLevel(SceneManager.GetActiveScene().name);
+                }
+            };
+            loginFlow.StartFlow();
+        }
+
         private void HandleVideoFinished(bool didCompleteVideo)
         {
             if (didCompleteVideo)
@@ -78,6 +103,7 @@ namespace QuameVio.Lannodex
         private void Close()
         {
             m_popup.prettyHeartTimerDelegate = null;
+            m_popup.FacebookButtonClickedEvent -= HandleFacebookClicked;
             if (m_videoAttachment != null)
             {
                 m_videoAttachment.onVideoFinished -= HandleVideoFinished;
