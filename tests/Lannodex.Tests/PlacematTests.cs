@@ -16,8 +16,9 @@ namespace Lannodex.Tests
             {
                 Assert.NotNull(session.Active("BenchModel"));
                 Assert.NotNull(session.Active("PapaMivilinModel"));
-                // A Spine character's model holds its skeleton.
+                // A Spine character's model holds its skeleton, and no copy stands at the scene root.
                 Assert.NotNull(session.Active("New Spine GameObject"));
+                Assert.DoesNotContain("\nCollectionMivilinAssetBundlePrefab(Clone)", session.Run("screen"));
 
                 // Tiles are 40 units: the bench (2 by 1) stands on 10,10 and 11,10.
                 session.Run("press 420 410");

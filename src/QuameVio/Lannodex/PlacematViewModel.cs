@@ -137,7 +137,7 @@ namespace QuameVio.Lannodex
             }
             else
             {
-                new CollectionNpcAnimationLoader(this).GetAnimInstance(npc.npcId, data.modelData, viewModel.SetModel, view.transform);
+                new CollectionNpcAnimationLoader(viewModel).GetAnimInstance(npc.npcId, data.modelData, viewModel.SetModel, view.transform);
             }
             if (npc.HasCoinBag)
             {
