@@ -45,6 +45,8 @@ namespace Lannodex.Tests
                 session.Run("tap coinShopButton");
                 session.Run("wait 1");
                 Assert.Contains("1,200", session.Run("screen"));
+                // No pack has a bundle, so none shows its slot.
+                Assert.DoesNotContain("bundledBooster", session.Run("screen"));
                 session.Run("tap coinpack1");
                 session.Run("wait 1");
                 Assert.NotNull(session.Active("PurchaseFailPopup"));
