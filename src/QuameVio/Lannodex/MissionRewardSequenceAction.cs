@@ -118,11 +118,11 @@ namespace QuameVio.Lannodex
             // The NPC unlock is added last so the inventory update grants it together with the
             // rolled boosters.
             m_rewardData.boosters.Add(npcRewardBooster);
-            missionService.SetMissionRewardCollected(saveService.playerData.highestLevelCompletedIndex);
-            hud.RefreshMissionHud();
             RewardSystem.UpdateRewardDataInInventory(m_rewardData, RewardSequenceType.MISSION);
             // Badges are refreshed after the inventory update so they show the new rewards.
             PanesController.InitBadges();
+            missionService.SetMissionRewardCollected(saveService.playerData.highestLevelCompletedIndex);
+            hud.RefreshMissionHud();
             Finish();
         }
     }
