@@ -49,8 +49,7 @@ namespace Lannodex.Tests
         [Fact]
         public void TheCollectionsNoHeartsPopupSignsInAndGrantsTheRewardOnce()
         {
-            using (Session session = CollectionTests.Collection(12, "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, " +
-                                                                    "\"hasSeenQuestFtue\": true, \"hearts\": 0, \"heartReplenishStartTime\": \"" + System.DateTime.UtcNow.ToString("o") + "\""))
+            using (Session session = CollectionTests.Collection(12, LoseTests.NoHeartsSave))
             {
                 File.WriteAllText(Path.Combine(session.Home, "facebook.json"), "{\"id\": \"1001\"}");
                 session.Run("tap playButton");

@@ -79,6 +79,16 @@ namespace Lannodex.Tests
             }
         }
 
+        /// <summary>A save past the collection's tutorials with no heart left, the next one due in 30 minutes.</summary>
+        internal static string NoHeartsSave
+        {
+            get
+            {
+                return "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, \"hasSeenQuestFtue\": true, " +
+                       "\"hearts\": 0, \"heartReplenishStartTime\": \"" + DateTime.UtcNow.ToString("o") + "\"";
+            }
+        }
+
         [Fact]
         public void WithNoHeartsLeftTheRefillNeedsItsCoins()
         {
@@ -93,8 +103,7 @@ namespace Lannodex.Tests
                 Assert.Equal(0, (int)session.PlayerData.hearts);
             }
             // Play with no heart left asks for one first; the refill goes on to the level.
-            using (Session session = CollectionTests.Collection(12, "\"completedFtues\": [\"lannodex_initial_ftue_play_button\"], \"shopFTUEPopupShown\": true, \"hasSeenQuestFtue\": true, " +
-                                                                    "\"hearts\": 0, \"heartReplenishStartTime\": \"" + DateTime.UtcNow.ToString("o") + "\""))
+            using (Session session = CollectionTests.Collection(12, NoHeartsSave))
             {
                 session.Run("tap playButton");
                 Assert.NotNull(session.Active("NoHeartsPopup"));
