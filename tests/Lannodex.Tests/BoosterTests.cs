@@ -115,9 +115,12 @@ namespace Lannodex.Tests
                 float fill = float.Parse(session.Active("fillImage").Split("fill=")[1], CultureInfo.InvariantCulture);
                 Assert.InRange(fill, 0.01f, 0.99f);
 
+                // A second tap while the popup is open must not add its handlers again.
+                session.Run("tap superButton");
                 session.Run("tap superButton");
                 session.Run("tap confirmButton");
                 Assert.Equal(40, (int)session.PlayerData.GetCoins());
+                Assert.Null(session.Active("CoinStorePopup"));
                 Assert.DoesNotContain("fill=", session.Active("fillImage"));
                 session.Run("tap superButton");
                 Assert.NotNull(session.Active("loadedBubble super"));
@@ -128,6 +131,18 @@ namespace Lannodex.Tests
                 Assert.Contains("fill=", session.Active("fillImage"));
                 Assert.Null(session.Active("ColoredBubble red cell 9,2"));
                 Assert.Null(session.Active("ColoredBubble red cell 8,2"));
+            }
+        }
+
+        [Fact]
+        public void ThePopupBeforeALevelOffersNoBoosterVideoBeforeOneOfItsBoostersUnlocks()
+        {
+            using (var session = new Session(Session.ReturningPlayer(19)))
+            {
+                session.Call("QuameVio.BubbleShooter.BaseGameInitializer", "SetLevelConfiguration", "levelIndex", 0);
+                session.Call("QuameVio.BubbleShooter.BaseGameInitializer", "PlayLevel", "LannodexGameplay");
+                session.Run("wait 1");
+                Assert.DoesNotMatch("videoButtonAttachPoint\\s+RewardedVideoAttachment", session.Run("screen"));
             }
         }
 

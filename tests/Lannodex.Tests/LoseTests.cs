@@ -132,6 +132,18 @@ namespace Lannodex.Tests
                 Assert.Equal(5, (int)session.PlayerData.hearts);
                 Assert.Equal(0, (int)session.PlayerData.GetTotalBoosters());
             }
+            // With unlimited hearts no heart is taken, but the refunded boosters are still taken back.
+            using (Session session = Session.BeforeLevel(Level, 5, "\"unlimitedHeartsEndTime\": \"" + DateTime.UtcNow.AddHours(1).ToString("o") +
+                                                                   "\", \"boosterInventory\": {\"quantities\": {\"MoreBubbles\": 1}}"))
+            {
+                session.Run("tap moreBubblesButton");
+                session.Run("tap playButton");
+                session.Run("background");
+                session.Run("foreground");
+                session.Run("background");
+                session.Run("foreground");
+                Assert.Equal(0, (int)session.PlayerData.GetTotalBoosters());
+            }
         }
 
         [Fact]

@@ -889,9 +889,10 @@ namespace QuameVio.Lannodex {
                     basicCustomEventParams.Add("miniMapLevelNumber", levelIndex + 1);
 
                     MinimapEventData eData = MinimapEventManager.Instance.GetActiveEvent();
-                    // This assumes an active minimap event exists; unlike Init, eData is not
-                    // checked for null here.
-                    basicCustomEventParams.Add("minimapId", eData.ID);
+                    // As in Init, a minimap event that is no longer active is not reported.
+                    if (eData != null) {
+                        basicCustomEventParams.Add("minimapId", eData.ID);
+                    }
                 }
                 Sony.Analytics.Custom_Event("basicEvent", basicCustomEventParams);
             }
@@ -1162,6 +1163,10 @@ namespace QuameVio.Lannodex {
 
             MivilinSecondChancePopup popup = popupService.GetPopup<MivilinSecondChancePopup>("SecondChancePopup");
 
+            // Removing first keeps a reopening after a coin purchase from adding the handlers twice.
+            popup.ConfirmEvent -= OnSecondChancePopupBuyClicked;
+            popup.FreebeeEvent -= OnSecondChancePopupFreebeeClicked;
+            popup.CancelEvent -= OnSecondChancePopupCloseClicked;
             popup.ConfirmEvent += OnSecondChancePopupBuyClicked;
             popup.FreebeeEvent += OnSecondChancePopupFreebeeClicked;
             popup.CancelEvent += OnSecondChancePopupCloseClicked;
@@ -1772,15 +1777,15 @@ namespace QuameVio.Lannodex {
                     {
                         bool heartWasLost = heartService.RemoveHeart();
 
-                        // Set even when RemoveHeart reports no heart was lost, so resuming will
-                        // still add a heart back.
-                        didDeductLife = true;
-
                         if (!heartWasLost)
                         {
                             LogIt.Error(this, "Why are we trying to remove a heart the player doesn't have?");
                         }
                     }
+
+                    // Set even with unlimited hearts or when RemoveHeart reports no heart was lost,
+                    // so resuming still takes the refunded boosters back and adds a heart back.
+                    didDeductLife = true;
 
                     // No bubble shot yet means the level has not really started, so the boosters
                     // spent on it are put back into the inventory. The resume branch removes them

@@ -86,7 +86,10 @@ namespace QuameVio.Lannodex
         {
           board.RemoveCell(col, row, priorLayer);
           board.SetCell(col, row, this, base.layer);
-          gameObject.layer = 0;
+          if (!isPopped)
+          {
+            gameObject.layer = 0;
+          }
         }
       }
     }

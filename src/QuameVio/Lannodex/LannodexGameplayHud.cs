@@ -610,8 +610,10 @@ namespace QuameVio.Lannodex
 		{
 			m_currentBuyBoosterPopup = popupService.GetPopup<BuyBoosterPopup>( "BuyBoosterPopup" );
 
-			// These handlers are added without a prior removal and are removed only in
-			// CloseBuySuperFillPopup.
+			// Removing first keeps a second opening of the pooled popup from adding the handlers
+			// twice; CloseBuySuperFillPopup removes them too.
+			m_currentBuyBoosterPopup.ConfirmEvent -= BuySuperFillPopupConfirmClicked;
+			m_currentBuyBoosterPopup.CancelEvent -= BuySuperFillPopupCancelClicked;
 			m_currentBuyBoosterPopup.ConfirmEvent += BuySuperFillPopupConfirmClicked;
 			m_currentBuyBoosterPopup.CancelEvent += BuySuperFillPopupCancelClicked;
 

@@ -14,8 +14,8 @@ namespace QuameVio.Lannodex
 
     public void InitTarget(Transform targetTransform)
     {
-      // Subscribing here and unsubscribing in ReachedTarget means each InitTarget raises
-      // EffectReachedTarget at most once.
+      // Subscribing here and unsubscribing in ReachedTarget or OnDespawn means each InitTarget
+      // raises EffectReachedTarget at most once.
       m_particleTarget.TargetAlt = targetTransform;
       m_particleTarget.enabled = true;
       m_particleTarget.Init();
@@ -27,6 +27,7 @@ namespace QuameVio.Lannodex
       base.OnDespawn();
 
       m_particleTarget.enabled = false;
+      m_particleTarget.ParticleReachedTarget -= ReachedTarget;
     }
 
     private void ReachedTarget()

@@ -380,6 +380,11 @@ namespace QuameVio.Lannodex
 					LogIt.Log(this,"We're on a booster FTUE level, so skipping rewarded ad placement.");
 					return; 
 				}
+				// The video rewards one of these three boosters, so it is not offered before one unlocks.
+				if (m_boosterDatabase.BoosterIsLocked(BoosterType.StarShower, levelIndex) && m_boosterDatabase.BoosterIsLocked(BoosterType.SuperFill, levelIndex) &&
+					m_boosterDatabase.BoosterIsLocked(BoosterType.MoreBubbles, levelIndex)) {
+					return;
+				}
 				if(rewardedVideoAttachment == null) {
                     LogIt.Error(this, "null rewardedVideoAttachment");
                     return;
@@ -398,8 +403,7 @@ namespace QuameVio.Lannodex
 				var currentLevelNumber = levelIndex + 1;
 				bool isBoosterValid = false;
 				// The loop repeats until it draws a booster that is already unlocked, or one whose
-				// required level is -1. If all three unlock at or after the current level, it
-				// never ends.
+				// required level is -1. The video is offered only once one of the three is.
 				while (!isBoosterValid) {
 					BoosterType[] possibleBoosters = new BoosterType[3]
                     {

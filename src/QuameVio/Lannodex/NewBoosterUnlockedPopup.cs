@@ -36,8 +36,9 @@ namespace QuameVio.Lannodex
             if ( m_popupOpenedSFX )
             {
                 AudioManager.instance.PlaySoundEffect(m_popupOpenedSFX);
-                // Music is paused only when an open sound is set.
-                StartCoroutine(MuteMusicRoutine());
+                // Music is paused only when an open sound is set. The audio manager runs the
+                // restart, so closing the popup early does not stop it.
+                AudioManager.instance.StartCoroutine(MuteMusicRoutine());
             }
         }
 

@@ -67,11 +67,13 @@ namespace QuameVio.Lannodex
     }
     
     /// <summary>
-    /// Resets per-spawn state, so a pooled instance starts its colour cycle and activation afresh.
+    /// Resets per-spawn state, so a pooled instance starts its colour cycle, built from the new
+    /// level's colours, and activation afresh.
     /// </summary>
     public override void OnSpawn()
     {
       currentColorIndex = 0;
+      colorSequence = null;
       turnCount = 0;
       m_isActivated = false;
       base.OnSpawn();
@@ -91,8 +93,8 @@ namespace QuameVio.Lannodex
     /// NOTE: For this bubble we will always do the fill method not remove, so NEVER set to colorless
     private static BubbleColorMask cachedBubbleColorsOnBoard;
     /// <summary>
-    /// Shared by every rock, so the board scan runs at most once per turn count value, not once per
-    /// rock.
+    /// Shared by every rock, so the board scan runs at most once per frame, that is once per turn
+    /// start, not once per rock.
     /// </summary>
     private static int lastUpdated = -1;
     public override void Load(Dictionary<string, object> saveData)
@@ -127,13 +129,13 @@ namespace QuameVio.Lannodex
     {
       if (isMorphVariant)
       {
-        // turnCount is per instance while lastUpdated is shared, so the rescan is skipped when
-        // another rock has already reached the same count.
+        // Every rock's turn start runs in the same frame, so the rescan is skipped only when
+        // another rock has already scanned the board for this turn.
         turnCount++;
-        if (turnCount != lastUpdated)
+        if (Time.frameCount != lastUpdated)
         {
           cachedBubbleColorsOnBoard = GetBubbleColorsOnBoard(board);
-          lastUpdated = turnCount;
+          lastUpdated = Time.frameCount;
         }
 
         NextColor();
@@ -205,7 +207,7 @@ namespace QuameVio.Lannodex
       // would never find a match and spin forever.
       if (cachedBubbleColorsOnBoard.GetLength() == 0)
       {
-        return bubbleColorMask;
+        return m_rainbowRockColor;
       }
       
       // Advances before testing, so the current colour is only kept if it is the sole one on the
