@@ -111,6 +111,25 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void ANewPlayerGetsAQuestWhenNoDecorationQuestIsOpen()
+        {
+            const string GameplayOnly = "{\"m_tables\": [{\"cohort\": \"default\", \"quests\": [{\"id\": \"popBubbles50\", \"questGroup\": \"gameplay\", \"questDifficulty\": \"easy\", " +
+                                        "\"requiredLevel\": 0, \"questEvent\": \"GAMEPLAY_BUBBLES_POPPED\", \"goalAmount\": 50, \"questType\": \"popBubbles\", " +
+                                        "\"titleLocalizationId\": \"Quest_PopBubbles\", \"descriptionLocalizationId\": \"Quest_PopBubbles_50\", \"rewardType\": \"Wood\"}]}]}";
+            using (var session = new Session(home =>
+            {
+                Session.ReturningPlayer(12, PlayTutorialDone + ", \"shopFTUEPopupShown\": true")(home);
+                Directory.CreateDirectory(Path.Combine(home, "device", "cdn"));
+                File.WriteAllText(Path.Combine(home, "device", "cdn", "QuestDatabase.json"), GameplayOnly);
+            }))
+            {
+                session.Run("tap playButton");
+                session.Run("wait 1");
+                Assert.Single((System.Collections.IList)session.PlayerData.currentQuestStatusList);
+            }
+        }
+
+        [Fact]
         public void TheBubblesPoppedInALevelMoveTheBubblesQuest()
         {
             using (Session session = Session.BeforeLevel(WinTests.Level, 12, PlayTutorialDone + ", " + Quests))
@@ -151,10 +170,14 @@ namespace Lannodex.Tests
         [Fact]
         public void ThePinnedQuestFromTheCdnCountsItsStarredCharacterPlacedAndIsClaimed()
         {
-            const string Pinned = "[{\"cohort\": \"default\", \"quests\": [{\"id\": \"pinnedBrainy\", \"locationId\": \"villageLocation\", \"requiredLevel\": 1, " +
+            // Of two quests open at the player's level, the one with the higher required level is pinned.
+            const string Pinned = "[{\"cohort\": \"default\", \"quests\": [{\"id\": \"pinnedEarly\", \"locationId\": \"villageLocation\", \"requiredLevel\": 1, " +
+                                  "\"lastLevelAvailableOn\": 100, \"questHeader\": \"Quest_Facebook\", \"questBlurb\": \"Quest_Facebook\", \"pinnedQuestType\": \"PlaceStarredNpcs\", " +
+                                  "\"pinnedQuestAmount\": 1, \"starredNpcs\": [\"BrainyMivilin\"], \"rewardType\": \"Wood\"}, {\"id\": \"pinnedBrainy\", \"locationId\": \"villageLocation\", \"requiredLevel\": 5, " +
                                   "\"lastLevelAvailableOn\": 100, \"questHeader\": \"Quest_Facebook\", \"questBlurb\": \"Quest_Facebook\", \"pinnedQuestType\": \"PlaceStarredNpcs\", " +
                                   "\"pinnedQuestAmount\": 1, \"starredNpcs\": [\"BrainyMivilin\"], \"rewardType\": \"Wood\"}]}]";
-            string save = PlayTutorialDone + ", \"shopFTUEPopupShown\": true, \"unlockedNPCs\": [\"PapaMivilin\", \"BrainyMivilin\"], \"placematPositions\": {\"npcs\": [" +
+            // A pinned quest the database no longer holds gives way to a new one.
+            string save = PlayTutorialDone + ", \"shopFTUEPopupShown\": true, \"currentPinnedQuestId\": \"pinnedGone\", \"unlockedNPCs\": [\"PapaMivilin\", \"BrainyMivilin\"], \"placematPositions\": {\"npcs\": [" +
                           "{\"uniqueNpcId\": \"BrainyMivilin\", \"npcId\": \"BrainyMivilin\", \"location\": \"INVENTORY\"}]}";
             using (var first = new Session(Session.ReturningPlayer(12, save)))
             {

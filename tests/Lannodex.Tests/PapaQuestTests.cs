@@ -14,9 +14,33 @@ namespace Lannodex.Tests
                    "\"activePapaQuestProgress\": " + progress + ", \"activePapaQuestExpiration\": \"" + expiration + "\"";
         }
 
+        /// <summary>The state the collection's state machine is in.</summary>
+        private static string CollectionState(Session session)
+        {
+            object controller = session.Call("UnityEngine.GameObject", "Find", "CollectionController");
+            dynamic fsm = ((dynamic)controller).GetComponent(controller.GetType().Assembly.GetType("PlayMakerFSM"));
+            return fsm.Fsm.ActiveStateName;
+        }
+
         [Fact]
         public void TheFirstQuestIsTaughtThenPaidToFinishAndItsJeweledChestIsGranted()
         {
+            // The first quest's day runs from the UTC clock whatever the device's time zone.
+            string timeZone = System.Environment.GetEnvironmentVariable("TZ");
+            System.Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            System.TimeZoneInfo.ClearCachedData();
+            try
+            {
+                using (Session session = CollectionTests.Collection(39, Save))
+                {
+                    Assert.True(((System.DateTimeOffset)session.PlayerData.activePapaQuestExpiration) > System.DateTimeOffset.UtcNow.AddHours(23));
+                }
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("TZ", timeZone);
+                System.TimeZoneInfo.ClearCachedData();
+            }
             using (Session session = CollectionTests.Collection(39, Save))
             {
                 Assert.Equal("first_papas_quest", (string)session.PlayerData.activePapaQuestId);
@@ -45,8 +69,10 @@ namespace Lannodex.Tests
             using (Session session = CollectionTests.Collection(39, Quest(1, "2000-01-01T00:00:00+00:00")))
             {
                 Assert.Contains("200", session.Active("extendCostText"));
+                Assert.Equal("PapaQuestHud", CollectionState(session));
                 session.Run("tap PapaQuestPopupFailed/extendButton");
                 session.Run("wait 1");
+                Assert.Equal("Idle", CollectionState(session));
                 Assert.Contains("text=\"300\"", session.Active("coinsText"));
                 Assert.Equal(1, (int)session.PlayerData.activePapaQuestExtentions);
                 Assert.True(((System.DateTimeOffset)session.PlayerData.activePapaQuestExpiration) > System.DateTimeOffset.UtcNow.AddHours(23));
@@ -61,6 +87,14 @@ namespace Lannodex.Tests
                 session.Run("wait 1");
                 Assert.NotNull(session.Active("CoinStorePopup"));
                 Assert.Equal(1, (int)session.PlayerData.activePapaQuestProgress);
+            }
+            // Given up, the quest is not followed by the first quest again, the only other one.
+            using (Session session = CollectionTests.Collection(39, Quest(1, "2000-01-01T00:00:00+00:00")))
+            {
+                session.Run("tap PapaQuestPopupFailed/closeButton");
+                session.Run("wait 1");
+                Assert.Equal("Idle", CollectionState(session));
+                Assert.Equal("", (string)session.PlayerData.activePapaQuestId);
             }
         }
 

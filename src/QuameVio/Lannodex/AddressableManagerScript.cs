@@ -154,8 +154,8 @@ namespace QuameVio.Lannodex
                 }
             }
 
-            // A string with no entries parses without error and produces an empty cadence.
-            if (!hasParsingError)
+            // A string with no entries gives no cadence, so it falls back to the defaults too.
+            if (!hasParsingError && questDifficultyCadence.Count > 0)
             {
                 s_questDifficultyCadence = questDifficultyCadence;
             }
@@ -598,6 +598,15 @@ namespace QuameVio.Lannodex
             int leftOverGameplayQuests = (totalGameplayQuestsRemaining <= 0) ? 0 : totalQuests - gameplayQuestsCount;
             int leftOverSocialQuests = (totalSocialQuestsRemaining <= 0) ? 0 : totalQuests - socialQuestsCount;
             int leftOverDecorationQuests = (totalDecorationQuestsRemaining <= 0) ? 0 : totalQuests - decorationQuestsCount;
+
+            // With no encounters yet, or only one eligible group's, every weight is 0 and the draw
+            // below picks decoration. With no decoration quest eligible, the groups that have one
+            // get an even chance instead.
+            if (leftOverGameplayQuests + leftOverSocialQuests + leftOverDecorationQuests == 0 && totalDecorationQuestsRemaining <= 0)
+            {
+                leftOverGameplayQuests = (totalGameplayQuestsRemaining <= 0) ? 0 : 1;
+                leftOverSocialQuests = (totalSocialQuestsRemaining <= 0) ? 0 : 1;
+            }
 
             bool isGameplayEncounteredLowest = false;
             bool isSocialEncounteredLowest = false;

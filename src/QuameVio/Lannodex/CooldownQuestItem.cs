@@ -21,10 +21,13 @@ namespace QuameVio.Lannodex
         {
             var timeSpan = m_nextQuestTime - DateTimeOffset.UtcNow;
 
-            // Only hours, minutes and seconds are shown, so whole days are dropped: 1 day 2 hours
-            // reads 2:00:00. After the time passes the span goes negative and each part shows a
-            // minus sign.
-            m_cooldownText.text = string.Format("{0}:{1:D2}:{2:D2}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
+            // Whole days count as hours: 1 day 2 hours reads 26:00:00. Once the time has passed
+            // it stays at 0:00:00.
+            if (timeSpan < TimeSpan.Zero)
+            {
+                timeSpan = TimeSpan.Zero;
+            }
+            m_cooldownText.text = string.Format("{0}:{1:D2}:{2:D2}", (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
         }
     }
 }

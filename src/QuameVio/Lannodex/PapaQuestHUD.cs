@@ -646,6 +646,8 @@ namespace QuameVio.Lannodex
                 Sony.Analytics.Quest_Event(QuestEffector.EXTEND, quest, string.Empty);
 
                 CloseQuestFailedPopup();
+                // As the give-up path does, the extended quest lets the waiting flow go on.
+                DispatchInitCompleteEvent();
             }
             else
             {

@@ -227,10 +227,11 @@ namespace QuameVio.Lannodex
 				{
 					try
 					{
-                        // A new database replaces the field before parsing, so a file that fails
-                        // to parse still leaves a non-null database.
-                        m_PapaQuestDatabase = ScriptableObject.CreateInstance<PapaQuestDatabase>();
-                        m_PapaQuestDatabase.LoadFromJson(cdnResult.LocalPath);
+                        // The new database replaces the field only once parsed, so a file that fails
+                        // to parse leaves the database that was there.
+                        PapaQuestDatabase database = ScriptableObject.CreateInstance<PapaQuestDatabase>();
+                        database.LoadFromJson(cdnResult.LocalPath);
+                        m_PapaQuestDatabase = database;
 					}
 					catch (Exception e)
 					{
@@ -297,8 +298,9 @@ namespace QuameVio.Lannodex
 
 			for (int i = availablePapaQuests.Count - 1; i >= 0; i--)
 			{
-				// Filter away the currently active quest and any that are higher level than the user can complete.
-				if (availablePapaQuests[i].ID == saveService.playerData.activePapaQuestId)
+				// Filter away the currently active quest, the first quest (it is only ever given below)
+				// and any that are higher level than the user can complete.
+				if (availablePapaQuests[i].ID == saveService.playerData.activePapaQuestId || availablePapaQuests[i].ID == FIRST_PAPAS_QUEST_KEY)
 				{
 					availablePapaQuests.RemoveAt(i);
 				}
@@ -325,10 +327,9 @@ namespace QuameVio.Lannodex
                     int levelPlayerCanUnlock = saveService.playerData.highestLevelCompletedIndex + 2;
                     if (firstPapaQuestData.requiredLevel < levelPlayerCanUnlock)
                     {
-                        // The kind is reset to Unspecified so the DateTimeOffset conversion
-                        // applies the local offset to the UTC clock value. The expiry then differs
-                        // from the random path's UTC result by that offset.
-                        DateTime currentTime = DateTime.SpecifyKind(DateTime.UtcNow, DateTimeKind.Unspecified);
+                        // The kind stays Utc, so the DateTimeOffset conversion keeps the UTC clock
+                        // value, as the random path's expiry does.
+                        DateTime currentTime = DateTime.SpecifyKind(DateTime.UtcNow, DateTimeKind.Utc);
                         DateTimeOffset firstMissionExpirationTime = currentTime + new TimeSpan(firstPapaQuestData.durationDays, firstPapaQuestData.durationHours, 0, 0);
                         ActivePapaQuest firstQuest = new ActivePapaQuest(firstPapaQuestData.ID, specificCohort, firstMissionExpirationTime);
                         Debug.Log(Time.frameCount + " Assigning new bonus mission an expiration date of " + firstQuest.expiration);
@@ -436,7 +437,7 @@ namespace QuameVio.Lannodex
             }
 			else
 			{
-				LogIt.Log("Papa Quest " + saveService.playerData.activePapaQuestId + " not found in cohort " + currentCohort + ".");
+				LogIt.Log("Papa Quest " + saveService.playerData.activePapaQuestId + " not found in cohort " + currentCohortName + ".");
 			}
 
             ActivePapaQuest newCurrentQuest = new ActivePapaQuest(saveService.playerData.activePapaQuestId, currentCohortName,

@@ -226,9 +226,6 @@ namespace QuameVio.Lannodex
                                 PinnedQuestsCohortDataPair returnQuestGroup =
                                     m_cohortDataList[cohortDataListIndex];
                                 latestQuestData = returnQuestGroup.quests[dataIndex];
-                                // This break only leaves the current cohort's list; a later entry
-                                // with the same cohort name is still searched.
-                                break;
                             }
                         }
                     }

@@ -84,6 +84,12 @@ namespace QuameVio.Lannodex
 
             //Only kickoff a new quest if a quest isn't currently active for the player
             string currentPinnedQuest = LannodexSaveService.Instance.playerData.currentPinnedQuestId;
+            // A saved quest that the loaded database no longer holds is dropped, so a new one can start.
+            if (!string.IsNullOrEmpty(currentPinnedQuest) && GetActiveEvent() == null)
+            {
+                currentPinnedQuest = string.Empty;
+                LannodexSaveService.Instance.playerData.currentPinnedQuestId = string.Empty;
+            }
             // Only one pinned quest runs at a time; a new one starts only after
             // CompleteCurrentQuest clears the current id.
             if (string.IsNullOrEmpty(currentPinnedQuest))
