@@ -232,14 +232,19 @@ public class CollectionNpcAnimationLoader
                         }
                     }
 
-                    // If the skeleton instance could not be created, the callback is never called
-                    // on this path, and neither is it when the texture is missing.
                     loadedCallback(animInstance);
+                }
+                else
+                {
+                    // Without a skeleton the instance is dropped and the caller gets null.
+                    GameObject.Destroy(animInstance.gameObject);
+                    loadedCallback(null);
                 }
             }
             else
             {
                 LogIt.Error(this, "Could not load texture :" + modelData.spineAnimationData.textureAtlasName + "for npc id :" + npcId);
+                loadedCallback(null);
             }
             yield break;
         }
@@ -247,8 +252,8 @@ public class CollectionNpcAnimationLoader
 
         if (modelData.usePrefab==true)
         {
-            // The shell prefab is instantiated before the bundle path is known, so a failed bundle
-            // load leaves this instance alive in the scene.
+            // The shell prefab is instantiated before the bundle path is known, so it is destroyed
+            // again when the bundle or the decoration's data cannot be had.
             CollectNpcAnimController mainPrefab = Resources.Load<CollectNpcAnimController>("CollectionAnims/CollectionGenericNpcPrefab");
             CollectNpcAnimController animInstance = GameObject.Instantiate(mainPrefab, parent);
             string assetBundlePath = string.Empty;
@@ -283,6 +288,7 @@ public class CollectionNpcAnimationLoader
                 AssetBundleManager assetBundle = AssetBundleManager.LoadFromFile(assetBundlePath);
                 if (assetBundle == null)
                 {
+                    GameObject.Destroy(animInstance.gameObject);
                     loadedCallback(null);
                     yield break;
                 }
@@ -304,6 +310,7 @@ public class CollectionNpcAnimationLoader
 
                 yield break;
             }            
+            GameObject.Destroy(animInstance.gameObject);
         }
 
         // All base cases failed

@@ -70,6 +70,22 @@ namespace Lannodex.Tests
                 session.Run("wait 1");
                 Assert.Contains("not interactable", session.Run("tap Location_Winter/button"));
             }
+            // A downloaded locations file that was cut short leaves the bundled locations.
+            using (var session = new Session(home =>
+            {
+                Session.ReturningPlayer(12, Save)(home);
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(home, "device", "cdn"));
+                System.IO.File.WriteAllText(System.IO.Path.Combine(home, "device", "cdn", "CollectionLocationDatabase.json"), "{\"m_locations\": [");
+            }))
+            {
+                session.Run("tap playButton");
+                session.Run("wait 1");
+                // The start-up goes past the state that reads the locations.
+                Assert.NotEqual("LocationUnlock", PapaQuestTests.CollectionState(session));
+                session.Run("tap locationsTabButton");
+                session.Run("wait 1");
+                Assert.Contains("not interactable", session.Run("tap Location_Winter/button"));
+            }
             using (Session session = CollectionTests.Collection(34, Save))
             {
                 Assert.Contains("Winter", session.Active("locationPrettyNameText"));

@@ -15,7 +15,7 @@ namespace Lannodex.Tests
         }
 
         /// <summary>The state the collection's state machine is in.</summary>
-        private static string CollectionState(Session session)
+        internal static string CollectionState(Session session)
         {
             object controller = session.Call("UnityEngine.GameObject", "Find", "CollectionController");
             dynamic fsm = ((dynamic)controller).GetComponent(controller.GetType().Assembly.GetType("PlayMakerFSM"));

@@ -124,6 +124,19 @@ namespace Lannodex.Tests
                 Assert.Equal("winterLocation", (string)hefty["location"]);
                 Assert.Equal(3, (int)hefty["tilePosition"]["y"]);
             }
+            // As many placements on each side: a cloud one missing here keeps its own place, and a
+            // different minimap event here keeps its own start.
+            string sameLength = local.Replace(@"""x"": 1, ""y"": 1 } } ] } }", @"""x"": 1, ""y"": 1 } },
+                    { ""uniqueNpcId"": ""Brainy"", ""npcId"": ""Brainy"", ""location"": ""villageLocation"", ""tilePosition"": { ""x"": 4, ""y"": 4 } } ] },
+                ""activeMinimapEventId"": ""m2"", ""activeMinimapEventStartTime"": ""2026-02-01T00:00:00"" }");
+            string otherEvent = remote.Replace(@"""hearts"": 5,", @"""hearts"": 5, ""activeMinimapEventId"": ""m1"", ""activeMinimapEventStartTime"": ""2026-01-01T00:00:00"",");
+            using (var session = new Session(Device(sameLength.Replace("HASH", HashedDeviceId), (HashedDeviceId, otherEvent.Replace("HASH", HashedDeviceId)))))
+            {
+                dynamic data = Sync(session).playerData;
+                Assert.Equal(2, ((DateTime)data.activeMinimapEventStartTime).Month);
+                JToken hefty = ((JArray)CloudRecord(session, HashedDeviceId)["placematPositions"]["npcs"]).Single(n => (string)n["uniqueNpcId"] == "Hefty");
+                Assert.Equal("winterLocation", (string)hefty["location"]);
+            }
         }
 
         [Fact]

@@ -179,18 +179,22 @@ namespace QuameVio.Lannodex
 
         private IEnumerator SetDisplayRoutine()
         {
+            // Removing first keeps a refresh while the pane is open from adding the listeners twice.
             if (this.m_infoButton)
             {
+                this.m_infoButton.onClick.RemoveListener(this.ViewModel.InfoButtonClicked);
                 this.m_infoButton.onClick.AddListener(this.ViewModel.InfoButtonClicked);
             }
 
             if (this.m_previousSubTabButton)
             {
+                this.m_previousSubTabButton.onClick.RemoveListener(this.HandlePreviousSubTabButtonClick);
                 this.m_previousSubTabButton.onClick.AddListener(this.HandlePreviousSubTabButtonClick);
             }
 
             if (this.m_nextSubTabButton)
             {
+                this.m_nextSubTabButton.onClick.RemoveListener(this.HandleNextSubTabButtonClick);
                 this.m_nextSubTabButton.onClick.AddListener(this.HandleNextSubTabButtonClick);
             }
 
@@ -232,12 +236,12 @@ namespace QuameVio.Lannodex
                 // Copied into a local so each lambda captures its own index; capturing i would
                 // give every tab the final loop value.
                 int tabIndex = i;
+                // The last display's tab listeners are removed, so each tab holds one.
+                tempLocationDecorationUiObject.tabButton.onClick.RemoveAllListeners();
                 if (isLocationUnlocked)
                 {
                     tempLocationDecorationUiObject.lockAnimator.SetBool("isLocked", false);
                     tempLocationDecorationUiObject.lockAnimator.SetTrigger("Reset");
-                    // Tab listeners are added on every refresh and never removed in HidePane, so
-                    // repeated refreshes stack handlers on the same tab button.
                     tempLocationDecorationUiObject.tabButton.onClick.AddListener(() =>
                     {
                         this.HandleTabButtonClickEvent(tabIndex, tempLocationDecorationUiObject);

@@ -76,6 +76,7 @@ namespace QuameVio.Lannodex
 
 			if (m_infoButton)
 			{
+				m_infoButton.onClick.RemoveListener(ViewModel.InfoButtonClicked);
 				m_infoButton.onClick.AddListener(ViewModel.InfoButtonClicked);
 			}
 
@@ -282,6 +283,8 @@ namespace QuameVio.Lannodex
 
 		protected override void RefreshView()
 		{
+			// The views of the last build are removed first, so a rebuild does not add to them.
+			RemoveAllLannodex();
 			StartCoroutine(SetDisplayRoutine());
 		}
 

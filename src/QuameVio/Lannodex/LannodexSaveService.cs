@@ -543,9 +543,12 @@ namespace QuameVio.Lannodex
 
             merged.activeMinimapEventId = localData.activeMinimapEventId;
             merged.activeChallengeId = localData.activeChallengeId;
-            // Unconditionally overwrites the start time set in the else branch above with the
-            // earlier of the two start times, even when the event ids differ.
-            merged.activeMinimapEventStartTime = localData.activeMinimapEventStartTime < remoteData.activeMinimapEventStartTime ? localData.activeMinimapEventStartTime : remoteData.activeMinimapEventStartTime;
+            // For the same event the earlier of the two start times is kept; for different events
+            // the else branch above kept the local one.
+            if (localData.activeMinimapEventId == remoteData.activeMinimapEventId)
+            {
+                merged.activeMinimapEventStartTime = localData.activeMinimapEventStartTime < remoteData.activeMinimapEventStartTime ? localData.activeMinimapEventStartTime : remoteData.activeMinimapEventStartTime;
+            }
 
             merged.minimapEventsPlayed = new List<string>();
             if (localData.minimapEventsPlayed != null) merged.minimapEventsPlayed.AddRange(localData.minimapEventsPlayed);
@@ -791,10 +794,10 @@ namespace QuameVio.Lannodex
                     if (preferRemote && dictionary.ContainsKey(npcId2)) continue;
 
                     // The same-length case copies location, tile and mat position from the local
-                    // entry at the same index j, on the assumption that both arrays are in the
-                    // same order. It relies on j being valid in the local array, which holds only
-                    // because the lengths match.
-                    if (placematsAreTheSameLength)
+                    // entry at the same index j when it is the same npc, as both arrays are
+                    // usually in the same order. It relies on j being valid in the local array,
+                    // which holds only because the lengths match.
+                    if (placematsAreTheSameLength && localPlacematPositions.npcs[j].npcId == remotePlacematPositions.npcs[j].npcId)
                     {
                         remotePlacematPositions.npcs[j].location = localPlacematPositions.npcs[j].location;
                         remotePlacematPositions.npcs[j].tilePosition = localPlacematPositions.npcs[j].tilePosition;

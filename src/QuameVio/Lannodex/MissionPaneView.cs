@@ -226,6 +226,10 @@ namespace QuameVio.Lannodex {
             QuestManager.RefreshEvent += OnNewQuest;
         }
 
+        void OnDestroy() {
+            QuestManager.RefreshEvent -= OnNewQuest;
+        }
+
         void DestroyContent() {
             foreach (var activeQuestItem in m_activeQuestItems) {
                 Destroy(activeQuestItem.gameObject);

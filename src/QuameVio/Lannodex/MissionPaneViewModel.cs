@@ -99,7 +99,7 @@ public class MissionPaneViewModel : BaseViewModel, IMissionPaneViewModel
     
     public TimeSpan? GetRemainingTimeForHeftysChallenge()
     {
-        var str = ChallengeManager.GetCurrentChallengeState().TimeRemainingText();
+        var str = ChallengeManager.GetCurrentChallengeState()?.TimeRemainingText();
         return ActiveChallengeData.timeRemaining;
     }
 

@@ -10,6 +10,7 @@ namespace QuameVio.Lannodex
 	{
 		public bool m_openOnlyOnSpecificConditions;
 		FacebookLoginFlowController m_facebookLoginFlowController;
+		System.Action m_confirmEvent;
 
 		public override void OnEnter ()
 		{
@@ -68,7 +69,10 @@ namespace QuameVio.Lannodex
 						// The popup cannot be used while login is running and becomes usable again
 						// when the flow ends.
 						facebookConnectPopup.interactable = false;
-						System.Action<FacebookLoginFlowController> loginFlowFinishedEvent = (controller) => {
+						System.Action<FacebookLoginFlowController> loginFlowFinishedEvent = null;
+						loginFlowFinishedEvent = (controller) => {
+							// Each press adds its own handler, so it removes itself once the flow ends.
+							controller.FinishEvent -= loginFlowFinishedEvent;
 							facebookConnectPopup.interactable = true;
 							if (controller.isFacebookLoginSuccessful) {
 								// After a successful login, the active scene is reloaded rather
@@ -85,9 +89,9 @@ namespace QuameVio.Lannodex
 					}
 				};
 
-				// This removal does nothing, because every call makes a new lambda instance that
-				// was never added.
-				facebookConnectPopup.ConfirmEvent -= confirmEvent;
+				// The last opening's handler is kept, so it is removed before the new one is added.
+				facebookConnectPopup.ConfirmEvent -= m_confirmEvent;
+				m_confirmEvent = confirmEvent;
 				facebookConnectPopup.ConfirmEvent += confirmEvent;
 				facebookConnectPopup.CancelEvent -= HandleCloseFacebookConnectPopup;
 				facebookConnectPopup.CancelEvent += HandleCloseFacebookConnectPopup;
@@ -100,6 +104,7 @@ namespace QuameVio.Lannodex
 			var facebookConnectPopup = popupService.GetPopup<ConfirmCancelPopup> ("FacebookConnectPopup");
 			if (facebookConnectPopup != null) {
 				facebookConnectPopup.CancelEvent -= HandleCloseFacebookConnectPopup;
+				facebookConnectPopup.ConfirmEvent -= m_confirmEvent;
 				popupService.ClosePopup (facebookConnectPopup);
 			}
 			Finish ();

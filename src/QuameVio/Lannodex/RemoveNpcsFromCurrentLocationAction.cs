@@ -35,11 +35,12 @@ namespace QuameVio.Lannodex
                         detail.tilePosition);
 
                 // The second pass reads the same detail. Listed NPCs in inventory move to the
-                // center, and unlisted ones are sent to inventory at tile zero.
+                // center, and unlisted ones with no location yet are sent to inventory at tile
+                // zero; placed ones keep their location and tile.
                 if (detail.location == "INVENTORY" && npcsToShow.Contains(detail.npcId))
                     PlacematViewModel.SetNpcLocationInData(detail.uniqueNpcId, PlacematViewModel.Model.LocationId,
                         PlacematViewModel.GetCenterTile());
-                else if (!npcsToShow.Contains(detail.npcId))
+                else if (string.IsNullOrEmpty(detail.location) && !npcsToShow.Contains(detail.npcId))
                     PlacematViewModel.SetNpcLocationInData(detail.uniqueNpcId, "INVENTORY",
                         new int2(0));
             }

@@ -43,11 +43,19 @@ namespace QuameVio.Lannodex.Collection
                     else
                     {
                         // A downloaded json, when present, replaces the bundled values, so the
-                        // downloaded file wins over what was saved into the asset.
-                        var latestJson = MInstance.GetLatestJson();
-                        if (!string.IsNullOrEmpty(latestJson))
+                        // downloaded file wins over what was saved into the asset. One that cannot
+                        // be read or parsed is logged, and the bundled values are kept.
+                        try
                         {
-                            MInstance.LoadJson(latestJson);
+                            var latestJson = MInstance.GetLatestJson();
+                            if (!string.IsNullOrEmpty(latestJson))
+                            {
+                                MInstance.LoadJson(latestJson);
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            LogIt.Error("CollectionLocationDatabase", "Unable to load the downloaded locations: " + e.Message);
                         }
                     }
                 }
