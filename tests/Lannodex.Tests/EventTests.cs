@@ -93,44 +93,69 @@ namespace Lannodex.Tests
         [Fact]
         public void TheMinimapEventFromTheCdnIsPlayedLevelByLevelToItsRewardAndCompletion()
         {
+            // The dates are month first whatever the device's culture: 12/31 has no day-first reading.
             const string Minimap = "[{\"name\": \"CONTROL\", \"minimapEvents\": [{\"ID\": \"m1\", \"requiredLevel\": 1, \"rewardDataId\": \"MinimapReward\", " +
-                                   "\"startDateTime\": \"01/01/2026 00:00:00\", \"endDateTime\": \"01/01/2036 00:00:00\", " +
+                                   "\"startDateTime\": \"01/01/2026 00:00:00\", \"endDateTime\": \"12/31/2035 00:00:00\", " +
                                    "\"levelsFileList\": [\"minimap1.json\", \"minimap2.json\"]}]}]";
-            using (var first = new Session(Session.ReturningPlayer(19, Save)))
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
             {
-                string cdn = Path.Combine(first.Home, "cdn");
-                Directory.CreateDirectory(cdn);
-                File.WriteAllText(Path.Combine(cdn, "MinimapEventDatabase.json"), (string)first.Call("QuameVio.Encryption", "Encrypt", Minimap));
-                File.WriteAllText(Path.Combine(cdn, "minimap1.json"), WinTests.Level);
-                File.WriteAllText(Path.Combine(cdn, "minimap2.json"), WinTests.Level);
-                first.Run("quit");
-                using (var session = new Session(Session.CopyOf(first.Home)))
+                using (var first = new Session(Session.ReturningPlayer(19, Save)))
                 {
-                    session.Run("wait 1");
-                    session.Run("tap playButton");
-                    session.Run("wait 1");
-                    session.Run("tap minimapHud/button");
-                    for (int level = 1; level <= 2; level++)
+                    string cdn = Path.Combine(first.Home, "cdn");
+                    Directory.CreateDirectory(cdn);
+                    File.WriteAllText(Path.Combine(cdn, "MinimapEventDatabase.json"), (string)first.Call("QuameVio.Encryption", "Encrypt", Minimap));
+                    File.WriteAllText(Path.Combine(cdn, "minimap1.json"), WinTests.Level);
+                    File.WriteAllText(Path.Combine(cdn, "minimap2.json"), WinTests.Level);
+                    first.Run("quit");
+                    // The completion popup is closed, or shared while offline: either way the event ends.
+                    foreach (bool shareOffline in new[] { false, true })
                     {
-                        Assert.StartsWith("scene: LannodexMiniMap", session.Run("screen"));
-                        session.Run("tap playButton");
-                        session.Run("wait 1");
-                        session.Run("tap playButton");
-                        session.Shoot(2.5f, 13.2f);
-                        session.Run("wait 3");
-                        Assert.Equal(level, (int)session.PlayerData.activeMinimapEventProgress);
-                        session.Run("tap LannodexMinimapEventWinPopup/closeButton");
-                        session.Run("wait 1");
+                        using (var session = new Session(Session.CopyOf(first.Home)))
+                        {
+                            session.Run("wait 1");
+                            session.Run("tap playButton");
+                            session.Run("wait 1");
+                            session.Run("tap minimapHud/button");
+                            for (int level = 1; level <= 2; level++)
+                            {
+                                Assert.StartsWith("scene: LannodexMiniMap", session.Run("screen"));
+                                session.Run("tap playButton");
+                                session.Run("wait 1");
+                                session.Run("tap playButton");
+                                session.Shoot(2.5f, 13.2f);
+                                session.Run("wait 3");
+                                Assert.Equal(level, (int)session.PlayerData.activeMinimapEventProgress);
+                                session.Run("tap LannodexMinimapEventWinPopup/closeButton");
+                                session.Run("wait 1");
+                            }
+                            session.Run("tap homeButton");
+                            session.Run("wait 1");
+                            session.Run("tap openChestButton");
+                            session.Run("wait 5");
+                            Assert.NotNull(session.Active("LannodexMinimapEventCompletedPopup"));
+                            if (shareOffline)
+                            {
+                                session.Run("offline");
+                                session.Run("tap LannodexMinimapEventCompletedPopup/shareButton");
+                                session.Run("wait 1");
+                                session.Run("tap NoInternetPopup/closeButton");
+                                Assert.Null(session.Active("LannodexMinimapEventCompletedPopup"));
+                            }
+                            else
+                            {
+                                session.Run("tap LannodexMinimapEventCompletedPopup/closeButton");
+                            }
+                            Assert.Contains("m1", (List<string>)session.PlayerData.minimapEventsPlayed);
+                            Assert.Null(session.Active("minimapHud"));
+                        }
                     }
-                    session.Run("tap homeButton");
-                    session.Run("wait 1");
-                    session.Run("tap openChestButton");
-                    session.Run("wait 5");
-                    Assert.NotNull(session.Active("LannodexMinimapEventCompletedPopup"));
-                    session.Run("tap LannodexMinimapEventCompletedPopup/closeButton");
-                    Assert.Contains("m1", (List<string>)session.PlayerData.minimapEventsPlayed);
-                    Assert.Null(session.Active("minimapHud"));
                 }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
             }
         }
     }

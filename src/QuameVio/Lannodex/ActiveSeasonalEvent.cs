@@ -27,6 +27,7 @@ namespace QuameVio.Lannodex
             seasonCohort        = original.seasonCohort;
             progress            = original.progress;
             playerHasSeen       = original.playerHasSeen;
+            paidToWin           = original.paidToWin;
         }
 
         public ActiveSeasonalEvent( string seasonId, string cohort )
@@ -98,7 +99,12 @@ namespace QuameVio.Lannodex
 
         public void SuperActivated( string super )
         {
-            // Unlike BubblePopped, this does not check for missing event data before using it.
+            if ( seasonalEventData == null )
+            {
+                LogIt.Error( this, "null seasonalEventData" );
+                return;
+            }
+
             if( seasonalEventData.missionType == EventMissionType.UseSuper )
             {
                 Debug.Log( "Care about Super" );
@@ -124,6 +130,12 @@ namespace QuameVio.Lannodex
 
         public void WinLevel( string super )
         {
+            if ( seasonalEventData == null )
+            {
+                LogIt.Error( this, "null seasonalEventData" );
+                return;
+            }
+
             if ( seasonalEventData.missionType == EventMissionType.WinLevels )
             {
                 Debug.Log( "Care about Win" );
@@ -208,8 +220,8 @@ namespace QuameVio.Lannodex
         public int PayToWinCost()
         {
             // Progress takes off up to half the cost: with 50 of 100 done, the factor is 1 -
-            // 0.5*0.5 = 0.75.
-            float fPartialProgress = 1 - ( (float)progress / (float)seasonalEventData.amount ) *.5f;
+            // 0.5*0.5 = 0.75. The ratio handles a goal of zero.
+            float fPartialProgress = 1 - GetProgressRatio() *.5f;
             fPartialProgress *= (float)seasonalEventData.basePayToWinCost;
 
             // Rounds down to a multiple of 10: a base cost of 130 at 0.75 gives 97.5, which

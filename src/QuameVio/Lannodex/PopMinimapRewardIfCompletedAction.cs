@@ -110,8 +110,11 @@ namespace QuameVio.Lannodex
         {
             if (Application.internetReachability == NetworkReachability.NotReachable)
             {
-                // When offline, all popups close first, so the no-internet notice appears on a
-                // clear screen.
+                // When offline, the completion popup closes as on its close button, then all popups
+                // close, so the no-internet notice appears on a clear screen.
+                CloseMinimapEventCompletedPopup();
+                LannodexMinimapEventService.Instance.CompleteCurrentEvent();
+                hud.minimapHud.HideHUD();
                 StartCoroutine(ReportNoInternet());
             }
             else
@@ -156,8 +159,8 @@ namespace QuameVio.Lannodex
         void MinimapCompletedPopupOnCloseEvent()
         {
             CloseMinimapEventCompletedPopup();
-            // The event is completed and the HUD is hidden only when the completion popup closes,
-            // not when sharing.
+            // The event is completed and the HUD is hidden when the completion popup closes, not
+            // when sharing online.
             LannodexMinimapEventService.Instance.CompleteCurrentEvent();
             hud.minimapHud.HideHUD();
             Finish();

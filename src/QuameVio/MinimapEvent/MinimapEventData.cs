@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace QuameVio.MinimapEvent {
     [Serializable]
@@ -24,8 +25,8 @@ namespace QuameVio.MinimapEvent {
             rewardDataId = toDeepCopy.rewardDataId;
             startDateTime = toDeepCopy.startDateTime;
             endDateTime = toDeepCopy.endDateTime;
-            // CopyTo writes into this instance's own five-slot array, so a source list longer than
-            // five entries throws here.
+            // The copy's array takes the source's length, so it holds as many levels.
+            levelsFileList = new string[toDeepCopy.levelsFileList.Length];
             toDeepCopy.levelsFileList.CopyTo(levelsFileList, 0);
             hoursBeforeComingSoon = toDeepCopy.hoursBeforeComingSoon;
 
@@ -64,8 +65,9 @@ namespace QuameVio.MinimapEvent {
         public string rewardDataId;
 
         /// <summary>
-        /// Parsed with DateTime.TryParse in the device culture, then converted to UTC; the
-        /// placeholder never parses, leaving the event skipped.
+        /// Month first, as configured: parsed with DateTime.TryParse in the invariant culture
+        /// whatever the device's, then converted to UTC; the placeholder never parses, leaving the
+        /// event skipped.
         /// </summary>
         public string startDateTime = "mm/dd/yyyy hh:mm:ss";
         public string endDateTime = "mm/dd/yyyy hh:mm:ss";
@@ -77,7 +79,7 @@ namespace QuameVio.MinimapEvent {
                 // again.
                 if (!m_parsedStartTime.HasValue) {
                     DateTime dt;
-                    if (DateTime.TryParse(startDateTime, out dt)) {
+                    if (DateTime.TryParse(startDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)) {
                         m_parsedStartTime = dt.ToUniversalTime();
                     }
                 }
@@ -90,7 +92,7 @@ namespace QuameVio.MinimapEvent {
             get {
                 if (!m_parsedEndTime.HasValue) {
                     DateTime dt;
-                    if (DateTime.TryParse(endDateTime, out dt)) {
+                    if (DateTime.TryParse(endDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)) {
                         m_parsedEndTime = dt.ToUniversalTime();
                     }
                 }

@@ -281,8 +281,9 @@ namespace QuameVio.MinimapEvent {
 					// event reward is replaced with the default one.
 					int maxAllowedClears = m_boosterDatabase.GetRequiredLevelToComplete(BoosterType.ColorClear);
 					if (Model.HighestMainGameLevelNumberCompleted + 1 <= maxAllowedClears) {
-						// This writes into the shared database entry, so the override persists for
-						// later lookups in the session.
+						// The override goes on a copy, so the database entry keeps the event's own
+						// reward for later lookups.
+						sData = new MinimapEventData(sData);
 						sData.rewardDataId = "MinimapDefaultReward";
 					}
 					return sData;
@@ -300,8 +301,7 @@ namespace QuameVio.MinimapEvent {
 			yield return StartCoroutine(LoadEventDatabase());
 			yield return StartCoroutine(PriorityDownloadCurrentEventFiles());
 
-			// Reloads hourly, but LoadFromCdnRoutine only loops while the database is null, so
-			// once loaded these reloads fetch nothing new.
+			// Reloads hourly: LoadFromCdnRoutine downloads at least once, so new events are picked up.
 			while (true) {
 				yield return new WaitForSeconds(3600);
 				yield return LoadFromCdnRoutine();
@@ -328,15 +328,19 @@ namespace QuameVio.MinimapEvent {
 				}
 			}
 
-			// start download of everything in the currentEvent.
-			foreach (var pair in activeEvent.filesToDownload) {
-				// Requests are fired without waiting; DownloadRequirementMet later confirms the
-				// files arrived.
-				new CdnRequest(pair.Value, Priority.Normal);
+			// start download of everything in the currentEvent; an event may list no files.
+			if (activeEvent.filesToDownload != null) {
+				foreach (var pair in activeEvent.filesToDownload) {
+					// Requests are fired without waiting; DownloadRequirementMet later confirms the
+					// files arrived.
+					new CdnRequest(pair.Value, Priority.Normal);
+				}
 			}
 
-			foreach (var file in activeEvent.levelsFileList) {
-				new CdnRequest(file, Priority.Normal);
+			if (activeEvent.levelsFileList != null) {
+				foreach (var file in activeEvent.levelsFileList) {
+					new CdnRequest(file, Priority.Normal);
+				}
 			}
 		}
 
@@ -375,9 +379,9 @@ namespace QuameVio.MinimapEvent {
 
         private IEnumerator LoadFromCdnRoutine() {
             float retryWaitTime = 1f;
-            // Retries with doubling waits until a file downloads and decrypts and deserializes
-            // without throwing.
-            while (m_minimapEventDatabase == null) {
+            // Downloads once, then retries with doubling waits until a file downloads and decrypts
+            // and deserializes without throwing.
+            do {
                 CdnRequest cdnRequest = new CdnRequest(JSON_FILENAME, Priority.Normal);
                 yield return cdnRequest;
 
@@ -403,7 +407,7 @@ namespace QuameVio.MinimapEvent {
 
                 yield return new WaitForSeconds(retryWaitTime);
                 retryWaitTime = Mathf.Min(2 * retryWaitTime, 3600f); // Max 1 hour between attempts. 
-            }
+            } while (m_minimapEventDatabase == null);
         }
 
 		public bool ShouldRewardUserForTheCurrentEvent() {
@@ -412,9 +416,9 @@ namespace QuameVio.MinimapEvent {
 				return false;
 			}
 
-			// Compares against the active event's level-slot count, which is 0 when no event is
-			// active.
-			bool hasCompleteEventLevel = Model.LevelNumberCompleted >= numberOfLevels;
+			// Compares against the active event's level-slot count; with no event active it is 0
+			// and there is nothing to reward.
+			bool hasCompleteEventLevel = numberOfLevels > 0 && Model.LevelNumberCompleted >= numberOfLevels;
 			bool rewardNotGivenYet = !Model.RewardsGivenForActiveEvent;
 			return hasCompleteEventLevel && rewardNotGivenYet;
 		}
