@@ -49,7 +49,7 @@ public class AddPlayersInChallengeCheat : MonoBehaviour
         System.Random rnd = new System.Random();
         // Format is "-" + hex of Time.time in microseconds + "-" + hex of a random number below
         // 1000000000.
-        string uniqueid = "-" + String.Format("{0:X}", Convert.ToInt32(Time.time * 1000000)) + "-" + String.Format("{0:X}", rnd.Next(1000000000));
+        string uniqueid = "-" + String.Format("{0:X}", Convert.ToInt64(Time.time * 1000000)) + "-" + String.Format("{0:X}", rnd.Next(1000000000));
         Debug.Log("Generated Unique ID: " + uniqueid);
         return uniqueid;
     }

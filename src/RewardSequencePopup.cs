@@ -428,13 +428,11 @@ public class RewardSequencePopup : AnimatorPopup
             ++i;
         }
 
-        // The character is always shown last, after every booster.
-        if ( !string.IsNullOrEmpty( m_npcRewardId ) )
+        // The character is always shown last, after every booster; an id missing from the
+        // database shows no character.
+        BasePlaceableData npcData;
+        if ( !string.IsNullOrEmpty( m_npcRewardId ) && m_mivilinDatabase.TryGetBasePlaceableData(m_npcRewardId, out npcData) )
         {
-            BasePlaceableData npcData;
-            // The lookup result is not checked, so an id missing from the database leaves npcData
-            // at its default.
-            m_mivilinDatabase.TryGetBasePlaceableData(m_npcRewardId, out npcData);
 
             if ( i > 0 )
             {

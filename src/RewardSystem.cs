@@ -44,8 +44,8 @@ public static class RewardSystem
 		options.AddRange(rewardDatabase.currentVersionData.rewards);
 
 		// The filter's level argument is one above the highest level reached, so rewards that need
-		// the next unplayed level still qualify.
-		GetRefinedRewards(highestLevel + 1, pool);
+		// the next unplayed level still qualify; the highest possible level stays as it is.
+		GetRefinedRewards(highestLevel < int.MaxValue ? highestLevel + 1 : highestLevel, pool);
 
 		Raffle<RewardData> rewardRaffle = new Raffle<RewardData>();
 		for (int i = 0; i < options.Count; i++)

@@ -36,6 +36,12 @@ public class RewardedAdFreeCoins : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        // A button destroyed before the constants load must not be set up by them.
+        GameConstants.ConstantsLoadedEvent -= Setup;
+    }
+
     private void Setup()
     {
         GameConstants.ConstantsLoadedEvent -= Setup;

@@ -208,6 +208,8 @@ namespace Sony
 
         private void OnRewardedVideoFinished(bool didWatch)
         {
+            // The music muted for the ad comes back once it ends, watched or skipped.
+            RestoreBGM();
             if (didWatch)
             {
                 if (instance.currentPlacement != AdLocation.COLLECTIONCOINS)
@@ -251,8 +253,8 @@ namespace Sony
         }
 
         /// <summary>
-        /// The volume is saved to PlayerPrefs before muting so that Start can restore it on the
-        /// next launch.
+        /// The volume is saved to PlayerPrefs before muting so that the ad's end, or Start on the
+        /// next launch, can restore it.
         /// </summary>
         private void MuteBGM()
         {

@@ -160,6 +160,8 @@ namespace Lannodex.Tests
                     Assert.Contains("\"TargetedAdsConsentPopupShown\":1", System.IO.File.ReadAllText(System.IO.Path.Combine(session.Home, "device", "PlayerPrefs.json")).Replace(" ", ""));
                     session.Run("wait 4");
                     Assert.NotNull(session.Active("PurchaseSuccessPopup"));
+                    // The music muted for the ad has its volume back.
+                    Assert.DoesNotContain("\"bgmVolume\":0", System.IO.File.ReadAllText(System.IO.Path.Combine(session.Home, "device", "PlayerPrefs.json")).Replace(" ", ""));
                     session.Run("tap closeButton");
                     Assert.NotNull(session.Active("loadedBubble RainbowBubble"));
                     session.Shoot(5.5f, 11.39f);

@@ -68,12 +68,14 @@ namespace Lannodex.Tests
         [Fact]
         public void ABundleOfThePlayersCohortFromTheCdnAddsItsBoosterToThePack()
         {
+            // The player's cohort lists the pack twice; the first entry needs a newer app.
             using (var first = new Session(Session.ReturningPlayer(12, Save)))
             {
                 dynamic purchases = first.Static("QuameVio.Purchasing.PurchaseService", "Instance");
                 string combo = (string)purchases.FindSku("combo1");
                 string bundles = "[{\"cohort\": \"OTHER\", \"iapbundles\": [{\"bundleId\": \"" + combo + "\", \"bundleReward\": {\"booster\": \"SuperFill\", \"quantity\": 9}}]}, " +
-                                 "{\"cohort\": \"CONTROL\", \"iapbundles\": [{\"bundleId\": \"" + combo + "\", \"bundleReward\": {\"booster\": \"StarShower\", \"quantity\": 2}}]}]";
+                                 "{\"cohort\": \"CONTROL\", \"iapbundles\": [{\"bundleId\": \"" + combo + "\", \"minVersion\": \"9.0\", \"bundleReward\": {\"booster\": \"SuperFill\", \"quantity\": 9}}, " +
+                                 "{\"bundleId\": \"" + combo + "\", \"bundleReward\": {\"booster\": \"StarShower\", \"quantity\": 2}}]}]";
                 Directory.CreateDirectory(Path.Combine(first.Home, "cdn"));
                 File.WriteAllText(Path.Combine(first.Home, "cdn", "IAPBundleDatabase.json"), (string)first.Call("QuameVio.Encryption", "Encrypt", bundles));
                 first.Run("quit");

@@ -22,8 +22,8 @@ namespace QuameVio.Lannodex
 		private bool m_stopLogSpam;
 
 		/// <summary>
-		/// Returns the first bundle whose id matches within the first matching cohort; null when
-		/// the list is missing or nothing matches.
+		/// Returns the first bundle whose id matches and whose minimum version this app meets,
+		/// within the matching cohorts; null when the list is missing or nothing matches.
 		/// </summary>
 		public IAPBundleData? GetIapBundleDataById(string iapId, string cohortGroup)
 		{
@@ -44,7 +44,7 @@ namespace QuameVio.Lannodex
 				
 					IAPBundleCohortDataPair iapBundleCohortDataPair1 = m_cohortDataList[i];
 					IAPBundleData cohortBundleDataList = iapBundleCohortDataPair1.iapbundles[j];
-					if (cohortBundleDataList.BundleId == iapId)
+					if (cohortBundleDataList.BundleId == iapId && MeetsVersionRequirement(cohortBundleDataList))
 					{
 						return cohortBundleDataList;
 					}
