@@ -433,7 +433,6 @@ public class RewardSequencePopup : AnimatorPopup
         BasePlaceableData npcData;
         if ( !string.IsNullOrEmpty( m_npcRewardId ) && m_mivilinDatabase.TryGetBasePlaceableData(m_npcRewardId, out npcData) )
         {
-
             if ( i > 0 )
             {
                 yield return new WaitForSeconds( m_intervalBetweenNewItemDuration );

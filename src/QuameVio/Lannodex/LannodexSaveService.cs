@@ -513,9 +513,11 @@ namespace QuameVio.Lannodex
             merged.playerLanguage = Localization.GetLanguage();
 
             // For the same minimap event, progress and last outcome come from the copy with the
-            // later outcome date; remote wins ties. Popup and reward flags are ORed.
+            // later outcome date; remote wins ties. Popup and reward flags are ORed, and the earlier
+            // start time is kept. A different event keeps the local copy's values.
             if (localData.activeMinimapEventId == remoteData.activeMinimapEventId)
             {
+                merged.activeMinimapEventStartTime = localData.activeMinimapEventStartTime < remoteData.activeMinimapEventStartTime ? localData.activeMinimapEventStartTime : remoteData.activeMinimapEventStartTime;
                 if (localData.activeMinimapLastLevelOutcomeDate > remoteData.activeMinimapLastLevelOutcomeDate)
                 {
                     merged.activeMinimapEventProgress = localData.activeMinimapEventProgress;
@@ -543,12 +545,6 @@ namespace QuameVio.Lannodex
 
             merged.activeMinimapEventId = localData.activeMinimapEventId;
             merged.activeChallengeId = localData.activeChallengeId;
-            // For the same event the earlier of the two start times is kept; for different events
-            // the else branch above kept the local one.
-            if (localData.activeMinimapEventId == remoteData.activeMinimapEventId)
-            {
-                merged.activeMinimapEventStartTime = localData.activeMinimapEventStartTime < remoteData.activeMinimapEventStartTime ? localData.activeMinimapEventStartTime : remoteData.activeMinimapEventStartTime;
-            }
 
             merged.minimapEventsPlayed = new List<string>();
             if (localData.minimapEventsPlayed != null) merged.minimapEventsPlayed.AddRange(localData.minimapEventsPlayed);
