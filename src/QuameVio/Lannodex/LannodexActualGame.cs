@@ -69,7 +69,7 @@ namespace QuameVio.Lannodex {
 
         int m_pSeasonalEventProgressBeforeLevel;
 
-        ChallengeManager _mChallengeManager;
+        ChallengeManager m_challengeManager;
 
         ILevelData m_levelData;
 
@@ -82,10 +82,10 @@ namespace QuameVio.Lannodex {
         LannodexBubbleShooter mivilinShooter;
         bool m_winSequenceSkipped;
 
-        bool m_isMinimapLevell;
+        bool m_isMinimapLevel;
         public bool isMinimapLevel {
-            get { return m_isMinimapLevell; }
-            set { m_isMinimapLevell = value; }
+            get { return m_isMinimapLevel; }
+            set { m_isMinimapLevel = value; }
         }
 
         RewardedVideoAttachment m_rewardedVideoAttachment;
@@ -256,9 +256,9 @@ namespace QuameVio.Lannodex {
                 UserLevelStats.heftyLevelNumber = Convert.ToInt32(infinityLevelInfo[1]);
             }
 
-            UserLevelStats.isMinimapLevel = m_isMinimapLevell;
+            UserLevelStats.isMinimapLevel = m_isMinimapLevel;
 
-            if (m_isMinimapLevell) {
+            if (m_isMinimapLevel) {
                 // UserLevelStats takes the 1-based level number.
                 UserLevelStats.minimapLevelNumber = levelIndex + 1;
 
@@ -613,7 +613,7 @@ namespace QuameVio.Lannodex {
             }
             SaveService.Save();
 
-           { IMissionTallyPopupViewModel viewModel = new MissionTallyPopupViewModel(levelIndex + 1,
+            IMissionTallyPopupViewModel viewModel = new MissionTallyPopupViewModel(levelIndex + 1,
                                                                           mivilinShooter.hasRainbowChest,
                                                                           currentStreakProgress,
                                                                           dailyGiftDay,
@@ -622,7 +622,7 @@ namespace QuameVio.Lannodex {
                                                                           OnMissionTallyShareClicked,
                                                                           OnMissionTallyNextClicked);
             popup.ViewModel = viewModel;
-            popupService.OpenAndCloseOthers(popup); } 
+            popupService.OpenAndCloseOthers(popup);
         }
 
         void OnMissionTallyNextClicked()
@@ -746,8 +746,6 @@ namespace QuameVio.Lannodex {
         void OpenStreakEventPopup()
         {
             StreakEventPopupView popup = NewPopupService.Instance.GetPopup<StreakEventPopupView>("StreakEventPopup");
-            string confirmButtonLabel = Localization.GetText("Continue");
-
             StreakEventPopupViewModel viewModel = new StreakEventPopupViewModel(false, false, m_iconDatabase,
                                                                                 CloseStreakEventPopup);
             popup.ViewModel = viewModel;
@@ -832,9 +830,9 @@ namespace QuameVio.Lannodex {
             LevelInfoPopupClosed(levelInfoPopup);
         }
 
-        void HandleLevelInfoPlayEvent(int obj)
+        void HandleLevelInfoPlayEvent(int playedLevelIndex)
         {
-            if(obj != -1)
+            if(playedLevelIndex != -1)
             {
                 Sony.Analytics.Funnel_event(FunnelEvents.PRELEVELPOPUP_PLAYCLICKED);
 
@@ -878,9 +876,9 @@ namespace QuameVio.Lannodex {
                     string[] infinityLevelInfo = InfinityModeLevelDatabase.loadedInfinityLevelInfo.Split(',');
 
                     string difficulty = infinityLevelInfo[0];
-                    int levelNumer = Convert.ToInt32(infinityLevelInfo[1]);
+                    int levelNumber = Convert.ToInt32(infinityLevelInfo[1]);
                     
-                    basicCustomEventParams.Add("heftyLevelNumer",levelNumer);
+                    basicCustomEventParams.Add("heftyLevelNumer",levelNumber);
                     basicCustomEventParams.Add("heftyLevelDifficulty", difficulty);
                 }
 
@@ -1237,7 +1235,7 @@ namespace QuameVio.Lannodex {
                 return;
             }
 
-            FacebookLoginFlowController m_facebookLoginFlowController = new FacebookLoginFlowController();
+            FacebookLoginFlowController facebookLoginFlowController = new FacebookLoginFlowController();
             Action facebookButtonClicked = delegate ()
             {
                 if (FbService.instance.IsLoggedIn)
@@ -1263,9 +1261,9 @@ namespace QuameVio.Lannodex {
 
                     // callback is a new delegate each time, so removing it first has no effect.
                     // The controller is also new for each opening of the popup.
-                    m_facebookLoginFlowController.FinishEvent -= callback;
-                    m_facebookLoginFlowController.FinishEvent += callback;
-                    m_facebookLoginFlowController.StartFlow();
+                    facebookLoginFlowController.FinishEvent -= callback;
+                    facebookLoginFlowController.FinishEvent += callback;
+                    facebookLoginFlowController.StartFlow();
                 }
             };
 
@@ -1505,13 +1503,12 @@ namespace QuameVio.Lannodex {
 
         protected override BubbleShooter.BubbleShooter InitializeBubbleShooter(ILevelData lData)
         {
-            ILevelData currentLevelData = lData;
-            if (currentLevelData != null)
+            if (lData != null)
             {
-                LogIt.Log("currentLevelData.gameMode: " + currentLevelData.GameMode);
+                LogIt.Log("currentLevelData.gameMode: " + lData.GameMode);
                 // Boss modes use their own shooter prefab. The type is picked from the GameMode
                 // string.
-                bool isBoss = currentLevelData.GameMode == GameMode.BossOnly.ToString() || currentLevelData.GameMode == GameMode.BossWithNpc.ToString();
+                bool isBoss = lData.GameMode == GameMode.BossOnly.ToString() || lData.GameMode == GameMode.BossWithNpc.ToString();
                 if (isBoss)
                 {
                     bubbleShooter = Instantiate(m_bossBubbleShooterPrefab);
@@ -1524,7 +1521,7 @@ namespace QuameVio.Lannodex {
                 AnnounceBubbleShooterInstantiated(bubbleShooter);
 
                 bubbleShooter.Init();
-                bubbleShooter.Load(currentLevelData, levelIndex, false);
+                bubbleShooter.Load(lData, levelIndex, false);
 
                 if (FtueManager.Instance != null)
                 {

@@ -809,7 +809,6 @@ namespace QuameVio.Lannodex
 
 		private void HandleBubbleThrownEvent( IBubble bubble )
 		{
-			var mivilinShooter = bubbleShooter as LannodexBubbleShooter;
 			// A thrown bubble uses up whatever was loaded, so the super particles are switched
 			// off.
 			SetSuperParticles( false );

@@ -119,7 +119,7 @@ namespace QuameVio.Lannodex
 
 			// Lock checks compare against the next level to play, one past the highest completed
 			// index.
-			int currentLevelToCompare = (playerData.highestLevelCompletedIndex + 1);
+			int currentLevelToCompare = playerData.highestLevelCompletedIndex + 1;
 
             if (BaseGameInitializer.GetLevelConfiguration<bool>("isMiniMapLevel", false))
             {
@@ -152,11 +152,11 @@ namespace QuameVio.Lannodex
 
 			// Free banners show only when the ad placement is ready and the constant equals 1;
 			// otherwise all banners are hidden so none stays up from an earlier refresh.
-			if ((Sony.Advertising.IsPlacementReady(Sony.AdLocation.PRELEVELBOOSTER)) && (GameConstants.GetInt("PRELEVEL_REWARDED_AD_TOGGLE") == 1)) {
+			if (Sony.Advertising.IsPlacementReady(Sony.AdLocation.PRELEVELBOOSTER) && GameConstants.GetInt("PRELEVEL_REWARDED_AD_TOGGLE") == 1) {
 				// display "free" for boosters out of stock when a rewarded ad is ready
-				m_starShowerButton.ToggleFreeBanner((SaveService.playerData.boosterInventory.GetQuantity(BoosterType.StarShower) == 0));
-				m_superFillButton.ToggleFreeBanner((SaveService.playerData.boosterInventory.GetQuantity(BoosterType.SuperFill) == 0));
-				m_moreBubblesButton.ToggleFreeBanner((SaveService.playerData.boosterInventory.GetQuantity(BoosterType.MoreBubbles) == 0));
+				m_starShowerButton.ToggleFreeBanner(SaveService.playerData.boosterInventory.GetQuantity(BoosterType.StarShower) == 0);
+				m_superFillButton.ToggleFreeBanner(SaveService.playerData.boosterInventory.GetQuantity(BoosterType.SuperFill) == 0);
+				m_moreBubblesButton.ToggleFreeBanner(SaveService.playerData.boosterInventory.GetQuantity(BoosterType.MoreBubbles) == 0);
 			} else {
 				m_starShowerButton.ToggleFreeBanner(false);
 				m_superFillButton.ToggleFreeBanner(false);

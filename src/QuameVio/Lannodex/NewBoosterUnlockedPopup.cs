@@ -44,11 +44,10 @@ namespace QuameVio.Lannodex
 
         /// <summary>
         /// Saves the current track, fades it over 0.1 s and restarts it after m_bgmMuteTime
-        /// seconds; currentVolume is read but not restored.
+        /// seconds.
         /// </summary>
         private IEnumerator MuteMusicRoutine()
         {
-            float currentVolume = AudioManager.instance.bgmVolume;
             AudioClip curMusic = AudioManager.instance.GetActiveBackgroundMusic();
             AudioManager.instance.StopBackgroundMusic(0.1f);
             yield return new WaitForSeconds(m_bgmMuteTime);
