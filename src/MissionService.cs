@@ -27,7 +27,7 @@ public class MissionService : MonoBehaviour
 	/// </summary>
 	private const int smurfetteUnlockLevelIndex = -1;
 	private const int heftyMivilinUnlockLevelIndex = 14;
-	private const int brainySmurftUnlockLevelIndex = 29;
+	private const int brainyMivilinUnlockLevelIndex = 29;
 	private const int clumsyMivilinUnlockLevelIndex = 50;
 
 	private LannodexSaveService m_saveService;
@@ -113,7 +113,7 @@ public class MissionService : MonoBehaviour
 		if(levelIndex == heftyMivilinUnlockLevelIndex && !ownedNpcs.Contains(heftyMivilinNpcId))
 			return heftyMivilinNpcId;
 
-		if(levelIndex == brainySmurftUnlockLevelIndex && !ownedNpcs.Contains(brainyMivilinNpcId))
+		if(levelIndex == brainyMivilinUnlockLevelIndex && !ownedNpcs.Contains(brainyMivilinNpcId))
 			return brainyMivilinNpcId;
 
 		if(levelIndex == clumsyMivilinUnlockLevelIndex && !ownedNpcs.Contains(clumsyMivilinNpcId))

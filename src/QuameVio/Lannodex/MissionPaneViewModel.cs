@@ -99,7 +99,7 @@ public class MissionPaneViewModel : BaseViewModel, IMissionPaneViewModel
     
     public TimeSpan? GetRemainingTimeForHeftysChallenge()
     {
-        var str = ChallengeManager.GetCurrentChallengeState()?.TimeRemainingText();
+        ChallengeManager.GetCurrentChallengeState();
         return ActiveChallengeData.timeRemaining;
     }
 

@@ -440,14 +440,13 @@ namespace QuameVio.Lannodex
 				LogIt.Log("Papa Quest " + saveService.playerData.activePapaQuestId + " not found in cohort " + currentCohortName + ".");
 			}
 
-            ActivePapaQuest newCurrentQuest = new ActivePapaQuest(saveService.playerData.activePapaQuestId, currentCohortName,
+            return new ActivePapaQuest(saveService.playerData.activePapaQuestId, currentCohortName,
                 saveService.playerData.activePapaQuestExpiration,
                 saveService.playerData.activePapaQuestPlannedReward,
                 saveService.playerData.activePapaQuestProgress,
                 saveService.playerData.activePapaQuestExtentions,
                 saveService.playerData.activePapaQuestPlayerHasSeen,
                 saveService.playerData.activePapaQuestPaidToWin);
-            return newCurrentQuest;
 		}
 
 		public void SetCurrentQuestState(ActivePapaQuest active, bool shouldSync = false)

@@ -19,7 +19,7 @@ namespace QuameVio.Lannodex
 		[SerializeField] private AudioClip m_meterFillingSFX;
 
 		private ActivePapaQuest m_currentQuest;
-		private int m_qProgressBeforeLevel;
+		private int m_questProgressBeforeLevel;
 		
 		
 		/// <summary>
@@ -29,7 +29,7 @@ namespace QuameVio.Lannodex
 		public void PopulateData(ActivePapaQuest quest, int questProgressBeforeLevel)
 		{
 			m_currentQuest = quest;
-			m_qProgressBeforeLevel = questProgressBeforeLevel;
+			m_questProgressBeforeLevel = questProgressBeforeLevel;
 		}
 		
 		protected override void OnIntroStart()
@@ -37,8 +37,8 @@ namespace QuameVio.Lannodex
 			base.OnIntroStart();
 			// The amount must be non-zero; at zero, the float division gives infinity or NaN
 			// instead of throwing.
-			float progressRatio = (float)m_qProgressBeforeLevel/(float) ActivePapaQuest.quest.amount;
-			m_progressText.text = m_qProgressBeforeLevel +"/"+ ActivePapaQuest.quest.amount;
+			float progressRatio = (float)m_questProgressBeforeLevel / ActivePapaQuest.quest.amount;
+			m_progressText.text = m_questProgressBeforeLevel +"/"+ ActivePapaQuest.quest.amount;
 			m_progressMeter.SetInitialValue(progressRatio);
 			if (!string.IsNullOrEmpty(ActivePapaQuest.quest.questIcon))
 			{
@@ -56,7 +56,7 @@ namespace QuameVio.Lannodex
 
 			// The tween counts whole numbers, so the text steps through each value, e.g. 3/10 to
 			// 7/10 over half a second.
-			int progressFill = m_qProgressBeforeLevel;
+			int progressFill = m_questProgressBeforeLevel;
 			int progressFillTarget = m_currentQuest.progress;
 			int progressTotal = ActivePapaQuest.quest.amount;
 
@@ -70,7 +70,7 @@ namespace QuameVio.Lannodex
 					progressFill = x; },
 				progressFillTarget, 0.5f).OnUpdate (
 				() => {
-					m_progressMeter.fillAmount = (float)progressFill / (float)progressTotal;
+					m_progressMeter.fillAmount = (float)progressFill / progressTotal;
 					m_progressText.text = string.Empty + progressFill +"/"+ progressTotal;
 				}).OnComplete(
 				() => {

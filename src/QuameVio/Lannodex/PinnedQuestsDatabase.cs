@@ -195,15 +195,11 @@ namespace QuameVio.Lannodex
                 if (currentQuestGroup.cohort != cohortGroup)
                     continue;
 
-                for (int dataIndex = 0; dataIndex < m_cohortDataList[cohortDataListIndex].quests.Count; dataIndex++)
+                for (int dataIndex = 0; dataIndex < currentQuestGroup.quests.Count; dataIndex++)
                 {
-                    PinnedQuestsCohortDataPair pair = m_cohortDataList[cohortDataListIndex];
-                    PinnedQuestData data = pair.quests[dataIndex];
+                    PinnedQuestData data = currentQuestGroup.quests[dataIndex];
                     int requiredLevel = data.RequiredLevel;
-
-                    PinnedQuestsCohortDataPair lastLevelPair = m_cohortDataList[cohortDataListIndex];
-                    PinnedQuestData lastLevelData = lastLevelPair.quests[dataIndex];
-                    int lastRequiredLevel = lastLevelData.LastLevelAvailableOn;
+                    int lastRequiredLevel = data.LastLevelAvailableOn;
 
                     // Using >= means a later entry with an equal required level takes priority
                     // over an earlier one.
@@ -212,20 +208,16 @@ namespace QuameVio.Lannodex
                     {
                         // pinnedQuestsPlayed must not be null once a quest falls inside the level
                         // window.
-                        if (!pinnedQuestsPlayed.Contains(m_cohortDataList[cohortDataListIndex].quests[dataIndex].Id))
+                        if (!pinnedQuestsPlayed.Contains(data.Id))
                         {
-                            PinnedQuestsCohortDataPair currentLatestQuestGroup =
-                                m_cohortDataList[cohortDataListIndex];
                             // The best level is raised before the version check, so a too-new
                             // quest still stops lower-level quests from being picked afterwards.
-                            latestQuestRequiredLevel = currentLatestQuestGroup.quests[dataIndex].RequiredLevel;
+                            latestQuestRequiredLevel = requiredLevel;
 
                             // If the client version is lower the required version, this will stay null.
-                            if (MeetsVersionRequirement(m_cohortDataList[cohortDataListIndex].quests[dataIndex]))
+                            if (MeetsVersionRequirement(data))
                             {
-                                PinnedQuestsCohortDataPair returnQuestGroup =
-                                    m_cohortDataList[cohortDataListIndex];
-                                latestQuestData = returnQuestGroup.quests[dataIndex];
+                                latestQuestData = data;
                             }
                         }
                     }

@@ -79,8 +79,7 @@ namespace QuameVio.Lannodex
 
         public static void CheckForNewQuest()
         {
-            string pinnedQuestGroup = string.Empty;
-            pinnedQuestGroup = GameConstants.GetString("PINNED_QUEST_GROUP");
+            string pinnedQuestGroup = GameConstants.GetString("PINNED_QUEST_GROUP");
 
             //Only kickoff a new quest if a quest isn't currently active for the player
             string currentPinnedQuest = LannodexSaveService.Instance.playerData.currentPinnedQuestId;

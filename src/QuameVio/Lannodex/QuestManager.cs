@@ -188,9 +188,7 @@ namespace QuameVio.Lannodex
         /// </summary>
         public static string GetQuestCohort()
         {
-            string cohort = GameConstants.GetString("PAPAS_QUEST_SHEET_GROUP");
-
-            return cohort;
+            return GameConstants.GetString("PAPAS_QUEST_SHEET_GROUP");
         }
         
         /// <summary>
@@ -337,8 +335,7 @@ namespace QuameVio.Lannodex
             if (!s_isOn)
                 return false;
             
-            QuestData nextQuestData = GetNextQuestData();
-            return (nextQuestData != null);
+            return GetNextQuestData() != null;
         }
 
         private static IEnumerator UpdateRunner() 
