@@ -44,17 +44,17 @@ public static class CollectionLocationHelper
             return;
         }
 
-        int locationStaleTime;
+        int locationSaleTime;
         // LOCATION_SALE_TIME is read as whole hours, because it is passed to the hours argument of
         // TimeSpan below. For example, 48 gives a sale lasting two days.
-        bool saleTimeWasLoaded = GameConstants.TryGetInt("LOCATION_SALE_TIME", out locationStaleTime);
+        bool saleTimeWasLoaded = GameConstants.TryGetInt("LOCATION_SALE_TIME", out locationSaleTime);
         if (!saleTimeWasLoaded)
         {
             // No sale time found in the GameConstants
             return;
         }
 
-        var newSaleDuration = new TimeSpan(locationStaleTime, 0, 0);
+        var newSaleDuration = new TimeSpan(locationSaleTime, 0, 0);
         if (newSaleDuration <= TimeSpan.Zero)
         {
             // CAnnot start a sale with a negative or 0 time

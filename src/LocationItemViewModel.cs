@@ -14,7 +14,7 @@ public class LocationItemViewModel : BaseViewModel, ILocationItemViewModel
 
 	private bool m_locationIsLocked;
 	private bool m_isCurrentLocation;
-	private string m_thumbnailFailename;
+	private string m_thumbnailFilename;
 
 	public event Action LocationClickedEvent;
 	private int m_unlockLevelNumber;
@@ -80,11 +80,11 @@ public class LocationItemViewModel : BaseViewModel, ILocationItemViewModel
 	{
 		get
 		{
-			return m_thumbnailFailename;
+			return m_thumbnailFilename;
 		}
 		private set
 		{
-			SetProperty(ref m_thumbnailFailename, value, "ThumbnailFilename");
+			SetProperty(ref m_thumbnailFilename, value, "ThumbnailFilename");
 		}
 	}
 

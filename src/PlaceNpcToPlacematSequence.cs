@@ -23,12 +23,12 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
 	private string m_locationId;
 	private int2 m_tilePosition;
 
-	public void StartSequence(PlacematViewModel placematViewModel, CollectionPanesController collectionPanesController, CollectionHudManager hud, BasePlaceableData npcData, NpcType npcTye, CollectNpcAnimController npcAnimation)
+	public void StartSequence(PlacematViewModel placematViewModel, CollectionPanesController collectionPanesController, CollectionHudManager hud, BasePlaceableData npcData, NpcType npcType, CollectNpcAnimController npcAnimation)
 	{
 		m_placematViewModel = placematViewModel;
 		m_collectionPanesController = collectionPanesController;
 		m_npcData = npcData;
-		m_npcType = npcTye;
+		m_npcType = npcType;
 		m_npcAnimation = npcAnimation;
 		m_hud = hud;
 
@@ -56,7 +56,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
 		Vector3 startPosition = m_npcAnimation.transform.position;
 		// Targets the screen center at the near plane, then snaps to the nearest free tile fitting
 		// the item's size.
-		Vector3 finalPosition = new Vector3((float)(Screen.width / 2), (float)(Screen.height / 2), Camera.main.nearClipPlane);
+		Vector3 finalPosition = new Vector3(Screen.width / 2, Screen.height / 2, Camera.main.nearClipPlane);
 		Vector3 endPosition = Camera.main.ScreenToWorldPoint(finalPosition);
 
 		int2 centerTilePosition = m_placematViewModel.GetTilePosition(endPosition, m_npcData.tileSize);
@@ -149,7 +149,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
 		m_hud.ModifyScrollInput(true);
 		AddNpcToModel();
 		// Only decorations placed on the board publish the move quest event.
-		if((string)m_locationId !=  "INVENTORY" && (m_npcType==NpcType.DECORATION)){
+		if(m_locationId !=  "INVENTORY" && (m_npcType==NpcType.DECORATION)){
 			QuestEventBus.Publish(QuestsPublisherClasses.DecorationsMover, QuestsSubSections.Movement, m_npcData.id);
 		}
 
@@ -169,15 +169,13 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
 		if(npcs != null)
 			npcs.CopyTo(newNpcs, 0);
 
-		string locationId = m_locationId;
 		string newNpcId = m_npcData.id;
 		if(m_npcType == NpcType.DECORATION)
 			newNpcId = m_npcData.id + Guid.NewGuid().ToString().Substring(0, 10);
 
-		newNpcs[newNpcs.Length - 1] = new NpcPlacematData(newNpcId, m_npcData.id, locationId, m_tilePosition, false);
+		newNpcs[newNpcs.Length - 1] = new NpcPlacematData(newNpcId, m_npcData.id, m_locationId, m_tilePosition, false);
 		m_placematViewModel.CreateNpc(newNpcs[newNpcs.Length - 1], m_npcAnimation);
 
-		npcs = newNpcs;
-		m_placematViewModel.Model.Npcs = npcs;
+		m_placematViewModel.Model.Npcs = newNpcs;
 	}
 }

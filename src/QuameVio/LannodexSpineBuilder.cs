@@ -37,7 +37,7 @@ public class LannodexSpineBuilder : MonoBehaviour
 		SceneManager.sceneUnloaded += SceneManagerOnSceneUnloaded;
 	}
 
-	private void SceneManagerOnSceneUnloaded(Scene arg0)
+	private void SceneManagerOnSceneUnloaded(Scene scene)
 	{
 		LogIt.Garth(this, "LannodexSpineBuilder.SceneManagerOnSceneUnloaded " + GetHashCode());
 		// Unsubscribes after the first unload, so the cache clears only once per Awake.

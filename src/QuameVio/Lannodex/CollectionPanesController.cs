@@ -823,9 +823,7 @@ namespace QuameVio.Lannodex
 
 					if (dataType == NpcType.DECORATION)
 					{
-						// This is the quest event for a decoration being placed, with amount 1 and
-						// the decoration id.
-						QuestEventBus.Publish(2000, 1, npcId);
+						QuestEventBus.Publish(QuestEventBus.EventType.DECORATION_PLACED, 1, npcId);
 						LannodexSaveService.Instance.Save(false);
 					}
 				}

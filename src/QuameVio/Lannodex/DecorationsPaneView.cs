@@ -384,34 +384,30 @@ namespace QuameVio.Lannodex
 
         private void HandleNextSubTabButtonClick()
         {
-            int tempIndex = 0;
-            tempIndex = m_currentSubTabIndex;
-            tempIndex += 1;
+            int nextIndex = m_currentSubTabIndex + 1;
             // Stops at the last tab rather than wrapping; a locked neighbouring tab blocks
             // navigation past it.
-            if (tempIndex <= this.m_locationDecorationUIObjects.Length - 1)
+            if (nextIndex <= this.m_locationDecorationUIObjects.Length - 1)
             {
-                var tempLocationDecorationUiObject = this.m_locationDecorationUIObjects[tempIndex];
+                var tempLocationDecorationUiObject = this.m_locationDecorationUIObjects[nextIndex];
 
                 if (this.ViewModel.IsLocationUnlocked(tempLocationDecorationUiObject.locationId))
                 {
-                    this.HandleTabButtonClickEvent(tempIndex, tempLocationDecorationUiObject);
+                    this.HandleTabButtonClickEvent(nextIndex, tempLocationDecorationUiObject);
                 }
             }
         }
 
         private void HandlePreviousSubTabButtonClick()
         {
-            int tempIndex = 0;
-            tempIndex = m_currentSubTabIndex;
-            tempIndex -= 1;
-            if (tempIndex >= 0)
+            int previousIndex = m_currentSubTabIndex - 1;
+            if (previousIndex >= 0)
             {
-                var tempLocationDecorationUiObject = this.m_locationDecorationUIObjects[tempIndex];
+                var tempLocationDecorationUiObject = this.m_locationDecorationUIObjects[previousIndex];
 
                 if (this.ViewModel.IsLocationUnlocked(tempLocationDecorationUiObject.locationId))
                 {
-                    this.HandleTabButtonClickEvent(tempIndex, tempLocationDecorationUiObject);
+                    this.HandleTabButtonClickEvent(previousIndex, tempLocationDecorationUiObject);
                 }
             }
         }

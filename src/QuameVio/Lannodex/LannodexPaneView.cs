@@ -114,12 +114,12 @@ namespace QuameVio.Lannodex
 					return 1;
 				}
 
-				bool xCompo = x.isUnlocked;
-				bool yCompo = y.isUnlocked;
+				bool xIsUnlocked = x.isUnlocked;
+				bool yIsUnlocked = y.isUnlocked;
 
-				if (xCompo != yCompo) {
+				if (xIsUnlocked != yIsUnlocked) {
 					// Unlocked items come before locked ones.
-					return (xCompo == false ? 1 : -1);
+					return (xIsUnlocked == false ? 1 : -1);
 				}
 
 				string xStr = Frameworks.Localization.Localization.GetText (x.mivilinData.nameLocalizationId);
@@ -162,7 +162,7 @@ namespace QuameVio.Lannodex
 					}
 				}
 
-				NpcItemViewModel viewModel = new NpcItemViewModel((BasePlaceableData)item.mivilinData, NpcType.MIVILIN, 0, item.isStored,
+				NpcItemViewModel viewModel = new NpcItemViewModel(item.mivilinData, NpcType.MIVILIN, 0, item.isStored,
 						item.isUnlocked, false, recentlyUnlocked, item.isSeenByPlayer,
 						onItemClickedAction, null);
 

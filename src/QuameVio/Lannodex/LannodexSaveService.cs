@@ -73,7 +73,7 @@ namespace QuameVio.Lannodex
         private bool m_isSavingRemotely;
 
         public override LannodexPlayerData GetNewSave() {
-            var playerData = new LannodexPlayerData {
+            return new LannodexPlayerData {
                 hearts = 5,
                 UnlockedCollectionLocations = new List<string>{"villageLocation"},
                 timeOfInstall = DateTimeOffset.Now,
@@ -91,7 +91,6 @@ namespace QuameVio.Lannodex
                          },
                 unlockedNPCs = new List<string> { "PapaMivilin" }
             };
-            return playerData;
         }
 
         public void ClearLocalPlayerData()
@@ -139,8 +138,8 @@ namespace QuameVio.Lannodex
 
             if (shouldSync)
             {
-                if (chl == null) {
-                    chl = isSuccessful =>
+                if (s_syncCallback == null) {
+                    s_syncCallback = isSuccessful =>
                     {
                         if (isSuccessful)
                         {
@@ -149,11 +148,11 @@ namespace QuameVio.Lannodex
                     };
                 }
 
-                SyncPlayerData(chl);
+                SyncPlayerData(s_syncCallback);
             }
         }
 
-        static Action<bool> chl;
+        static Action<bool> s_syncCallback;
 
         /// <summary>
         /// Resets NaN positions to zero in place. A save past the first level with no npc
@@ -178,19 +177,13 @@ namespace QuameVio.Lannodex
             }
             else
             {
-                var placedCoinBagCount = 0;
                 for (var i = 0; i < playerData.placematPositions.npcs.Length; i++)
                 {
-                    Vector2 matPosition = (Vector2)playerData.placematPositions.npcs[i].tilePosition;
+                    Vector2 matPosition = playerData.placematPositions.npcs[i].tilePosition;
                     if (float.IsNaN(matPosition.x) || float.IsNaN(matPosition.y))
                     {
                         LogIt.Error(nameof(LannodexSaveService), $"matPosition is {matPosition} so resetting to Vector2.zero");
                         playerData.placematPositions.npcs[i].tilePosition = new int2(0);
-                    }
-
-                    if (playerData.placematPositions.npcs[i].HasCoinBag)
-                    {
-                        placedCoinBagCount++;
                     }
                 }
             }
@@ -355,7 +348,7 @@ namespace QuameVio.Lannodex
             
             merged.characterFtueLevelPlayed = localData.characterFtueLevelPlayed || remoteData.characterFtueLevelPlayed;
             merged.boosterInventoryUpdatedOn = Mathf.Max(localData.boosterInventoryUpdatedOn, remoteData.boosterInventoryUpdatedOn);
-            // The inventory follows its update stamp, and local wins a tie, matching line 308.
+            // The inventory follows its update stamp, and local wins a tie, as the hearts do.
             merged.boosterInventory = remoteData.boosterInventoryUpdatedOn <= localData.boosterInventoryUpdatedOn ? localData.boosterInventory : remoteData.boosterInventory;
             
             merged.totalBoostersUsed = localData.totalBoostersUsed <= remoteData.totalBoostersUsed ? remoteData.totalBoostersUsed : localData.totalBoostersUsed;
@@ -367,9 +360,9 @@ namespace QuameVio.Lannodex
             }
 
             if (remoteData.completedFtues != null) {
-                foreach (string localFtue in remoteData.completedFtues) {
-                    if (!merged.completedFtues.Contains(localFtue)) {
-                        merged.completedFtues.Add(localFtue);
+                foreach (string remoteFtue in remoteData.completedFtues) {
+                    if (!merged.completedFtues.Contains(remoteFtue)) {
+                        merged.completedFtues.Add(remoteFtue);
                     }
                 }
             }
@@ -403,7 +396,7 @@ namespace QuameVio.Lannodex
             else
             {
                 merged.rvLastViewTimeCollection = localData.rvLastViewTimeCollection;
-                // When both timestamps are equal, the larger view count is kept. Lines 355-358
+                // When both timestamps are equal, the larger view count is kept. The lines below
                 // then set the timestamp again to the same later value, so the result does not
                 // change.
                 merged.rvCollectionViews = remoteData.rvLastViewTimeCollection == localData.rvLastViewTimeCollection ? Mathf.Max(remoteData.rvCollectionViews, localData.rvCollectionViews) : localData.rvCollectionViews;
@@ -450,8 +443,7 @@ namespace QuameVio.Lannodex
             }
 
             // Challenge progress is combined only when both copies are on the same challenge.
-            // Otherwise local is kept whole, and activeChallengeId is then set from local at line
-            // 461.
+            // Otherwise local is kept whole, and activeChallengeId is then set from local below.
             if (localData.activeChallengeId == remoteData.activeChallengeId)
             {
                 merged.challengeProgress = Mathf.Max(localData.challengeProgress, remoteData.challengeProgress);
@@ -762,32 +754,32 @@ namespace QuameVio.Lannodex
                 for (var j = 0; j < remotePlacematPositions.npcs.Length; j++) {
                     if (string.IsNullOrEmpty(remotePlacematPositions.npcs[j].uniqueNpcId)) remotePlacematPositions.npcs[j].uniqueNpcId = remotePlacematPositions.npcs[j].npcId;
 
-                    string npcId2 = remotePlacematPositions.npcs[j].uniqueNpcId;
+                    string npcId = remotePlacematPositions.npcs[j].uniqueNpcId;
                     if (string.IsNullOrEmpty(remotePlacematPositions.npcs[j].location)) remotePlacematPositions.npcs[j].location = "villageLocation";
                     if (!unlockedLocations.Contains(remotePlacematPositions.npcs[j].location)) remotePlacematPositions.npcs[j].location = "INVENTORY";
 
-                    if (string.IsNullOrEmpty(npcId2))
+                    if (string.IsNullOrEmpty(npcId))
                     {
                         LogIt.Error(this, "Encountered a null or empty npcId");
                         continue;
                     }
 
                     //Fix for Same InventoryID issue under same location. HOTFIXED with unique Guid Id For Decoration
-                    if (remotePlacematPositions.npcs[j].npcId == npcId2 && remotePlacematPositions.npcs[j].location != "INVENTORY" && MivilinDatabase.Instance.GetNpcType(npcId2) == NpcType.DECORATION
+                    if (remotePlacematPositions.npcs[j].npcId == npcId && remotePlacematPositions.npcs[j].location != "INVENTORY" && MivilinDatabase.Instance.GetNpcType(npcId) == NpcType.DECORATION
                     )
                     {
                         remotePlacematPositions.npcs[j].uniqueNpcId = remotePlacematPositions.npcs[j].uniqueNpcId + Guid.NewGuid().ToString().Substring(0, 10);
                     }
 
-                    if (npcId2.Contains("GoldBox"))
+                    if (npcId.Contains("GoldBox"))
                     {
                         LogIt.Warn(this, "Its a goldbox, so ignore it. It does not need to be in player placemat positions anymore.");
                         continue;
                     }
 
                     // Reached for a remote npc already taken from local only when preferRemote is
-                    // false; the remote entry then overwrites the local one at line 688.
-                    if (preferRemote && dictionary.ContainsKey(npcId2)) continue;
+                    // false; the remote entry then overwrites the local one below.
+                    if (preferRemote && dictionary.ContainsKey(npcId)) continue;
 
                     // The same-length case copies location, tile and mat position from the local
                     // entry at the same index j when it is the same npc, as both arrays are
@@ -800,17 +792,16 @@ namespace QuameVio.Lannodex
                         remotePlacematPositions.npcs[j].matPosition = localPlacematPositions.npcs[j].matPosition;
                     }
 
-                    dictionary[npcId2] = remotePlacematPositions.npcs[j];
+                    dictionary[npcId] = remotePlacematPositions.npcs[j];
                 }
             }
 
             // Order of the result follows dictionary insertion, local entries first.
             // TileSpacesHaveBeenAssigned is sticky: true on either side stays true.
-            var result = new PlacematPlayerData {
+            return new PlacematPlayerData {
                 npcs = dictionary.Values.ToArray(),
                 TileSpacesHaveBeenAssigned = localPlacematPositions.TileSpacesHaveBeenAssigned || remotePlacematPositions.TileSpacesHaveBeenAssigned
             };
-            return result;
         }
 
         public void DeletePlayerDataFromServer(string playerId, Action<bool> callback = null)

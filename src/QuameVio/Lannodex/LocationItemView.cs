@@ -81,15 +81,15 @@ namespace QuameVio.Lannodex
 			m_artAnimator.SetInteger("State", (int)CollectionLocationItemState.Idle);
 			m_artAnimator.SetTrigger("Reset");			
 
-			int animState = ((int)CollectionLocationItemState.Locked);
+			int animState = (int)CollectionLocationItemState.Locked;
 
 			if(ViewModel.IsCurrentLocation)
 			{
-				animState = ((int)CollectionLocationItemState.Current);
+				animState = (int)CollectionLocationItemState.Current;
 			}
 			else if(ViewModel.IsLocationSeenFirstTime && !ViewModel.LocationIsLocked)
 			{
-				animState = ((int)CollectionLocationItemState.New);
+				animState = (int)CollectionLocationItemState.New;
 			}
 			else if(!ViewModel.IsLocationSeenFirstTime && !ViewModel.LocationIsLocked)
 			{
@@ -97,14 +97,14 @@ namespace QuameVio.Lannodex
 				{
 					AudioManager.instance.PlaySoundEffect(m_unlockSfxClip);
 				}
-				animState = ((int)CollectionLocationItemState.Unlock);
+				animState = (int)CollectionLocationItemState.Unlock;
 				ViewModel.IsLocationSeenFirstTime = true;
 			}
 
 			// Coming soon overrides every other state and hides the badge.
 			if(ViewModel.IsComingSoon)
 			{
-				animState = ((int)CollectionLocationItemState.ComingSoon);
+				animState = (int)CollectionLocationItemState.ComingSoon;
 
 				m_badgeIcon.SetActive(false);
 			}
@@ -120,7 +120,7 @@ namespace QuameVio.Lannodex
 			}
 
 			m_unlocksAtText.enabled = ViewModel.LocationIsLocked;
-			string stringValue = Localization.GetText("Level"); ;	
+			string stringValue = Localization.GetText("Level");	
 			stringValue += " " + ViewModel.UnlockLevelNumber;
 
 			m_unlocksAtText.text = stringValue;
@@ -170,7 +170,7 @@ namespace QuameVio.Lannodex
 				yield break;
 			}
 
-			string resourcesPath = ("CollectionBackgrounds_Thumbs/" + thumbnailFilename);
+			string resourcesPath = "CollectionBackgrounds_Thumbs/" + thumbnailFilename;
 
 			if(string.IsNullOrEmpty(resourcesPath))
 			{

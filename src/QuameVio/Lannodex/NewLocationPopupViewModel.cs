@@ -12,7 +12,7 @@ namespace QuameVio.Lannodex {
     }
 
     public class NewLocationPopupViewModel : BaseViewModel, INewLocationPopupViewModel {
-        private string _mLocalizedPrettyName;
+        private string m_localizedPrettyName;
 
         /// <summary>
         /// Text is localized and the sprite loaded here, so the view only copies ready values; the
@@ -24,8 +24,8 @@ namespace QuameVio.Lannodex {
         }
 
         public string LocalizedPrettyName {
-            get { return _mLocalizedPrettyName; }
-            private set { SetProperty(ref _mLocalizedPrettyName, value, "LocalizedPrettyName"); }
+            get { return m_localizedPrettyName; }
+            private set { SetProperty(ref m_localizedPrettyName, value, "LocalizedPrettyName"); }
         }
         /// <summary>
         /// Unlike the name, setting this does not raise a property change.

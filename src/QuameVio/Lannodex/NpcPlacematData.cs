@@ -76,10 +76,10 @@ namespace QuameVio.Lannodex
         /// Returns a changed copy; as a struct, the value this is called on keeps its old tile
         /// position.
         /// </summary>
-        public NpcPlacematData SetTilePosition(int2 int2)
+        public NpcPlacematData SetTilePosition(int2 tilePosition)
         {
             var result = this;
-            result.tilePosition = int2;
+            result.tilePosition = tilePosition;
             return result;
         }
     }

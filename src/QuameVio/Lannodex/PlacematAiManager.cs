@@ -140,7 +140,7 @@ namespace QuameVio.Lannodex
             numMoreWalkersNeeded =
                 Mathf.Min(numMoreWalkersNeeded, m_availableToWalkNpcs.Count);
             numMoreWalkersNeeded = 
-                Mathf.Clamp(numMoreWalkersNeeded, 0, 10);
+                Mathf.Clamp(numMoreWalkersNeeded, 0, targetNumWalkers);
             
             for (int i = 0; i < numMoreWalkersNeeded; i++)
             {
@@ -270,7 +270,7 @@ namespace QuameVio.Lannodex
                         npcVM.IsWalking = true;
                         npcVM.Direction = (destination - startPosition) ?? Vector2.zero;
                         npcVM.TargetTilePosition =
-                            destination.Value; ;
+                            destination.Value;
                     }
                 }
             }

@@ -22,7 +22,7 @@ namespace QuameVio.Lannodex
 			if (!ftueShown) {
 				saveService.playerData.completedFtues.Add (MIVILIN_INITIAL_FTUE_PLAY_BUTTON);
 				saveService.Save ();
-				GameObject spawnedArrow = Object.Instantiate (downArrow) as GameObject;
+				GameObject spawnedArrow = Object.Instantiate (downArrow);
 				spawnedArrow.transform.SetParent (popupService.attachPoint);
 				spawnedArrow.transform.localPosition = localPositionForArrow;
 				spawnedArrow.transform.localScale = Vector3.one;

@@ -30,11 +30,6 @@ namespace QuameVio.Lannodex
             Publish((EventType)type, amount, null);
         }
 
-        public static void Publish(int type, int amount, object data)
-        {
-            Publish((EventType)type, amount, data);
-        }
-
         /// <summary>A decoration moved onto the placemat counts as one placed.</summary>
         public static void Publish(QuestsPublisherClasses publisher, QuestsSubSections section, object data)
         {

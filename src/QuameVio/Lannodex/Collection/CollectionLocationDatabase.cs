@@ -20,7 +20,7 @@ namespace QuameVio.Lannodex.Collection
         /// <summary>
         /// Cached singleton, filled on first access to Instance and reused after that.
         /// </summary>
-        static CollectionLocationDatabase MInstance;
+        static CollectionLocationDatabase s_instance;
 
         CollectionLocationDatabase()
         {
@@ -30,13 +30,13 @@ namespace QuameVio.Lannodex.Collection
         {
             get
             {
-                if (MInstance == null)
+                if (s_instance == null)
                 {
                     // Resources.Load needs a file named CollectionLocationDatabase under a
                     // Resources folder, or Instance stays null and every later access retries the
                     // load.
-                    MInstance = Resources.Load<CollectionLocationDatabase>("CollectionLocationDatabase");
-                    if (MInstance == null)
+                    s_instance = Resources.Load<CollectionLocationDatabase>("CollectionLocationDatabase");
+                    if (s_instance == null)
                     {
                         LogIt.Error("CollectionLocationDatabase", "Unable to load CollectionLocationDatabase from Resources.");
                     }
@@ -47,10 +47,10 @@ namespace QuameVio.Lannodex.Collection
                         // be read or parsed is logged, and the bundled values are kept.
                         try
                         {
-                            var latestJson = MInstance.GetLatestJson();
+                            var latestJson = s_instance.GetLatestJson();
                             if (!string.IsNullOrEmpty(latestJson))
                             {
-                                MInstance.LoadJson(latestJson);
+                                s_instance.LoadJson(latestJson);
                             }
                         }
                         catch (Exception e)
@@ -60,7 +60,7 @@ namespace QuameVio.Lannodex.Collection
                     }
                 }
 
-                return MInstance;
+                return s_instance;
             }
         }
 
