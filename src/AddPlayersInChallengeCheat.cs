@@ -29,10 +29,10 @@ public class AddPlayersInChallengeCheat : MonoBehaviour
         totalplayer++;
         DynamoDB.SetChallengeScoreForPlayer(ActiveChallengeData.challengeData.ID, GetUniqueID(), string.Empty, string.Empty, UnityEngine.Random.Range(500, 4500), Callback);
     }
-    private void Callback(bool b)
+    private void Callback(bool wasSuccessful)
     {
         // A failed write ends the chain without any log.
-        if (b)
+        if (wasSuccessful)
         {
             if (totalplayer>202)
             {                

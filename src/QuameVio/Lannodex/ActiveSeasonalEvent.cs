@@ -192,7 +192,7 @@ namespace QuameVio.Lannodex
                 totalProgress = ( progress != 0 ) ? progress : 1;
             }
 
-            return progress / ( totalProgress );
+            return progress / totalProgress;
         }
 
         public string TimeRemainingText()
@@ -222,7 +222,7 @@ namespace QuameVio.Lannodex
             // Progress takes off up to half the cost: with 50 of 100 done, the factor is 1 -
             // 0.5*0.5 = 0.75. The ratio handles a goal of zero.
             float fPartialProgress = 1 - GetProgressRatio() *.5f;
-            fPartialProgress *= (float)seasonalEventData.basePayToWinCost;
+            fPartialProgress *= seasonalEventData.basePayToWinCost;
 
             // Rounds down to a multiple of 10: a base cost of 130 at 0.75 gives 97.5, which
             // becomes 90.

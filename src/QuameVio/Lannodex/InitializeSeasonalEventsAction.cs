@@ -4,7 +4,7 @@ using UnityEngine;
 namespace QuameVio.Lannodex
 {
     [ActionCategory("Collection")]
-    #region InitializeSeasonEventsAction
+    #region InitializeSeasonalEventsAction
     public class InitializeSeasonalEventsAction : CollectionAction
     {
         public override void OnEnter()

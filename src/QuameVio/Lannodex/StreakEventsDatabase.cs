@@ -152,28 +152,28 @@ namespace QuameVio.Lannodex
                 appVersion = new Version(0, 0, 0);
             }
 
-            var minimapMinVersionString = streakEventData.MinVersion;
+            var streakMinVersionString = streakEventData.MinVersion;
 
             //Not all events have min versions.
-            if (string.IsNullOrEmpty(minimapMinVersionString))
+            if (string.IsNullOrEmpty(streakMinVersionString))
             {
                 return true;
             }
             else
             {
-                Version minimapMinVersion;
+                Version streakMinVersion;
                 try
                 {
-                    minimapMinVersion = new Version(minimapMinVersionString);
+                    streakMinVersion = new Version(streakMinVersionString);
                 }
                 catch (Exception e)
                 {
-                    LogIt.Error("StreakEventDatabase", "Unable to parse minimapMinVersionString. Received " + e + ": " + e.Message);
+                    LogIt.Error("StreakEventDatabase", "Unable to parse streakMinVersionString. Received " + e + ": " + e.Message);
                     // An unparsable minimum version excludes the event rather than allowing it.
                     return false;
                 }
 
-                return appVersion >= minimapMinVersion;
+                return appVersion >= streakMinVersion;
             }
         }
     }

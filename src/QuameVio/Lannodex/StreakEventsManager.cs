@@ -61,14 +61,13 @@ namespace QuameVio.Lannodex
         /// </summary>
         public static StreakEventData? GetActiveEvent()
         {
-            string cohortGroup = string.Empty;
-            cohortGroup = GameConstants.GetString("STREAK_EVENTS_GROUP");
+            string cohortGroup = GameConstants.GetString("STREAK_EVENTS_GROUP");
             // Check for a current event in PlayerPrefs
             // This is in the instance the player left while in an event and rejoined
-            var currenPlayertEventId = LannodexSaveService.Instance.playerData.currentStreakEventId;
-            if (!string.IsNullOrEmpty(currenPlayertEventId))
+            var currentPlayerEventId = LannodexSaveService.Instance.playerData.currentStreakEventId;
+            if (!string.IsNullOrEmpty(currentPlayerEventId))
             {
-                return s_instance.m_streakEventsDatabase.GetEventDataById(currenPlayertEventId);
+                return s_instance.m_streakEventsDatabase.GetEventDataById(currentPlayerEventId);
             }
 
             // Don't check for a new event until we get to the map (where there is no server time

@@ -29,7 +29,7 @@ namespace QuameVio.MinimapEvent {
 		/// Static, so the loaded database outlives this component and a second instance skips
 		/// reloading it.
 		/// </summary>
-		private static MinimapEventDatabase m_minimapEventDatabase;
+		private static MinimapEventDatabase s_minimapEventDatabase;
         public const string DefaultCohortName = "CONTROL";
         public const string RogueLikeCohortName = "A";
         private const string JSON_FILENAME = "MinimapEventDatabase.json";
@@ -46,7 +46,7 @@ namespace QuameVio.MinimapEvent {
 		}
 
 		public MinimapEventData GetActiveEvent() {
-			if (Model == null || m_minimapEventDatabase == null || !ServerTime.isServerTimeFetched) return null;
+			if (Model == null || s_minimapEventDatabase == null || !ServerTime.isServerTimeFetched) return null;
 			if (QualitySettingsManager.IsLowEndDevice) {
 				LogIt.Warn(this, $"No minimap because ramAmount is less than 512 MB");
 				return null;
@@ -164,7 +164,7 @@ namespace QuameVio.MinimapEvent {
 			// check, so they need a live manager.
 			get {
 				MinimapEventData currentEvent = Instance.GetActiveEvent();
-				if (!ServerTime.isServerTimeFetched || currentEvent == null || m_minimapEventDatabase == null) return false;
+				if (!ServerTime.isServerTimeFetched || currentEvent == null || s_minimapEventDatabase == null) return false;
 				DateTime currentTime = ServerTime.GetCurrentServerDateTime();
 				// Strict comparisons here, unlike the inclusive start used when selecting the
 				// event.
@@ -175,7 +175,7 @@ namespace QuameVio.MinimapEvent {
 		public static bool isComingSoon {
 			get {
 				MinimapEventData currentEvent = Instance.GetActiveEvent();
-				if (!ServerTime.isServerTimeFetched || currentEvent == null || m_minimapEventDatabase == null) return false;
+				if (!ServerTime.isServerTimeFetched || currentEvent == null || s_minimapEventDatabase == null) return false;
 				DateTime currentTime = ServerTime.GetCurrentServerDateTime();
 				return (comingSoonTime != null && currentTime > comingSoonTime) && (currentEvent.parsedStartTime != null && currentTime < currentEvent.parsedStartTime);
 			}
@@ -254,12 +254,12 @@ namespace QuameVio.MinimapEvent {
         public List<MinimapEventData> GetMinimapEvents(string cohort = DefaultCohortName) {
             List<MinimapEventData> eventInfos = new List<MinimapEventData>();
 			
-            if (m_minimapEventDatabase == null) {
+            if (s_minimapEventDatabase == null) {
                 LogIt.Error(this, "Unexpected null data");
                 return eventInfos;
             }
 
-            List<MinimapEventData> eventList = m_minimapEventDatabase.GetMinimapEventsForCohort(cohort);
+            List<MinimapEventData> eventList = s_minimapEventDatabase.GetMinimapEventsForCohort(cohort);
             for (int i = 0; i < eventList.Count; i++) {
                 if (eventList[i] == null) {
                     LogIt.Error(this, "Came across a null data[n].");
@@ -345,7 +345,7 @@ namespace QuameVio.MinimapEvent {
 		}
 
 		private MinimapEventData FindCurrentAndLevelRequirementMetEvents() {
-			if (m_minimapEventDatabase == null) {
+			if (s_minimapEventDatabase == null) {
 				LogIt.Error(nameof(MinimapEventManager), "null m_minimap");
 				return null;
 			}
@@ -356,7 +356,7 @@ namespace QuameVio.MinimapEvent {
 
 			// Search over events in the active cohort.
 			string cohortName = Model.Cohort;
-			List<MinimapEventData> events = m_minimapEventDatabase.GetMinimapEventsForCohort(cohortName);
+			List<MinimapEventData> events = s_minimapEventDatabase.GetMinimapEventsForCohort(cohortName);
 			MinimapEventData currentEvent = FindCurrentEvent(events);
 			if (currentEvent == null) {
 				return null;
@@ -370,7 +370,7 @@ namespace QuameVio.MinimapEvent {
 		}
 
 		private IEnumerator LoadEventDatabase() {
-			if (m_minimapEventDatabase != null) {
+			if (s_minimapEventDatabase != null) {
 				yield break;
 			}
 
@@ -389,25 +389,25 @@ namespace QuameVio.MinimapEvent {
                 bool fileExists = !hadError && !string.IsNullOrEmpty(cdnRequest.LocalPath) && File.Exists(cdnRequest.LocalPath);
                 if (!hadError && fileExists) {
                     try {
-                        if (m_minimapEventDatabase == null) {
-                            m_minimapEventDatabase = ScriptableObject.CreateInstance<MinimapEventDatabase>();
+                        if (s_minimapEventDatabase == null) {
+                            s_minimapEventDatabase = ScriptableObject.CreateInstance<MinimapEventDatabase>();
                         }
 
-                        m_minimapEventDatabase.LoadFromJsonFile(cdnRequest.LocalPath);
-                        if (m_minimapEventDatabase != null) {
+                        s_minimapEventDatabase.LoadFromJsonFile(cdnRequest.LocalPath);
+                        if (s_minimapEventDatabase != null) {
                             break;
                         }
                     } catch (Exception e) {
                         LogIt.Error(nameof(MinimapEventManager), e.Message);
                         // A failed parse is discarded so the next loop iteration tries a fresh
                         // download.
-                        m_minimapEventDatabase = null;
+                        s_minimapEventDatabase = null;
                     }
                 }
 
                 yield return new WaitForSeconds(retryWaitTime);
                 retryWaitTime = Mathf.Min(2 * retryWaitTime, 3600f); // Max 1 hour between attempts. 
-            } while (m_minimapEventDatabase == null);
+            } while (s_minimapEventDatabase == null);
         }
 
 		public bool ShouldRewardUserForTheCurrentEvent() {
