@@ -69,8 +69,8 @@ public struct LeaderboardUserInfoData
 	public static bool PrefSetForSceneChange()
 	{
 		// Any stored value other than 1, including the default 0 when missing, reads as not set.
-		int bb = PlayerPrefs.GetInt(COLLECTION_OPEN_LEADERBOARDS_PREF, 0);
-		if (bb == 1)
+		int storedValue = PlayerPrefs.GetInt(COLLECTION_OPEN_LEADERBOARDS_PREF, 0);
+		if (storedValue == 1)
 		{
 			return true;
 		}

@@ -484,7 +484,7 @@ public class RewardSequencePopup : AnimatorPopup
 
     private void SetupBoosterUI( BoosterType boosterType, int quantity )
     {
-        m_itemIcon.sprite               = m_iconDatabase.GetIcon( boosterType.ToString() ); ;
+        m_itemIcon.sprite               = m_iconDatabase.GetIcon( boosterType.ToString() );
         // For example, a quantity of 3 shows as "x3", with the digits formatted by the
         // localization system.
         m_itemQantityText.text          = "x" + Frameworks.Localization.Localization.ConvertInt( quantity );
@@ -546,40 +546,40 @@ public class RewardSequencePopup : AnimatorPopup
         /// Ranks used for sorting: coins 0, unlimited hearts 1, NPCUnlock 3, every other type 2.
         /// Types that share a rank can come out in any order.
         /// </summary>
-        private static Dictionary<BoosterType, int> s_booosterTypeValueTable;
+        private static Dictionary<BoosterType, int> s_boosterTypeValueTable;
 
         static BoosterTypeSorter()
         {
             // Builds the table from every enum value, so any type added to the enum gets rank 2
             // without further changes.
             Array boosterTypeCollection = Enum.GetValues( typeof( BoosterType ) );
-            s_booosterTypeValueTable    = new Dictionary<BoosterType, int>( boosterTypeCollection.Length );
+            s_boosterTypeValueTable    = new Dictionary<BoosterType, int>( boosterTypeCollection.Length );
 
             foreach ( var item in boosterTypeCollection )
             {
                 BoosterType boosterType = (BoosterType)item;
                 if (boosterType == BoosterType.CoinsSingle)
                 {
-                    s_booosterTypeValueTable.Add( boosterType, 0 );
+                    s_boosterTypeValueTable.Add( boosterType, 0 );
                 }
                 else if ( boosterType == BoosterType.UnlimitedHearts )
                 {
-                    s_booosterTypeValueTable.Add( boosterType, 1 );
+                    s_boosterTypeValueTable.Add( boosterType, 1 );
                 }
                 else if ( boosterType == BoosterType.NPCUnlock )
                 {
-                    s_booosterTypeValueTable.Add( boosterType, 3 );
+                    s_boosterTypeValueTable.Add( boosterType, 3 );
                 }
                 else
                 {
-                    s_booosterTypeValueTable.Add( boosterType, 2 );
+                    s_boosterTypeValueTable.Add( boosterType, 2 );
                 }
             }
         }
 
         public int Compare( BoosterType x, BoosterType y )
         {
-            return s_booosterTypeValueTable[x].CompareTo( s_booosterTypeValueTable[y] );
+            return s_boosterTypeValueTable[x].CompareTo( s_boosterTypeValueTable[y] );
         }
     }
 

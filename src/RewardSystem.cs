@@ -74,7 +74,7 @@ public static class RewardSystem
 		return winner;
 	}
 
-	private static BoosterType[] m_boosterTypePool = new BoosterType[] { BoosterType.StarShower, BoosterType.SuperFill,
+	private static BoosterType[] s_boosterTypePool = new BoosterType[] { BoosterType.StarShower, BoosterType.SuperFill,
 		BoosterType.MoreBubbles, BoosterType.RainbowBubble,
 		BoosterType.HorizontalZap, BoosterType.VerticalZap, BoosterType.ColorClear };
 
@@ -160,8 +160,8 @@ public static class RewardSystem
 		s_heftyRewardsTable.Clear();
 		for (var i = 0; i < randomBoosterCount; i++)
 		{
-			var boosterTypeIndex = UnityEngine.Random.Range(0, m_boosterTypePool.Length);
-			var randBooster = m_boosterTypePool[boosterTypeIndex];
+			var boosterTypeIndex = UnityEngine.Random.Range(0, s_boosterTypePool.Length);
+			var randBooster = s_boosterTypePool[boosterTypeIndex];
 			if (s_heftyRewardsTable.ContainsKey(randBooster))
 			{
 				s_heftyRewardsTable[randBooster] += 1;
@@ -179,10 +179,7 @@ public static class RewardSystem
 		result.boosters = new List<BoosterTouple>(s_heftyRewardsTable.Count);
 		foreach (var kvp in s_heftyRewardsTable)
 		{
-			var type = kvp.Key;
-			var quant = kvp.Value;
-			var rewardTouple = new BoosterTouple(type, quant, null);
-			result.boosters.Add(rewardTouple);
+			result.boosters.Add(new BoosterTouple(kvp.Key, kvp.Value, null));
 		}
 		return result;
 	}

@@ -13,7 +13,7 @@ public class RewardedBoosterHelper : MonoBehaviour
 	private static bool blockAimlineIncrement;
 	private static bool blockMoreBubblesIncrement;
 	private static bool blockQueueExtendIncrement;
-	private static bool blockSuperFillIncremenet;
+	private static bool blockSuperFillIncrement;
 	private static bool blockRainbowBubbleIncrement;
 
 	public static bool ShouldBlockIncrement ( BoosterType type )
@@ -22,24 +22,24 @@ public class RewardedBoosterHelper : MonoBehaviour
 		{
 
 		case BoosterType.MoreBubbles:
-			bool value1 = blockMoreBubblesIncrement;
+			bool moreBubblesBlocked = blockMoreBubblesIncrement;
 			blockMoreBubblesIncrement = false;
-			return value1;
+			return moreBubblesBlocked;
 
 		case BoosterType.QueueExtend:
-			bool value2 = blockQueueExtendIncrement;
+			bool queueExtendBlocked = blockQueueExtendIncrement;
 			blockQueueExtendIncrement = false;
-			return value2;
+			return queueExtendBlocked;
 
 		case BoosterType.RainbowBubble:
-			bool value3 = blockRainbowBubbleIncrement;
+			bool rainbowBubbleBlocked = blockRainbowBubbleIncrement;
 			blockRainbowBubbleIncrement = false;
-			return value3;
+			return rainbowBubbleBlocked;
 
 		case BoosterType.SuperFill:
-			bool value4 = blockSuperFillIncremenet;
-			blockSuperFillIncremenet = false;
-			return value4;
+			bool superFillBlocked = blockSuperFillIncrement;
+			blockSuperFillIncrement = false;
+			return superFillBlocked;
 		}
 
 		return false;
@@ -63,7 +63,7 @@ public class RewardedBoosterHelper : MonoBehaviour
 			break;
 
 		case BoosterType.SuperFill:
-			 blockSuperFillIncremenet = true;
+			 blockSuperFillIncrement = true;
 			break;
 		}
 	}

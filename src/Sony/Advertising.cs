@@ -59,7 +59,7 @@ namespace Sony
 
             instance = this;
 
-            this.adService = base.gameObject.GetComponent<AdService>();
+            this.adService = gameObject.GetComponent<AdService>();
             if (this.adService == null)
             {
                 Debug.LogError("Null AdService.");
@@ -186,15 +186,15 @@ namespace Sony
             NewPopupService.Instance.LoadingIndicatorVisible = true;
 
 
-            Action<bool> prepareVideoFinished = (succussfulLoad) =>
+            Action<bool> prepareVideoFinished = (successfulLoad) =>
             {
                 NewPopupService.Instance.LoadingIndicatorVisible = false;
 
-                if (succussfulLoad)
+                if (successfulLoad)
                 {
                     // Music is muted only once an ad has loaded and is about to play.
                     instance.MuteBGM();
-                    instance.adService.PlayVideo(placement, new Action<bool>(instance.OnRewardedVideoFinished));
+                    instance.adService.PlayVideo(placement, instance.OnRewardedVideoFinished);
                 }
                 else
                 {

@@ -203,8 +203,7 @@ namespace QuameVio.Lannodex
 			PurchaseSuccessPopup successPopup = PopupService.GetPopup<PurchaseSuccessPopup>("PurchaseSuccessPopup");
 			successPopup.CloseEvent += HandleCoinPurchaseSuccessCloseEvent;
 
-			int coinPurchaseQuantity = 0;
-			coinPurchaseQuantity = GameConstants.GetCoinQuantityForIap(iapKey);
+			int coinPurchaseQuantity = GameConstants.GetCoinQuantityForIap(iapKey);
 			// A zero or negative quantity is logged but still shown in the popup.
 			if(coinPurchaseQuantity <= 0)
 			{

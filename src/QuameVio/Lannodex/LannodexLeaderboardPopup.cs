@@ -59,7 +59,7 @@ namespace QuameVio.Lannodex
         private Action m_facebookButtonClicked;
 
         private Dictionary<string, int> m_friendsWithScoresDict = new Dictionary<string, int>();
-        private Dictionary<string, LeaderboardItem> _mLeaderboardItems = new Dictionary<string, LeaderboardItem>();
+        private Dictionary<string, LeaderboardItem> m_leaderboardItems = new Dictionary<string, LeaderboardItem>();
         private event Action<LeaderboardUserInfoData> m_openSecondLeaderBoardPopupEvent;
 		/// <summary>
 		/// Drops every listener of the second-popup event, warning first if any were still
@@ -123,7 +123,7 @@ namespace QuameVio.Lannodex
 		{
 			// Copies the values so destroying items never touches the dictionary while it is being
 			// read.
-			var itemsToWipe = new List<LeaderboardItem>(_mLeaderboardItems.Values);
+			var itemsToWipe = new List<LeaderboardItem>(m_leaderboardItems.Values);
 			if (itemsToWipe.Count > 0)
 			{
 				for (var i = itemsToWipe.Count - 1; i >= 0; i--)
@@ -134,7 +134,7 @@ namespace QuameVio.Lannodex
 			}
 
 			itemsToWipe.Clear();
-			_mLeaderboardItems.Clear();
+			m_leaderboardItems.Clear();
 		}
 
 		private void InitializeLeaderboard()
@@ -239,7 +239,7 @@ namespace QuameVio.Lannodex
 
 			LeaderboardItem leaderboardItemComponent;
 			// An existing row keeps its level and data and only gets its new rank.
-			if (_mLeaderboardItems.TryGetValue(fbId, out leaderboardItemComponent))
+			if (m_leaderboardItems.TryGetValue(fbId, out leaderboardItemComponent))
 			{
 				leaderboardItemComponent.UpdateRank(playerRank);
 				return;
@@ -250,12 +250,12 @@ namespace QuameVio.Lannodex
 			leaderboardItemComponent.transform.localScale = Vector3.one;
 			// playerData must be non-null here; the callback has already returned early on null.
 			leaderboardItemComponent.Init(fbId, playerLevel, playerRank, playerData, isActivePlayer, playerData.challengeCrownsAcquired);
-			_mLeaderboardItems.Add(fbId, leaderboardItemComponent);
+			m_leaderboardItems.Add(fbId, leaderboardItemComponent);
 		}
 
 		private void ReorderLeaderboardItems()
 		{
-			var leaderboardItems = new List<LeaderboardItem>(_mLeaderboardItems.Values);
+			var leaderboardItems = new List<LeaderboardItem>(m_leaderboardItems.Values);
 
 			// Relies on LeaderboardItem's own comparison to define the display order.
 			leaderboardItems.Sort();
