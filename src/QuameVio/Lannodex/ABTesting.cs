@@ -20,7 +20,7 @@ namespace QuameVio.Lannodex
 		// static data
 		//==========
 
-		private static ABTesting m_instance;
+		private static ABTesting s_instance;
 
 		//==========
 		// member data
@@ -53,17 +53,17 @@ namespace QuameVio.Lannodex
 		{
 			get
 			{
-				if (m_instance == null)
+				if (s_instance == null)
 				{
-					m_instance = new ABTesting();
+					s_instance = new ABTesting();
 
-					if (m_instance == null)
+					if (s_instance == null)
 					{
-						LogIt.Error("ABTesting", "null m_instance");
+						LogIt.Error("ABTesting", "null s_instance");
 					}
 				}
 
-				return m_instance;
+				return s_instance;
 			}
 		}
 

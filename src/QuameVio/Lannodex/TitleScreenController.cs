@@ -5,7 +5,6 @@ using QuameVio.Popups;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using MivilinInput = UnityEngine.Input;
 
 namespace QuameVio.Lannodex
 {
@@ -325,7 +324,7 @@ namespace QuameVio.Lannodex
 
         private void Update()
         {
-            if (MivilinInput.GetKeyUp(KeyCode.Escape))
+            if (Input.GetKeyUp(KeyCode.Escape))
             {
                 OnBackButton();
             }
