@@ -74,7 +74,6 @@ namespace QuameVio.Lannodex
     {
       currentColorIndex = 0;
       colorSequence = null;
-      turnCount = 0;
       m_isActivated = false;
       base.OnSpawn();
     }
@@ -123,15 +122,12 @@ namespace QuameVio.Lannodex
     private int currentColorIndex;
     private List<BubbleColorMask> colorSequence;
 
-    private int turnCount;
-
     public void OnTurnStart()
     {
       if (isMorphVariant)
       {
         // Every rock's turn start runs in the same frame, so the rescan is skipped only when
         // another rock has already scanned the board for this turn.
-        turnCount++;
         if (Time.frameCount != lastUpdated)
         {
           cachedBubbleColorsOnBoard = GetBubbleColorsOnBoard(board);
